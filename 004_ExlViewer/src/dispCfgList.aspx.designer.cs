@@ -1,0 +1,9 @@
+namespace ExlViewer
+{
+    public partial class dispCfgList
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

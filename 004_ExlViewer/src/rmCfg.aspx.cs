@@ -1,0 +1,128 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using WEBDOBJLib;
+using System.IO;
+using System.Diagnostics;   //debug
+using System.Web.Script.Serialization; //asp object to js
+
+namespace ExlViewer
+{
+    public partial class rmCfg : System.Web.UI.Page
+    {
+        private string szProjName;
+        private string szNodeName;
+        private string szWaPath;
+        public bool isAuth = true;
+        public string redirectUrl = "/waconfig/index#/login";
+
+        public bool isFromUti = false;
+
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            Authority mAuth = new Authority();   
+            isFromUti = Convert.ToInt32(Request.QueryString["uti"]) == 1;
+            if (isFromUti)                          //如果是从帮助工具界面进行请求的删除，则用Cookies获得相关配置信息。
+            {
+                if (Request != null && Request.Cookies["ssProjName"] != null && Request.Cookies["ssNodeName"] != null && Request.Cookies["ssWaPath"] != null)
+                {
+                    szProjName = Request.Cookies["ssProjName"].Value;
+                    szNodeName = Request.Cookies["ssNodeName"].Value;
+                    szWaPath = Request.Cookies["ssWaPath"].Value;
+                }
+                else
+                {
+                    isAuth = false;
+                    return;
+                }
+            }
+            else
+            {
+                if (!mAuth.isSessionExistAndGetInfo(Request.Cookies,out szProjName, out szNodeName, out szWaPath))
+                {
+                    isAuth = false;
+                    return;
+                }
+            }
+
+            #region deleteFunction
+            string idbw = Request.QueryString["idbw"];
+            string AbsPath = System.IO.Path.Combine(Convert.ToString(szWaPath), "config/bwCfg.mdb");
+            string rptid = Request.QueryString["rptid"];
+            DAO dao0 = new DAO(AbsPath,Server.MapPath("webCfg.log"));
+            DAO.RptCfg oRptCfg = dao0.getSingleCfgRec(Convert.ToInt32(idbw), Convert.ToInt32(rptid));
+            
+            moveRptFolderToRemoveDir(oRptCfg.szRptName);
+
+            dao0.deleteFromTable("rRptCfg", Convert.ToInt32(idbw), Convert.ToInt32(rptid));
+            dao0.deleteFromTable("rRptTags", Convert.ToInt32(idbw), Convert.ToInt32(rptid));
+            dao0.deleteFromTable("rRptTime", Convert.ToInt32(idbw), Convert.ToInt32(rptid));
+
+            Utility util = new Utility();
+            util.writeLog("DELETE - "+oRptCfg.szRptName);   //日志记录
+            #endregion
+
+            string newreport = Request.QueryString["newreport"];
+            string update = Request.QueryString["update"];
+            string del = Request.QueryString["delete"];
+            if(isFromUti)
+            {
+                Response.Redirect("utiDispRptList.aspx?idbw=" + idbw+ "&newreport=" + newreport+ "&update=" + update + "&delete=" + del);
+            }else
+            {
+                Response.Redirect("dispCfgList.aspx?idbw=" + idbw);
+            }
+        }
+
+        //------------Function------------------------------------------
+        private void moveRptFolderToRemoveDir(string rptName)  
+        {
+            string projName = Convert.ToString(szProjName);
+            string nodeName = Convert.ToString(szNodeName);
+            string urlDirPath = "~/report/" + projName + "_" + nodeName + "/" + rptName + "/";
+            string rptDirPath = HttpContext.Current.Server.MapPath(urlDirPath);
+
+            if (!Directory.Exists(rptDirPath))
+            {
+                return;
+            }
+            string[] rptFilepath = Directory.GetFiles(rptDirPath);
+            if (rptFilepath.Length > 0)
+            {
+                urlDirPath = "~/report/" + projName + "_" + nodeName + "/_AbandonedRpts/" + rptName + "/";
+                string delRptDirPath = HttpContext.Current.Server.MapPath(urlDirPath);
+                try
+                {
+                    DateTime dt = DateTime.Now;
+
+                    if (!Directory.Exists(delRptDirPath))
+                    {
+                        Directory.CreateDirectory(delRptDirPath);
+                    }
+                    foreach (string item in rptFilepath)
+                    {
+                        string filePath = item.Substring(rptDirPath.Length);
+                        string extraName = "_delete_" + dt.ToString("yyyyMMddHHmmss");
+                        string newFileName = filePath.Insert(filePath.LastIndexOf("."), extraName);
+                        string newfile = delRptDirPath + newFileName;
+                        int k = 0;
+                        if (File.Exists(newfile))
+                        {
+                            newfile = newfile.Insert(newfile.LastIndexOf("."), k.ToString()); k++;
+                        }
+                        File.Move(item, newfile);
+                    }
+
+                    Directory.Delete(rptDirPath);
+                }
+                catch (Exception ex)
+                {
+                    Utility util = new Utility();
+                    util.writeLog(ex.ToString());
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ExlViewer
+{
+
+    public partial class utiDispRptList
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

@@ -1,0 +1,7 @@
+namespace WaCloudWhitelist
+{
+    public partial class index
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
