@@ -45,9 +45,9 @@ namespace ExecuteAccessSQL
             _ns       = "";
 
             String currentPath = AppDomain.CurrentDomain.BaseDirectory;
-            // BaseDirectory ends with a separator, so the log lands beside the executable as
-            // <process name>.Log.
-            _errLogFile = currentPath + _sExeName + ".Log";
+            // The log lands beside the executable as <process name>.Log; BaseDirectory has no
+            // trailing separator in every host, so the two are combined as a path.
+            _errLogFile = Path.Combine(currentPath, _sExeName + ".Log");
         }
 
         public void SetNameSpace(String ns)

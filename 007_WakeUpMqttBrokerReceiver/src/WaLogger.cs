@@ -24,7 +24,7 @@ namespace WakeUpMqttBrokerReceiver
             _sExeName = Process.GetCurrentProcess().ProcessName;
             _ns = "";
             var dir = AppDomain.CurrentDomain.BaseDirectory;
-            _errLogFile = dir + _sExeName + ".Log";
+            _errLogFile = Path.Combine(dir, _sExeName + ".Log");
         }
 
         private static bool useDBLog { get; set; } = false;

@@ -1,0 +1,48 @@
+#!/usr/bin/env bash
+# Puts on this machine all that the builds, tests and starts need: Debian packages, the
+# stand-ins of stubs/, the sample host folder with its database, the ODBC data sources.
+# Safe to run twice; an existing sample database is kept.
+set -euo pipefail
+cd "$(dirname "$0")"
+HOST_DIR=${BW_HOST_DIR:-/opt/bwhost}
+
+packages="mono-complete unixodbc libsqliteodbc libsqlite3-dev sqlite3 gcc patchelf python3"
+missing=""
+for p in $packages; do
+    dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+    apt-get update -qq
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
+fi
+
+mkdir -p "$HOST_DIR/bin" "$HOST_DIR/config"
+gcc -shared -fPIC -O2 -o "$HOST_DIR/bin/access_ext.so" stubs/access_ext.c
+
+# Debian's SQLite can't parse Right(...): a copy of its SQLite3 ODBC driver runs on the
+# current SQLite engine from NuGet, registered as the driver SQLite3Access.
+dotnet restore stubs/sqlite/SqliteEngine.csproj >/dev/null
+nuget_dir=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
+case "$(uname -m)" in aarch64) rid=linux-arm64 ;; *) rid=linux-x64 ;; esac
+cp "$nuget_dir/sqlitepclraw.lib.e_sqlite3/3.53.3/runtimes/$rid/native/libe_sqlite3.so" "$HOST_DIR/bin/"
+driver=$(dpkg -L libsqliteodbc | grep '/libsqlite3odbc.so$')
+cp "$driver" "$HOST_DIR/bin/libsqlite3odbc.so"
+patchelf --replace-needed libsqlite3.so.0 libe_sqlite3.so "$HOST_DIR/bin/libsqlite3odbc.so"
+patchelf --set-rpath "$HOST_DIR/bin" "$HOST_DIR/bin/libsqlite3odbc.so"
+printf '[SQLite3Access]\nDescription=SQLite3 ODBC Driver on the current SQLite\nDriver=%s\nSetup=%s\n' \
+    "$HOST_DIR/bin/libsqlite3odbc.so" "$HOST_DIR/bin/libsqlite3odbc.so" > /tmp/driver.$$
+odbcinst -i -d -r < /tmp/driver.$$ >/dev/null
+rm -f /tmp/driver.$$
+
+if [ ! -f "$HOST_DIR/config/bwCfg.mdb" ]; then
+    sqlite3 "$HOST_DIR/config/bwCfg.mdb" < stubs/schema.sql
+fi
+
+# The data sources that the code names, on the sample database.
+for dsn in bwdb_Access; do
+    odbcinst -u -s -l -n "$dsn" >/dev/null 2>&1 || true
+    printf '[%s]\nDriver=SQLite3Access\nDatabase=%s\nLoadExt=%s\n' \
+        "$dsn" "$HOST_DIR/config/bwCfg.mdb" "$HOST_DIR/bin/access_ext.so" > /tmp/dsn.$$
+    odbcinst -i -s -l -f /tmp/dsn.$$ >/dev/null
+    rm -f /tmp/dsn.$$
+done
