@@ -38,11 +38,13 @@ if [ ! -f "$HOST_DIR/config/bwCfg.mdb" ]; then
     sqlite3 "$HOST_DIR/config/bwCfg.mdb" < stubs/schema.sql
 fi
 
-# The data sources that the code names, on the sample database.
+# The data sources that the code names, on the sample database, and their DBQ values in
+# Mono's registry (HKLM), where AccessSqlManager looks a DSN's file up.
 for dsn in bwdb_Access; do
     odbcinst -u -s -l -n "$dsn" >/dev/null 2>&1 || true
     printf '[%s]\nDriver=SQLite3Access\nDatabase=%s\nLoadExt=%s\n' \
         "$dsn" "$HOST_DIR/config/bwCfg.mdb" "$HOST_DIR/bin/access_ext.so" > /tmp/dsn.$$
     odbcinst -i -s -l -f /tmp/dsn.$$ >/dev/null
     rm -f /tmp/dsn.$$
+    csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\ODBC\\ODBC.INI\\$dsn\", \"DBQ\", \"$HOST_DIR/config/bwCfg.mdb\");"
 done

@@ -11,11 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    [CollectionDefinition("Log file", DisableParallelization = true)]
-    public class LogFileCollection { }
-
     // The service and both loggers write <process name>.Log beside the test assembly.
-    [Collection("Log file")]
     public class WakeUpServiceTests
     {
         private static readonly string LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
