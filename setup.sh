@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
 # Puts on this machine all that the builds, tests and starts need: Debian packages, the
 # stand-ins of stubs/, the sample host folder with its database, the ODBC data sources.
-# Safe to run twice; an existing sample database is kept.
+# Safe to run twice; the sample database is made anew from stubs/schema.sql each time.
 set -euo pipefail
 cd "$(dirname "$0")"
 HOST_DIR=${BW_HOST_DIR:-/opt/bwhost}
 
-packages="mono-complete unixodbc libsqliteodbc libsqlite3-dev sqlite3 gcc patchelf python3"
+packages="mono-complete mono-fastcgi-server4 nginx-light xvfb curl unixodbc libsqliteodbc libsqlite3-dev sqlite3 gcc patchelf python3"
 missing=""
 for p in $packages; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
@@ -18,6 +18,7 @@ fi
 
 mkdir -p "$HOST_DIR/bin" "$HOST_DIR/config"
 gcc -shared -fPIC -O2 -o "$HOST_DIR/bin/access_ext.so" stubs/access_ext.c
+gcc -shared -fPIC -O2 -o "$HOST_DIR/bin/libkernel32.so" stubs/kernel32/kernel32.c
 
 # Debian's SQLite can't parse Right(...): a copy of its SQLite3 ODBC driver runs on the
 # current SQLite engine from NuGet, registered as the driver SQLite3Access.
@@ -34,9 +35,9 @@ printf '[SQLite3Access]\nDescription=SQLite3 ODBC Driver on the current SQLite\n
 odbcinst -i -d -r < /tmp/driver.$$ >/dev/null
 rm -f /tmp/driver.$$
 
-if [ ! -f "$HOST_DIR/config/bwCfg.mdb" ]; then
-    sqlite3 "$HOST_DIR/config/bwCfg.mdb" < stubs/schema.sql
-fi
+rm -f "$HOST_DIR/config/bwCfg.mdb.new"
+sqlite3 "$HOST_DIR/config/bwCfg.mdb.new" < stubs/schema.sql
+mv -f "$HOST_DIR/config/bwCfg.mdb.new" "$HOST_DIR/config/bwCfg.mdb"
 
 # The data sources that the code names, on the sample database, and their DBQ values in
 # Mono's registry (HKLM), where AccessSqlManager looks a DSN's file up.
