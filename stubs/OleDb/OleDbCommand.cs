@@ -14,6 +14,18 @@ namespace System.Data.OleDb
         private OleDbConnection _connection;
         private OleDbTransaction _transaction;
 
+        public OleDbCommand() { }
+
+        public OleDbCommand(string commandText, OleDbConnection connection)
+        {
+            CommandText = commandText;
+            _connection = connection;
+        }
+
+        public new OleDbParameterCollection Parameters { get { return _parameters; } }
+
+        public new OleDbDataReader ExecuteReader() { return new OleDbDataReader(Bind().ExecuteReader()); }
+
         public override string CommandText { get; set; }
         public override int CommandTimeout { get { return Odbc.CommandTimeout; } set { Odbc.CommandTimeout = value; } }
         public override CommandType CommandType { get; set; } = CommandType.Text;
@@ -42,7 +54,7 @@ namespace System.Data.OleDb
             return Odbc;
         }
 
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return Bind().ExecuteReader(behavior); }
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) { return new OleDbDataReader(Bind().ExecuteReader(behavior)); }
         public override int ExecuteNonQuery() { return Bind().ExecuteNonQuery(); }
         public override object ExecuteScalar() { return Bind().ExecuteScalar(); }
 
@@ -63,6 +75,20 @@ namespace System.Data.OleDb
             Value = value;
         }
 
+        public OleDbParameter(string name, OleDbType dataType)
+        {
+            ParameterName = name;
+            OleDbType = dataType;
+        }
+
+        public OleDbParameter(string name, OleDbType dataType, int size) : this(name, dataType)
+        {
+            Size = size;
+        }
+
+        // Kept as given; the value's own type decides how it binds.
+        public OleDbType OleDbType { get; set; }
+
         public override DbType DbType { get; set; }
         public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
         public override bool IsNullable { get; set; }
@@ -73,6 +99,16 @@ namespace System.Data.OleDb
         public override DataRowVersion SourceVersion { get; set; } = DataRowVersion.Current;
         public override object Value { get; set; }
         public override void ResetDbType() { }
+    }
+
+    // The numbers are OLE DB's; code casts them from int.
+    internal enum OleDbType
+    {
+        Integer = 3,
+        WChar = 130,
+        DBTimeStamp = 135,
+        VarChar = 200,
+        VarWChar = 202
     }
 
     internal sealed class OleDbParameterCollection : DbParameterCollection
@@ -86,6 +122,9 @@ namespace System.Data.OleDb
         public override bool IsSynchronized { get { return false; } }
 
         public override int Add(object value) { _items.Add((OleDbParameter)value); return _items.Count - 1; }
+        public OleDbParameter Add(OleDbParameter value) { _items.Add(value); return value; }
+        public OleDbParameter Add(string name, OleDbType dataType) { return Add(new OleDbParameter(name, dataType)); }
+        public OleDbParameter AddWithValue(string name, object value) { return Add(new OleDbParameter(name, value)); }
         public override void AddRange(Array values) { foreach (var value in values) Add(value); }
         public override void Clear() { _items.Clear(); }
         public override bool Contains(object value) { return _items.Contains(value as OleDbParameter); }
@@ -102,6 +141,50 @@ namespace System.Data.OleDb
         protected override DbParameter GetParameter(string parameterName) { return _items[IndexOf(parameterName)]; }
         protected override void SetParameter(int index, DbParameter value) { _items[index] = (OleDbParameter)value; }
         protected override void SetParameter(string parameterName, DbParameter value) { _items[IndexOf(parameterName)] = (OleDbParameter)value; }
+    }
+
+    internal sealed class OleDbDataReader : DbDataReader
+    {
+        private readonly OdbcDataReader _odbc;
+
+        internal OleDbDataReader(OdbcDataReader odbc)
+        {
+            _odbc = odbc;
+        }
+
+        public override object this[int ordinal] { get { return _odbc[ordinal]; } }
+        public override object this[string name] { get { return _odbc[name]; } }
+        public override int Depth { get { return _odbc.Depth; } }
+        public override int FieldCount { get { return _odbc.FieldCount; } }
+        public override bool HasRows { get { return _odbc.HasRows; } }
+        public override bool IsClosed { get { return _odbc.IsClosed; } }
+        public override int RecordsAffected { get { return _odbc.RecordsAffected; } }
+        public override void Close() { _odbc.Close(); }
+        public override bool GetBoolean(int ordinal) { return _odbc.GetBoolean(ordinal); }
+        public override byte GetByte(int ordinal) { return _odbc.GetByte(ordinal); }
+        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) { return _odbc.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length); }
+        public override char GetChar(int ordinal) { return _odbc.GetChar(ordinal); }
+        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) { return _odbc.GetChars(ordinal, dataOffset, buffer, bufferOffset, length); }
+        public override string GetDataTypeName(int ordinal) { return _odbc.GetDataTypeName(ordinal); }
+        public override DateTime GetDateTime(int ordinal) { return _odbc.GetDateTime(ordinal); }
+        public override decimal GetDecimal(int ordinal) { return _odbc.GetDecimal(ordinal); }
+        public override double GetDouble(int ordinal) { return _odbc.GetDouble(ordinal); }
+        public override IEnumerator GetEnumerator() { return new DbEnumerator(this); }
+        public override Type GetFieldType(int ordinal) { return _odbc.GetFieldType(ordinal); }
+        public override float GetFloat(int ordinal) { return _odbc.GetFloat(ordinal); }
+        public override Guid GetGuid(int ordinal) { return _odbc.GetGuid(ordinal); }
+        public override short GetInt16(int ordinal) { return _odbc.GetInt16(ordinal); }
+        public override int GetInt32(int ordinal) { return _odbc.GetInt32(ordinal); }
+        public override long GetInt64(int ordinal) { return _odbc.GetInt64(ordinal); }
+        public override string GetName(int ordinal) { return _odbc.GetName(ordinal); }
+        public override int GetOrdinal(string name) { return _odbc.GetOrdinal(name); }
+        public override DataTable GetSchemaTable() { return _odbc.GetSchemaTable(); }
+        public override string GetString(int ordinal) { return _odbc.GetString(ordinal); }
+        public override object GetValue(int ordinal) { return _odbc.GetValue(ordinal); }
+        public override int GetValues(object[] values) { return _odbc.GetValues(values); }
+        public override bool IsDBNull(int ordinal) { return _odbc.IsDBNull(ordinal); }
+        public override bool NextResult() { return _odbc.NextResult(); }
+        public override bool Read() { return _odbc.Read(); }
     }
 
     /// <summary>
