@@ -25,9 +25,9 @@ gcc -shared -fPIC -O2 -o "$HOST_DIR/bin/libkernel32.so" stubs/kernel32/kernel32.
 dotnet restore stubs/sqlite/SqliteEngine.csproj >/dev/null
 nuget_dir=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
 case "$(uname -m)" in aarch64) rid=linux-arm64 ;; *) rid=linux-x64 ;; esac
-cp "$nuget_dir/sqlitepclraw.lib.e_sqlite3/3.53.3/runtimes/$rid/native/libe_sqlite3.so" "$HOST_DIR/bin/"
+cp --remove-destination "$nuget_dir/sqlitepclraw.lib.e_sqlite3/3.53.3/runtimes/$rid/native/libe_sqlite3.so" "$HOST_DIR/bin/"
 driver=$(dpkg -L libsqliteodbc | grep '/libsqlite3odbc.so$')
-cp "$driver" "$HOST_DIR/bin/libsqlite3odbc.so"
+cp --remove-destination "$driver" "$HOST_DIR/bin/libsqlite3odbc.so"
 patchelf --replace-needed libsqlite3.so.0 libe_sqlite3.so "$HOST_DIR/bin/libsqlite3odbc.so"
 patchelf --set-rpath "$HOST_DIR/bin" "$HOST_DIR/bin/libsqlite3odbc.so"
 printf '[SQLite3Access]\nDescription=SQLite3 ODBC Driver on the current SQLite\nDriver=%s\nSetup=%s\n' \
@@ -41,7 +41,7 @@ mv -f "$HOST_DIR/config/bwCfg.mdb.new" "$HOST_DIR/config/bwCfg.mdb"
 
 # The data sources that the code names, on the sample database, and their DBQ values in
 # Mono's registry (HKLM), where AccessSqlManager looks a DSN's file up.
-for dsn in bwdb_Access; do
+for dsn in bwdb_Access bwpdata_Access; do
     odbcinst -u -s -l -n "$dsn" >/dev/null 2>&1 || true
     printf '[%s]\nDriver=SQLite3Access\nDatabase=%s\nLoadExt=%s\n' \
         "$dsn" "$HOST_DIR/config/bwCfg.mdb" "$HOST_DIR/bin/access_ext.so" > /tmp/dsn.$$
@@ -49,3 +49,22 @@ for dsn in bwdb_Access; do
     rm -f /tmp/dsn.$$
     csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\ODBC\\ODBC.INI\\$dsn\", \"DBQ\", \"$HOST_DIR/config/bwCfg.mdb\");"
 done
+
+# 006: the host's install folder under its App Paths key (where ServerConfig looks), and the
+# host's server settings file in it.
+cp stubs/bwserver.ini "$HOST_DIR/bwserver.ini"
+csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\BroadWinExe\", \"Path\", \"$HOST_DIR\");"
+
+# 004 ExlViewer: the install-folder key that getWaPath reads, the sample host's settings
+# (bwserver.ini, bwclient.ini), the web root whose broadweb/WaExlViewer is the site folder,
+# and the stand-in of the report agent where the site starts it.
+csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\WebAccess\", \"svDir\", \"$HOST_DIR\");"
+sed -i "s|/opt/bwhost|$HOST_DIR|" "$HOST_DIR/bwserver.ini"
+cp stubs/bwclient.ini "$HOST_DIR/bwclient.ini"
+mkdir -p "$HOST_DIR/www/broadweb" "$HOST_DIR/WaRptAgent"
+ln -sfn "$(pwd)/004_ExlViewer" "$HOST_DIR/www/broadweb/WaExlViewer"
+mcs -out:"$HOST_DIR/WaRptAgent/WaRptAgent.exe" stubs/WaRptAgent/WaRptAgent.cs >/dev/null
+# Mail starts it by its bare name in that folder as working directory; Mono's shell execute
+# looks such a name up on PATH, so a launcher of that name goes there too.
+printf '#!/bin/sh\nexec mono "%s/WaRptAgent/WaRptAgent.exe" "$@"\n' "$HOST_DIR" > /usr/local/bin/WaRptAgent.exe
+chmod +x /usr/local/bin/WaRptAgent.exe

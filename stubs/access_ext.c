@@ -6,6 +6,8 @@
  *   mid(s, start[, length])  1-based substring
  *   len(s)                   number of characters
  *   right(s, n)              the last n characters
+ *   first(x)                 aggregate: the group's first non-NULL value, in row order
+ *                            (Jet's FIRST, as the Jet stand-in's crosstab uses it)
  * A NULL argument gives NULL, as in Access.
  */
 #include <sqlite3ext.h>
@@ -101,6 +103,25 @@ static void right_func(sqlite3_context *ctx, int argc, sqlite3_value **argv)
     result_chars(ctx, s, n, chars - count, count);
 }
 
+static void first_step(sqlite3_context *ctx, int argc, sqlite3_value **argv)
+{
+    sqlite3_value **first = sqlite3_aggregate_context(ctx, sizeof(sqlite3_value *));
+    (void)argc;
+    if (first && !*first && sqlite3_value_type(argv[0]) != SQLITE_NULL)
+        *first = sqlite3_value_dup(argv[0]);
+}
+
+static void first_final(sqlite3_context *ctx)
+{
+    sqlite3_value **first = sqlite3_aggregate_context(ctx, 0);
+    if (first && *first) {
+        sqlite3_result_value(ctx, *first);
+        sqlite3_value_free(*first);
+    } else {
+        sqlite3_result_null(ctx);
+    }
+}
+
 int sqlite3_extension_init(sqlite3 *db, char **err, const sqlite3_api_routines *api)
 {
     int flags = SQLITE_UTF8 | SQLITE_DETERMINISTIC;
@@ -109,5 +130,6 @@ int sqlite3_extension_init(sqlite3 *db, char **err, const sqlite3_api_routines *
     sqlite3_create_function(db, "mid", 2, flags, 0, mid_func, 0, 0);
     sqlite3_create_function(db, "mid", 3, flags, 0, mid_func, 0, 0);
     sqlite3_create_function(db, "len", 1, flags, 0, len_func, 0, 0);
+    sqlite3_create_function(db, "first", 1, SQLITE_UTF8, 0, 0, first_step, first_final);
     return sqlite3_create_function(db, "right", 2, flags, 0, right_func, 0, 0);
 }

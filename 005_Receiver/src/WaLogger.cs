@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.IO;
+using ElviRio;
 
 namespace Receiver
 {

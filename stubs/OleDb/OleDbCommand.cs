@@ -47,7 +47,7 @@ namespace System.Data.OleDb
         {
             Odbc.Connection = _connection == null ? null : _connection.Odbc;
             Odbc.Transaction = _transaction == null || _transaction.Connection == null ? null : _transaction.Odbc;
-            Odbc.CommandText = JetSql.ToSqlite(CommandText);
+            Odbc.CommandText = JetSql.ToSqlite(CommandText, Odbc);
             Odbc.Parameters.Clear();
             foreach (OleDbParameter parameter in _parameters)
                 Odbc.Parameters.Add(new OdbcParameter(parameter.ParameterName, parameter.Value ?? DBNull.Value));

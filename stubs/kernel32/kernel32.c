@@ -4,12 +4,19 @@
  * assembly's .config. INI files: GetPrivateProfileString, WritePrivateProfileString, with
  * Windows' meaning for a section and key (names match case-insensitively, values are trimmed).
  * Paths with backslashes are read with slashes.
+ * Processes (001 ElviRio): WinExec, CreateProcess, WaitForInputIdle, CloseHandle. A command line
+ * runs through /bin/sh (backslashes read as slashes) in a process of its own, not waited for;
+ * a process handle is its pid, and there is no input queue to wait for.
  */
 #include <ctype.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <stdint.h>
+#include <sys/types.h>
+#include <sys/wait.h>
+#include <unistd.h>
 
 #define LINE_MAX_LEN 4096
 
@@ -140,4 +147,80 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     }
     free(out);
     return f != NULL;
+}
+
+/* Starts cmdline in a grandchild (so no zombie is left) in dir, if given; returns its pid or -1. */
+static pid_t spawn(const char *cmdline, const char *dir)
+{
+    char *cmd = unix_path(cmdline), *cwd = dir ? unix_path(dir) : NULL;
+    pid_t pid = -1, child;
+    int fds[2];
+    if (pipe(fds) == 0) {
+        child = fork();
+        if (child == 0) {
+            pid_t grandchild = fork();
+            if (grandchild == 0) {
+                close(fds[0]);
+                close(fds[1]);
+                setsid();
+                if (cwd && chdir(cwd) != 0)
+                    _exit(127);
+                execl("/bin/sh", "sh", "-c", cmd, (char *)NULL);
+                _exit(127);
+            }
+            if (write(fds[1], &grandchild, sizeof grandchild) != sizeof grandchild)
+                _exit(1);
+            _exit(0);
+        }
+        close(fds[1]);
+        if (child > 0) {
+            if (read(fds[0], &pid, sizeof pid) != sizeof pid)
+                pid = -1;
+            waitpid(child, NULL, 0);
+        }
+        close(fds[0]);
+    }
+    free(cmd);
+    free(cwd);
+    return pid;
+}
+
+/* Above 31 when started, as Windows answers; 2 (file not found) when not. */
+unsigned int WinExec(const char *cmdline, unsigned int show)
+{
+    (void)show;
+    return spawn(cmdline, NULL) > 0 ? 33 : 2;
+}
+
+typedef struct {
+    void *hProcess;
+    void *hThread;
+    uint32_t dwProcessId;
+    uint32_t dwThreadId;
+} PROCESS_INFORMATION;
+
+int CreateProcess(const char *app, const char *cmdline, void *pattr, void *tattr, int inherit,
+                  unsigned int flags, void *env, const char *dir, void *si, PROCESS_INFORMATION *pi)
+{
+    pid_t pid = spawn(cmdline ? cmdline : app, dir);
+    (void)pattr; (void)tattr; (void)inherit; (void)flags; (void)env; (void)si;
+    if (pid <= 0)
+        return 0;
+    pi->hProcess = (void *)(intptr_t)pid;
+    pi->hThread = (void *)(intptr_t)pid;
+    pi->dwProcessId = (uint32_t)pid;
+    pi->dwThreadId = (uint32_t)pid;
+    return 1;
+}
+
+unsigned int WaitForInputIdle(void *process, unsigned int ms)
+{
+    (void)process; (void)ms;
+    return 0;
+}
+
+int CloseHandle(void *handle)
+{
+    (void)handle;
+    return 1;
 }

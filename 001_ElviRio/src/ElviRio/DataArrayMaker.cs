@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using ADODB;
 
 using WEBDOBJLib;
+using Receiver;
 
 namespace ElviRio
 {
@@ -85,7 +86,7 @@ namespace ElviRio
             if (!_ados.TryGetValue(ADOKey.BwPData, out _bwpdata)
                     || _bwpdata == null)
             {
-                if (Callee.i.gval.PDbType == DbType.DBTYPE_MONGODB)
+                if (Callee.i.gval.PDbType == DatabaseManager.DbType.DBTYPE_MONGODB)
                 {
                     _beInit = true;
                     return;
@@ -383,7 +384,7 @@ namespace ElviRio
 
                     GetRptSummaryEach(dispSummation, rptType, ref sumReportShift, ref sumReportDaily, ref sumReportMonth, ref sumReportSub);
 
-                    SetSumArr(dispSummation, ref sumArr);
+                    SetSumArr(sumReportSub, ref sumArr);
 
                     if (rptType == 1)       // daily
                     {

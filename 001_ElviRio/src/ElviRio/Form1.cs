@@ -10,6 +10,7 @@ using System.Globalization;
 using System.IO;
 
 using ADODB;
+using Receiver;
 
 namespace ElviRio
 {
@@ -300,7 +301,7 @@ namespace ElviRio
 
             Connection bwData;
             // open BwPData
-            if (Callee.i.gval.PDbType != DbType.DBTYPE_MONGODB && !_ados.TryGetValue(ADOKey.BwPData, out bwData))
+            if (Callee.i.gval.PDbType != DatabaseManager.DbType.DBTYPE_MONGODB && !_ados.TryGetValue(ADOKey.BwPData, out bwData))
             {
                 try
                 {

@@ -4,6 +4,7 @@ using System.IO;
 using Microsoft.VisualBasic;
 
 using ADODB;
+using Receiver;
 
 
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading;
+using Receiver;
 
 
 namespace ElviRio
@@ -131,7 +132,8 @@ namespace ElviRio
         /// <returns></returns>
         public static String GetCurrentPath()
         {
-            return AppDomain.CurrentDomain.BaseDirectory;
+            // Callers append a file name; BaseDirectory has no trailing separator under some Mono hosts.
+            return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Microsoft.VisualBasic;
 using ADODB;
+using Receiver;
 
 
 
