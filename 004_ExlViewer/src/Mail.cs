@@ -85,10 +85,10 @@ namespace ExlViewer
 
                 try
                 {
-                    // The trailing backslash keeps a sibling folder from passing the prefix test.
+                    // The trailing separator keeps a sibling folder from passing the prefix test.
                     // For example, "C:\web\broadweb2\a.xls" does not start with
                     // "C:\web\broadweb\".
-                    rptBaseDir = Path.GetFullPath(rptBaseDir.Replace('/', '\\')).TrimEnd('\\') + "\\";
+                    rptBaseDir = Path.GetFullPath(rptBaseDir.Replace('/', '\\')).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                     rptPath = Path.GetFullPath(rptPath);
                 }
                 catch (Exception)

@@ -28,7 +28,7 @@ namespace ExlViewer
         private MimeMessage convertMail(BaseMailInfo info)
         {
             var message = new MimeMessage();
-            message.From.Add(new MailboxAddress(info.from));
+            message.From.Add(MailboxAddress.Parse(info.from));
 
             message.Subject = info.subject;
 
@@ -68,12 +68,12 @@ namespace ExlViewer
             message.Body = multiPart;
             foreach(string addr in info.to)
             {
-                message.To.Add(new MailboxAddress(addr));
+                message.To.Add(MailboxAddress.Parse(addr));
             }
 
             foreach (string addr in info.cc)
             {
-                message.Cc.Add(new MailboxAddress(addr));
+                message.Cc.Add(MailboxAddress.Parse(addr));
             }
 
 

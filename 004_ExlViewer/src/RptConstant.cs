@@ -98,5 +98,18 @@ namespace ExlViewer
         public const int TYPE_TEMPLATE_ALARM = 1;
         public const int TYPE_TEMPLATE_ACTION = 2;
         public const int TYPE_TEMPLATE_EVENT = 3;
+
+        // What the OS offers the viewer (Utility.isFullSupportByCheckOsVersion).
+        public enum emFullWinVerType
+        {
+            FullWinVer_NotFullSupportWin = 0,
+            FullWinVer_NeedNotRegWin32OCX = 1
+        }
+
+        // Ids in the host's message catalogue; 114 is the workstation charset (code page).
+        public enum MSG
+        {
+            MSG_CodePage = 114
+        }
     }
 }

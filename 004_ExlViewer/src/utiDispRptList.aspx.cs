@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using DAO;
 using System.Web.UI.HtmlControls;
 using System.Web.Script.Serialization;
 using System.IO;
@@ -73,7 +72,7 @@ namespace ExlViewer
             {
                 this.msgOBj = new MuiMsg();
                 this.CrossDayReportStr = thisUti.GetStringFromResource(this.msgOBj, "CrossDayReport");
-                DAO.DAO dao = new DAO.DAO(Path.Combine(new DAO.DAO("webCfg.log").getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
+                DAO dao = new DAO(Path.Combine(new DAO("webCfg.log").getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
 
                 szWaPath = dao.getWaPath();
                 thisUti.writeLog("szWaPath: " + szWaPath);
@@ -130,7 +129,7 @@ namespace ExlViewer
 
                         }
 
-                        DAO.DAO dao = new DAO.DAO(Path.Combine(NV["waPath"], RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
+                        DAO dao = new DAO(Path.Combine(NV["waPath"], RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
                         List<string> retUserPwd = dao.getUserPwd(user);
 
                         if (System.Text.Encoding.ASCII.GetString(fPassword) != retUserPwd[0] || System.Text.Encoding.ASCII.GetString(Salt) != retUserPwd[1])
