@@ -12,7 +12,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Newtonsoft.Json;
 using WaCloudWhitelist.Model;
-using WaCloudWhitelist.Base;
 using WaCloudWhitelist.EventGoup;
 
 namespace WaCloudWhitelist
@@ -158,7 +157,8 @@ namespace WaCloudWhitelist
                 AddComportIdbw = decodeAndSplitFormData(allKeys[addComportIdbwIdx], glue);
                 AddCloudLog = decodeAndSplitFormData(allKeys[addCloudLogIdx], glue);
                 AddArraySizes = decodeAndSplitFormData(allKeys[address], glue);
-                AddDevName = decodeAndSplitFormData(allKeys[devname], glue);
+                // Built-in tags have no device name: their empty entries keep the arrays aligned.
+                AddDevName = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[devname]])).Split(glue);
                 AddComportNbr = decodeAndSplitFormData(allKeys[addcomportNbrIdx], glue);
 
 
@@ -170,7 +170,8 @@ namespace WaCloudWhitelist
                 DisDeviceIdbw = decodeAndSplitFormData(allKeys[disDeviceIdbwIdx], glue);
                 DisComportIdbw = decodeAndSplitFormData(allKeys[disComportIdbwIdx], glue);
                 DisCloudLog = decodeAndSplitFormData(allKeys[disCloudLogIdx], glue);
-                DisDevName = decodeAndSplitFormData(allKeys[disdevname], glue);
+                // Built-in tags have no device name: their empty entries keep the arrays aligned.
+                DisDevName = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[disdevname]])).Split(glue);
                 DisComportNbr = decodeAndSplitFormData(allKeys[discomportNbrIdx], glue);
                 AddScanType = decodeAndSplitFormData(allKeys[addScanTypeIdx], glue);
                 DisScanType = decodeAndSplitFormData(allKeys[disScanTypeIdx], glue);

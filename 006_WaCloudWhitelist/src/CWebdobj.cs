@@ -10,7 +10,7 @@ namespace WaCloudWhitelist
 
         public CWebdobj()
         {
-            objType = System.Type.GetTypeFromProgID("webdobj.webdraw");            
+            objType = typeof(WEBDOBJLib.webdrawClass);
             tObj = Activator.CreateInstance(objType);
         }  
         public string GetServerPath()

@@ -381,8 +381,7 @@ namespace WaCloudWhitelist
 
         /// <summary>
         /// The batch deletes the old tag links, updates the name, description and type, and then
-        /// reinserts the tags. It targets the table pWSWhitelistEvent directly rather than
-        /// _tbl.Event. Null tag arrays throw before anything runs.
+        /// reinserts the tags. Null tag arrays throw before anything runs.
         /// </summary>
         public void Update(EventObjectMore obj)
         {
@@ -390,7 +389,7 @@ namespace WaCloudWhitelist
             _tmps.Add("delete * from " + _tbl.EventTags + " where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventId=" + obj.EventId.ToString());
             _tmps.Add("delete * from " + _tbl.EventTriggerTags + " where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventId=" + obj.EventId.ToString());
             //update name and descript
-            _tmps.Add("update pWSWhitelistEvent set [EventName]='" + _SqlText(obj.EventName) + "', [Descript]='" + _SqlText(obj.Descript) + "', [EventType]='" + obj.EventType.ToString() + "' where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventId=" + obj.EventId.ToString());
+            _tmps.Add("update " + _tbl.Event + " set [EventName]='" + _SqlText(obj.EventName) + "', [Descript]='" + _SqlText(obj.Descript) + "', [EventType]='" + obj.EventType.ToString() + "' where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventId=" + obj.EventId.ToString());
             for (var i = 0; i < obj.TriggerTags.Length; i++)
             {
                 _tmps.Add("insert into " + _tbl.EventTriggerTags + " ([ProjIdbw], [ProjNodeIdbw], [EventId], [TagName]) values(" + _pid + "," + _nid + "," + obj.EventId + ",'" + _SqlText(obj.TriggerTags[i]) + "')");

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Data.Common;
 using System.Collections.Generic;
 using System.Text;
-using WaCloudWhitelist.Model.Enumeration;
+using static WaCloudWhitelist.Model.Enumeration;
 
 namespace WaCloudWhitelist
 {

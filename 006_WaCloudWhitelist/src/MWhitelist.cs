@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using WaCloudWhitelist.Model.Enumeration;
+using static WaCloudWhitelist.Model.Enumeration;
 
 namespace WaCloudWhitelist
 {

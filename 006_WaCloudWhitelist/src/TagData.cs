@@ -1,6 +1,6 @@
 using System;
 using WaCloudWhitelist.Model;
-using WaCloudWhitelist.Model.Enumeration;
+using static WaCloudWhitelist.Model.Enumeration;
 
 
 namespace WaCloudWhitelist

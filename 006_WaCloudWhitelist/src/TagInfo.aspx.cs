@@ -7,8 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using WaCloudWhitelist.Model;
-using WaCloudWhitelist.Utility;
-using WaCloudWhitelist.Model.Enumeration;
+using static WaCloudWhitelist.Model.Enumeration;
 
 namespace WaCloudWhitelist
 {
@@ -165,10 +164,10 @@ namespace WaCloudWhitelist
             if (searchName >= 0)
             {
                 SearchTagName = Uri.UnescapeDataString(Convert.ToString(nvc[allKeys[searchName]]));
-                SearchTagName.Replace("[^", "");
-                SearchTagName.Replace("[", "");
-                SearchTagName.Replace("]", "");
-                SearchTagName.Replace("_", "[_]");
+                SearchTagName = SearchTagName.Replace("[^", "");
+                SearchTagName = SearchTagName.Replace("[", "");
+                SearchTagName = SearchTagName.Replace("]", "");
+                SearchTagName = SearchTagName.Replace("_", "[_]");
             }
             DeviceUID = Convert.ToString(Request.QueryString["deviceUID"]);
 
@@ -411,7 +410,7 @@ namespace WaCloudWhitelist
         private string[] ConvertToWA(string DeviceName)
         {
             string[] Wa = new string[2];
-            if (DeviceName.IndexOf("_") > 0 || !string.IsNullOrEmpty(DeviceName))
+            if (DeviceName.IndexOf("_") > 0 && !string.IsNullOrEmpty(DeviceName))
             {
                 Wa = DeviceName.Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
                 Wa[0] = Wa[0].Remove(0, 1);

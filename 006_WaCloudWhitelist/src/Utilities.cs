@@ -394,6 +394,7 @@ namespace WaCloudWhitelist
 		}
 
         private string[]	_createWhitelistSqls = null;
+        private string[]	_createWSWhitelistSqls = null;
         private string	_addResourceType = null;
 
 
@@ -414,26 +415,21 @@ namespace WaCloudWhitelist
 		{
 			get
 			{
-				// Both this getter and CreateWhitelistSqls cache into the same field, so whichever
-				// of the two is read first fixes the table name that both return for the life of
-				// the instance.
-				if (_createWhitelistSqls == null)
+				if (_createWSWhitelistSqls == null)
 				{
-					_createWhitelistSqls = new string[] {
+					_createWSWhitelistSqls = new string[] {
                         "Create table pWSCloudWhitelist(ProjNodeIdbw integer not null, TagName varChar(32) not null, ProjIdbw integer not null, Deadband double not null, BeUploadCloud YESNO not null, TagType integer not null, TagTypeWA varChar(32) not null, DeviceIdbw integer not null, ComportIdbw integer not null, CloudDataLog YESNO not null,ArraySize integer not null , DeviceName varChar(50), ScanType integer not null)",
                         "CREATE INDEX Idx_pWSCloudWhitelist ON pWSCloudWhitelist(ProjNodeIdbw, TagName) WITH PRIMARY",
                         "CREATE INDEX Idx_pWSCloudWhitelist2 ON pWSCloudWhitelist(ProjIdbw)"
 					};
 				}
-				return _createWhitelistSqls;
+				return _createWSWhitelistSqls;
 			}
 		}
 		public string[] CreateWhitelistSqls
 		{
 			get
 			{
-				// This reuses the cache field filled by CreateWSWhitelistSqls, so if that getter
-				// ran first, this one returns the pWSCloudWhitelist scripts.
 				if (_createWhitelistSqls == null)
 				{
 					_createWhitelistSqls = new string[] {

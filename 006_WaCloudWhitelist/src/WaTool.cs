@@ -241,7 +241,7 @@ namespace WaCloudWhitelist
             string strWhereCanBeWhitelist = " and a.ComportIdbw=b.ComportIdbw  and  a.ProjNodeIdbw= b.ProjNodeIdbw and a.DeviceIdbw=b.DeviceIdbw";
             // Jet has no OFFSET, so paging excludes the first currentPos names in TagName order;
             // top 0 is not valid, hence the empty string on the first page.
-            string strTimeIDs = "a.TagName not in (select top " + currentPos + " TagName from pTag where " + strWhereTemp + " order by TagName) and ";
+            string strTimeIDs = "a.TagName not in (select top " + currentPos + " TagName from pTag a where " + strWhereTemp + " order by TagName) and ";
             if (currentPos == 0)
                 strTimeIDs = "";
             int comportNum = 0;

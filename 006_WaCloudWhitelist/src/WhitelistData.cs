@@ -1,5 +1,5 @@
 using WaCloudWhitelist.Model;
-using WaCloudWhitelist.Model.Enumeration;
+using static WaCloudWhitelist.Model.Enumeration;
 
 namespace WaCloudWhitelist
 {
