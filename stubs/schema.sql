@@ -181,8 +181,8 @@ CREATE TABLE pSystem (
 );
 INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_SERVER', '127.0.0.1');
 INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_PORT', '8045');
-INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_ADDRESS', 'webaccess@localhost');
-INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_FROM', 'WebAccess');
+INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_ADDRESS', 'reports@localhost');
+INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_FROM', 'Reports');
 INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_TO_SRPT', 'operator@localhost');
 INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_CC_SRPT', '');
 INSERT INTO pSystem (ProjNodeIdbw, "Key", "Value") VALUES (1, 'EMAIL_USER', 'mailer');

@@ -42,7 +42,7 @@ INSERT INTO tAnalog (ProjNodeIdbw, TagName, DeviceIdbw) SELECT 1, TagName, 3 FRO
             Directory.CreateDirectory(key);
             File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"Path\" type=\"string\">" + HostDir + "</value></values>");
             Run("bash", "run-site.sh 006_WaCloudWhitelist 8061", null);
-            // The site's first sign-in is on the WISE-PaaS tables (tb=1); the Cloud tables come after.
+            // The site's first sign-in is on the pWS* tables (tb=1); the pCloud* tables come after.
             new Browser().SignIn(1);
         }
 

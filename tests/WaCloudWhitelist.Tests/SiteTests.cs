@@ -92,7 +92,7 @@ namespace WaCloudWhitelist.Tests
             user.SaveWhitelist(0, new[] { Acc }, new[] { Ai01 });
             Assert.Equal(new[] { "ACC_01" }, user.Tags(0, "SettedType"));
             Assert.Equal(1, _site.Scalar("select count(*) from pCloudWhitelist where TagName = 'AI_01'"));
-            // The Cloud and WISE-PaaS whitelists are separate tables.
+            // The pCloud* and pWS* whitelists are separate tables.
             Assert.DoesNotContain("ACC_01", user.Tags(1, "SettedType"));
         }
 
