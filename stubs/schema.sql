@@ -311,7 +311,7 @@ CREATE TABLE pODBCSrcEnc (
     Description  TEXT,
     Active       INTEGER,
     TextData1    TEXT,
-    TextData2    INTEGER
+    TextData2    TEXT
 );
 INSERT INTO pODBCSrcEnc VALUES (1, 1, 'bwpdata_Access', 'data logs', 1, 'Access', 0);
 INSERT INTO pODBCSrcEnc VALUES (1, 2, 'mongo_logs', 'logs in MongoDB', 0, 'MongoDB', 0);
