@@ -67,7 +67,7 @@ namespace ElviRio.Tests
                 {
                     string time = h.ToString("00") + ":00";
                     Exec(conn, "INSERT INTO BwAnalogTable VALUES (1, 'GAPA', '06/01/2024', ?, ?, ?, ?, ?)", time, h, h, h, h);
-                    if (h < 23)
+                    if (h != 10)
                         Exec(conn, "INSERT INTO BwAnalogTable VALUES (1, 'GAPB', '06/01/2024', ?, ?, ?, ?, ?)", time, 100 + h, 100 + h, 100 + h, 100 + h);
                 }
             }

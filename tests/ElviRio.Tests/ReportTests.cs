@@ -106,8 +106,8 @@ namespace ElviRio.Tests
             _host.Run("902:2,CSV:20240601:0::0:1:" + Out("gap"));
 
             var lines = CsvLines(Out("gap.CSV"));
-            Assert.Equal("\"22:00-22:59\",\"22.0\",\"122.0\",", lines[25]);
-            Assert.Equal("\"23:00-23:59\",\"23.0\",\"\",", lines[26]);
+            Assert.Equal("\"10:00-10:59\",\"10.0\",\"\",", lines[13]);
+            Assert.Equal("\"11:00-11:59\",\"11.0\",\"111.0\",", lines[14]);
         }
     }
 }

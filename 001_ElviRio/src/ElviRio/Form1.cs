@@ -577,22 +577,23 @@ namespace ElviRio
                         List<string> dtValue = new List<string>();
                         
                         // Values are laid out time-major: for each time, one value per tag. A tag
-                        // with no entry for that time adds nothing, which shifts every later value
-                        // one column left.
+                        // with no entry for that time adds an empty value, so its cell stays empty
+                        // and the later values keep their columns.
                         foreach (var item in dtTime)
                         {
 
                             foreach (var i in values)
                             {
-
+                                string found = "";
                                 foreach (var j in i.TimeLine)
                                 {
                                     if(j.Time == item)
                                     {
-                                        dtValue.Add(j.Value);
+                                        found = j.Value;
                                         break;
                                     }
                                 }
+                                dtValue.Add(found);
                             }                                                                         
                         }
                         int nIdx = 1;
