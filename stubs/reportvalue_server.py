@@ -32,12 +32,13 @@ DB = sys.argv[2] if len(sys.argv) > 2 else os.path.join(
 
 
 def slots(db, rptid, rtype, day, shift):
-    """[(label, date 'MM/dd/yyyy', first minute, last minute)] of the report's rows."""
+    """[(label, [(date 'MM/dd/yyyy', first minute, last minute), ...])] of the report's rows;
+    a slot that crosses midnight reads two dates."""
     if rtype == 3:
         n = calendar.monthrange(day.year, day.month)[1]
-        return [(str(d), day.replace(day=d).strftime("%m/%d/%Y"), 0, 1439) for d in range(1, n + 1)]
+        return [(str(d), [(day.replace(day=d).strftime("%m/%d/%Y"), 0, 1439)]) for d in range(1, n + 1)]
     if rtype == 2:
-        return [("%02d:00-%02d:59" % (h, h), day.strftime("%m/%d/%Y"), h * 60, h * 60 + 59)
+        return [("%02d:00-%02d:59" % (h, h), [(day.strftime("%m/%d/%Y"), h * 60, h * 60 + 59)])
                 for h in range(24)]
     row = db.execute("SELECT ShiftStartTime, ShiftInterval FROM pSchReport WHERE ReportId = ?",
                      (rptid,)).fetchone()
@@ -47,7 +48,9 @@ def slots(db, rptid, rtype, day, shift):
     for _ in range(shift_len // slot_len):
         d = day + datetime.timedelta(days=m // 1440)
         a, b = m % 1440, (m + slot_len - 1) % 1440
-        out.append(("%02d:%02d-%02d:%02d" % (a // 60, a % 60, b // 60, b % 60), d.strftime("%m/%d/%Y"), a, b))
+        ranges = [(d.strftime("%m/%d/%Y"), a, b)] if a <= b else \
+            [(d.strftime("%m/%d/%Y"), a, 1439), ((d + datetime.timedelta(days=1)).strftime("%m/%d/%Y"), 0, b)]
+        out.append(("%02d:%02d-%02d:%02d" % (a // 60, a % 60, b // 60, b % 60), ranges))
         m += slot_len
     return out
 
@@ -78,8 +81,8 @@ def report_values(db, q):
             factor = 1.0
         fmt = "%%.%df" % (digits or 0)
         timeline, values = [], []
-        for label, date, a, b in slot_list:
-            rows = [r for r in db.execute(
+        for label, ranges in slot_list:
+            rows = [r for date, a, b in ranges for r in db.execute(
                 "SELECT LogTime, MaxValue, MinValue, AvgValue, LastValue FROM BwAnalogTable"
                 " WHERE ProjNodeId = ? AND TagName = ? AND LogDate = ? ORDER BY LogTime",
                 (nid, tag, date)) if a <= minutes(r[0]) <= b]

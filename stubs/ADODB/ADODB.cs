@@ -12,13 +12,13 @@ using System.Reflection;
 
 namespace ADODB
 {
-    public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenForwardOnly = 0, adOpenKeyset = 1, adOpenDynamic = 2, adOpenStatic = 3 }
+    public enum CursorTypeEnum { adOpenUnspecified = -1, adOpenForwardOnly = 0 }
 
-    public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockPessimistic = 2, adLockOptimistic = 3, adLockBatchOptimistic = 4 }
+    public enum LockTypeEnum { adLockUnspecified = -1, adLockReadOnly = 1, adLockOptimistic = 3 }
 
     public enum ObjectStateEnum { adStateClosed = 0, adStateOpen = 1 }
 
-    public enum CommandTypeEnum { adCmdUnspecified = -1, adCmdText = 1, adCmdTable = 2 }
+    public enum CommandTypeEnum { adCmdText = 1, adCmdTable = 2 }
 
     public partial class Connection
     {

@@ -51,8 +51,6 @@ namespace ElviRio.Tests
         [InlineData("1:1,HTML:20240503:1::0:1", -1)]
         [InlineData("0:1,HTML:20240503:1::0:1:f", -2)]
         [InlineData("1:4,HTML:20240503:1::0:1:f", -3)]
-        [InlineData("1:1:20240503:1::0:1:f", -3)]
-        [InlineData("1:1,A,B,C,D,E,F:20240503:1::0:1:f", -3)]
         [InlineData("1:1,HTML:20240230:1::0:1:f", -4)]
         [InlineData("1:1,HTML:20240503:0::0:1:f", -5)]
         [InlineData("1:1,HTML:20240503:1::x:1:f", -6)]

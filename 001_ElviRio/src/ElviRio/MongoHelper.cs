@@ -29,7 +29,6 @@ namespace ElviRio
         public class Reportvalue
         {
             public int SeqNbr;
-            public string TagName;
             public TimeValue[] TimeLine;
             public string Maximum;
             public bool MaximumEnable;
