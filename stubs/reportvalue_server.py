@@ -4,7 +4,9 @@
 GET /api/reportvalue?nid=&rptid=&type=&date=yyyy-MM-dd&shift=&year=&month= with the header
 Authorization: <a password of pUserPassword>. Answers {"error": 0, "result": {"ReportValue":
 [...]}}: for each tag of the report and type in pSchReportTag (SeqNbr order) its TimeLine (one
-entry per time slot that has rows in BwAnalogTable) and its summaries, computed from those rows:
+entry per time slot of the period, in order, with Value "" where BwAnalogTable has no rows for
+it; empty TimeLines where no tag has rows in the period, ElviRio's no-data case) and its
+summaries, computed from the slots that have values:
   type 1 (shift): the slots of the shift `shift` (pSchReport ShiftStartTime, ShiftInterval:
          slot minutes * 65536 + shift minutes), a shift may pass midnight;
   type 2 (daily): the 24 hours of `date`;
@@ -87,6 +89,7 @@ def report_values(db, q):
                 " WHERE ProjNodeId = ? AND TagName = ? AND LogDate = ? ORDER BY LogTime",
                 (nid, tag, date)) if a <= minutes(r[0]) <= b]
             if not rows:
+                timeline.append({"Time": label, "Value": ""})
                 continue
             if method == 2:
                 v = max(r[1] for r in rows)
@@ -108,6 +111,9 @@ def report_values(db, q):
             item[name] = fmt % fn(values) if values else ""
             item[name + "Enable"] = bool(bits >> bit & 1)
         out.append(item)
+    if not any(v["Value"] for item in out for v in item["TimeLine"]):
+        for item in out:
+            item["TimeLine"] = []
     return out
 
 

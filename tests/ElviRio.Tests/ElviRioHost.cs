@@ -52,8 +52,8 @@ namespace ElviRio.Tests
 
         public string ConnectionString { get { return "Driver=SQLite3Access;Database=" + Db; } }
 
-        // Report 901: no tags. Report 902 (daily): tags GAPA and GAPB on 2024-06-01, GAPB without
-        // its 23:00 row.
+        // Report 901: no tags. Report 902 (daily): tags GAPA and GAPB on 2024-06-01 from 08:00 on,
+        // GAPB without its 10:00 row.
         private void AddRows()
         {
             using (var conn = new OdbcConnection(ConnectionString))
@@ -63,7 +63,7 @@ namespace ElviRio.Tests
                 Exec(conn, "INSERT INTO pSchReport VALUES (?, 1, ?, 1, 0, 3932640, ?, 'Test', '', '', 1)", 902, "Gap", 31 * 256);
                 Exec(conn, "INSERT INTO pSchReportTag VALUES (902, 2, 1, ?, 1, 1, '1', '', '', '', '')", "GAPA");
                 Exec(conn, "INSERT INTO pSchReportTag VALUES (902, 2, 2, ?, 1, 1, '1', '', '', '', '')", "GAPB");
-                for (int h = 0; h < 24; h++)
+                for (int h = 8; h < 24; h++)
                 {
                     string time = h.ToString("00") + ":00";
                     Exec(conn, "INSERT INTO BwAnalogTable VALUES (1, 'GAPA', '06/01/2024', ?, ?, ?, ?, ?)", time, h, h, h, h);

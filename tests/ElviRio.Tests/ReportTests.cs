@@ -101,11 +101,13 @@ namespace ElviRio.Tests
         }
 
         [Fact]
-        public void ATagWithoutATimeLeavesItsCellEmpty()
+        public void ValuesLandInTheRowsOfTheirTimesAndATagWithoutATimeLeavesItsCellEmpty()
         {
             _host.Run("902:2,CSV:20240601:0::0:1:" + Out("gap"));
 
             var lines = CsvLines(Out("gap.CSV"));
+            Assert.Equal("\"00:00-00:59\",\"\",\"\",", lines[3]);
+            Assert.Equal("\"08:00-08:59\",\"8.0\",\"108.0\",", lines[11]);
             Assert.Equal("\"10:00-10:59\",\"10.0\",\"\",", lines[13]);
             Assert.Equal("\"11:00-11:59\",\"11.0\",\"111.0\",", lines[14]);
         }
