@@ -107,7 +107,7 @@ namespace ExlViewer
                 // Mode 2 converts the report to PDF with the external agent before attaching it.
                 if (mailInfo.attachmentType == 2)
                 {
-                    util.runSilentProcess(waPath + "/WaRptAgent/", "WaRptAgent.exe", rptPath);
+                    util.runSilentProcess(waPath + "/WaRptAgent/", "WaRptAgent.exe", "\"" + rptPath + "\"");
                     // The extension is replaced by ".pdf". For example, "rpt\a.xls" becomes
                     // "rpt\a.pdf".
                     rptPath = rptPath.Substring(0, rptPath.LastIndexOf('.')) + ".pdf";

@@ -110,7 +110,7 @@ namespace ExlViewer.Tests
             Assert.Equal("2", site.Scalar("SELECT COUNT(*) FROM rRptTags WHERE RptId = " + id));
             Assert.Equal("1", site.Scalar("SELECT COUNT(*) FROM rRptTime WHERE RptId = " + id));
             var again = browser.Submit("Rptconfig.aspx?idbw=1", NewReport + name);
-            Assert.Contains("alert('Msg3210')", again.Content.ReadAsStringAsync().Result);
+            Assert.Contains("alert('" + name + ": Msg3210')", again.Content.ReadAsStringAsync().Result);
             Assert.Equal("1", site.Scalar("SELECT COUNT(*) FROM rRptCfg WHERE RptName = '" + name + "'"));
         }
 
@@ -153,8 +153,12 @@ namespace ExlViewer.Tests
             Assert.Equal("/templateList.aspx?idbw=1", browser.Upload(add, fields, "uploadTemplate", work, "uploadPreview", Path.Combine(site.HostDir, name + ".png")).Headers.Location.OriginalString);
             Assert.True(File.Exists(Path.Combine(dir, name + ".xlsx")) && File.Exists(Path.Combine(dir, name + ".png")));
             Assert.Equal(name + ".png", site.Scalar("SELECT ImageName FROM rRptTemplate WHERE TemplateName = '" + name + ".xlsx'"));
-            // An existing name, then a wrong extension: refused, nothing written.
-            Assert.Contains("alert('Msg3210')", browser.Upload(add, fields, "uploadTemplate", work).Content.ReadAsStringAsync().Result);
+            // An existing name, a name with one of & # + -, then a wrong extension: refused, nothing written.
+            Assert.Contains("alert('" + name + ".xlsx: Msg3210')", browser.Upload(add, fields, "uploadTemplate", work).Content.ReadAsStringAsync().Result);
+            string dashed = Path.Combine(site.HostDir, name + "-Notes.xlsx");
+            File.Copy(work, dashed);
+            Assert.Contains("alert('" + name + "-Notes.xlsx: Msg1335 & # + - .')", browser.Upload(add, fields, "uploadTemplate", dashed).Content.ReadAsStringAsync().Result);
+            Assert.False(File.Exists(Path.Combine(dir, name + "-Notes.xlsx")));
             browser.Upload(add, fields, "uploadTemplate", Path.Combine(site.HostDir, name + ".txt"));
             Assert.False(File.Exists(Path.Combine(dir, name + ".txt")));
             Assert.Equal("1", site.Scalar("SELECT COUNT(*) FROM rRptTemplate WHERE TemplateName LIKE '" + name + "%'"));
@@ -225,7 +229,8 @@ namespace ExlViewer.Tests
         [Fact]
         public void MailingAReportSendsItsFileOrPdfToTheRecipients()
         {
-            string name = Unique("Mail");
+            // A name with spaces: the agent is given the path as one argument.
+            string name = Unique("Tank Levels ");
             int id = CreateReport(name);
             Output(name, name + ".xlsx");
             string dir = "WaExlViewer/report/Proj1_Node1/" + name + "/";
@@ -235,8 +240,8 @@ namespace ExlViewer.Tests
             var mails = Directory.GetFiles(site.MailDir).Select(File.ReadAllText).Where(m => m.Contains("Subject: " + name)).ToList();
             Assert.Equal(2, mails.Count);
             Assert.Contains("X-Sink-To: <operator@localhost>, <a@localhost>", mails[0]);
-            Assert.Single(mails, m => m.Contains("filename=" + name + ".xlsx"));
-            Assert.Single(mails, m => m.Contains("filename=" + name + ".pdf"));
+            Assert.Single(mails, m => m.Contains("filename=\"" + name + ".xlsx\""));
+            Assert.Single(mails, m => m.Contains("filename=\"" + name + ".pdf\""));
         }
 
         [Fact]
