@@ -7,7 +7,7 @@
 <form id="form1" runat="server" onsubmit="selectAllTags()">
 <h1>New report</h1>
 <p>Name <input type="text" name="rptName" /></p>
-<p>Data source <select name="dataSrc"><option value="0">Data log</option><option value="1">ODBC</option><option value="2">Alarm</option><option value="3">Action log</option><option value="4">Event</option></select>
+<p>Data source <select name="dataSrc" onchange="showTags(tagLists)"><option value="0">Data log</option><option value="1">ODBC</option><option value="2">Alarm</option><option value="3">Action log</option><option value="4">Event</option></select>
  ODBC data source <select name="selectDataSrc" id="selectDataSrc"><option value=""></option></select> (active: <span id="activeOdbc"><%: jsActiveOdbcDataSource %></span>)</p>
 <p>Template <select name="selectTemplate" id="selectTemplate"></select></p>
 <p>Time <select name="speTimeFmt"><option value="0">Start and end</option><option value="4">Daily</option><option value="5">Weekly</option><option value="6">Monthly</option><option value="7">Yearly</option><option value="8">Today</option><option value="9">This week</option><option value="10">This month</option><option value="11">This year</option><option value="12"><%: CrossDayReportStr %></option></select>
@@ -21,8 +21,8 @@
  <%: SendMailSettingStr %> <select name="sendmailsetting"><option value="0">No</option><option value="1">Yes</option></select></p>
 <p>Alarm symbol <input type="text" name="alarmSymbol" value="0" /> order <input type="text" name="alarmOrder" value="0" />
  level <input type="text" name="alarmLevelFilter" /> group <input type="text" name="alarmGroupFilter" /> user <input type="text" name="userNameFilter" />
- node <input type="text" name="nodeNameFilter" /> IP <input type="text" name="nodeIPFilter" /> tag <input type="text" name="tagNameFilter" />
- event <input type="text" name="eventList" /></p>
+ node <input type="text" name="nodeNameFilter" list="nodeNames" /><datalist id="nodeNames"></datalist> IP <input type="text" name="nodeIPFilter" /> tag <input type="text" name="tagNameFilter" list="anaChgLogTags" /><datalist id="anaChgLogTags"></datalist>
+ event <input type="text" name="eventList" list="eventNames" /><datalist id="eventNames"></datalist></p>
 <table><tr>
 <td><asp:ListBox ID="tagsLeftList" runat="server" SelectionMode="Multiple" Rows="10" /></td>
 <td><button type="button" onclick="moveTags('tagsLeftList', 'tagsRightList')">&gt;</button><br /><button type="button" onclick="moveTags('tagsRightList', 'tagsLeftList')">&lt;</button></td>
@@ -33,13 +33,15 @@
 <asp:Button ID="cfgSubmit" runat="server" Text="Save" OnClick="cfgSubmit_Click" />
 <pre id="jsAllTemplates"><%: jsAllTemplates %></pre>
 <pre id="jsAllOdbcDataSource"><%: jsAllOdbcDataSource %></pre>
-<pre id="jsDatalogTagList"><%: jsDatalogTagList %></pre>
-<pre id="jsOdbcTagList"><%: jsOdbcTagList %></pre>
-<pre id="jsAnaChgLogTagList"><%: jsAnaChgLogTagList %></pre>
-<pre id="jsAlarmTagList"><%: jsAlarmTagList %></pre>
 <p>isFullSupport <%= isFullSupport %></p>
 </form>
+<script src="cfgForm.js"></script>
 <script>
+var tagLists = { 0: <%= jsDatalogTagList %>, 2: <%= jsAlarmTagList %> };
+offer("anaChgLogTags", <%= jsAnaChgLogTagList %>);
+pageMethod("getNodeList", function (d) { offer("nodeNames", d); });
+pageMethod("getEventList", function (d) { offer("eventNames", d); });
+pageMethod("checkSecondRadio", function (d) { if (d) document.forms[0].fileType.value = d; });
 function fill(id, items, text, value) {
     var s = document.getElementById(id);
     items.forEach(function (t) { s.add(new Option(text(t), value(t))); });
