@@ -98,7 +98,10 @@ namespace Receiver
             {
                 try
                 {
-                    if (mutex.WaitOne())
+                    bool owned;
+                    // A mutex left by a process that died is still acquired by this wait.
+                    try { owned = mutex.WaitOne(); } catch (AbandonedMutexException) { owned = true; }
+                    if (owned)
                     {
                         try
                         {

@@ -83,20 +83,21 @@ namespace ElviRio.Tests
         }
 
         /// <summary>
-        /// Runs the program as the scheduler does (argument null: none) and gives what it added
-        /// to its log.
+        /// Runs the program as the scheduler does (argument null: none), from the path program and
+        /// under the locale lang when given, and gives what it added to its log.
         /// </summary>
-        public string Run(string arg)
+        public string Run(string arg, string program = "ElviRio.exe", string lang = null)
         {
             string log = Path.Combine(ExeDir, "ElviRio.Log");
             long before = File.Exists(log) ? new FileInfo(log).Length : 0;
-            var info = new ProcessStartInfo("xvfb-run", "-a mono ElviRio.exe" + (arg == null ? "" : " \"" + arg + "\""))
+            var info = new ProcessStartInfo("xvfb-run", "-a mono \"" + program + "\"" + (arg == null ? "" : " \"" + arg + "\""))
             {
                 WorkingDirectory = ExeDir,
                 UseShellExecute = false
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["ODBCINI"] = OdbcIni;
+            if (lang != null) info.EnvironmentVariables["LC_ALL"] = lang;
             using (var p = Process.Start(info))
             {
                 if (!p.WaitForExit(120000))

@@ -78,6 +78,19 @@ namespace ElviRio.Tests
         }
 
         [Fact]
+        public void UnderACommaDecimalLocaleEveryOutputWritesTheNumbersAsUnderADotOne()
+        {
+            var dir = Folder("comma");
+            var spool = Path.Combine(dir, "m.prt");
+            _host.Run("1:3,HTML,CSV,XLS,PRT:20240503:0:" + spool + ":0:1:" + Path.Combine(dir, "m"), lang: "de_DE.UTF-8");
+
+            Assert.Contains("<font class=e6>2,499</font>", File.ReadAllText(Path.Combine(dir, "m.HTM")));
+            Assert.Contains("\"1\",\"65.8\",\"2,499\",", File.ReadAllLines(Path.Combine(dir, "m.CSV")));
+            Assert.Equal(new[] { "A7=1", "B7=65.8", "C7=2,499" }, Sheet(Path.Combine(dir, "Boiler_202405.xlsx"), "Report")[6]);
+            Assert.Contains("I;3;1;9;0\t1\t65.8\t2,499\t", File.ReadAllLines(spool));
+        }
+
+        [Fact]
         public void PrtWritesTheSpoolAndStartsThePrintProgram()
         {
             var spool = Path.Combine(Folder("prt"), "boiler.prt");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -89,6 +90,16 @@ namespace ElviRio.Tests
 
             Assert.Contains(logged, log);
             Assert.False(File.Exists(file + ".HTM"));
+        }
+
+        [Fact]
+        public void AProgramWhosePathHasASpaceReadsItsArgument()
+        {
+            var link = Out("elvi rio");
+            using (var ln = Process.Start("ln", "-s " + _host.ExeDir + " \"" + link + "\"")) ln.WaitForExit();
+            _host.Run("1:1,HTML:20240503:3::0:1:" + Out("space"), Path.Combine(link, "ElviRio.exe"));
+
+            Assert.Contains("<b>22:00-22:59</b>", File.ReadAllText(Out("space.HTM")));
         }
 
         [Fact]

@@ -114,6 +114,7 @@ namespace ElviRio
             }
 
             string ds = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+            string gs = System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator;
             for (int j = 1; j <= nbrTime; j++)
             {
                 sLine = ChrDq + _dataary.timeArr[j] + ChrDq + ChrComma;
@@ -131,7 +132,7 @@ namespace ElviRio
                         dispVal = Strings.FormatNumber(val, nbrDecimal);
                         if (ds != ".")
                         {
-                            dispVal = dispVal.Replace(ds, ".");
+                            dispVal = dispVal.Replace(ds, "\n").Replace(gs, ",").Replace("\n", ".");
                         }
                     }
                     sLine += ChrDq + dispVal + ChrDq + ChrComma;

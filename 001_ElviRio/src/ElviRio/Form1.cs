@@ -191,7 +191,8 @@ namespace ElviRio
 
             // get Report Information -----------------------------
             string ssCommand = Environment.CommandLine;
-            string[] SArr = ssCommand.Split(' ');
+            // The program's path is one element even when it holds spaces.
+            string[] SArr = Environment.GetCommandLineArgs();
 
 
             if (SArr.Length < 2)
@@ -201,7 +202,7 @@ namespace ElviRio
                 return;
             }
             // 인자로 들어온 실행 파일은 잘라낸다.
-            SArr[1] = ssCommand.Substring(SArr[0].Length + 1, ssCommand.Length - SArr[0].Length - 1);
+            SArr[1] = string.Join(" ", SArr, 1, SArr.Length - 1);
 
             // Argument의 첫번째 값은 report id와 관련 옵션.
             //  ex> SReport.exe "3:1:M:1:RDB4032:0:0:1"
@@ -342,14 +343,13 @@ namespace ElviRio
                     nbrOfShift = rsRec.Fields["ShiftCount"].Value;
 
                     // Strips characters that are not allowed in Windows file names, since the
-                    // report name is used to name output files. "\"\"" removes only a pair of
-                    // double quotes, so a single quote mark is kept.
+                    // report name is used to name output files.
                     str = str.Replace("\\", "");
                     str = str.Replace("/", "");
                     str = str.Replace(":", "");
                     str = str.Replace("*", "");
                     str = str.Replace("?", "");
-                    str = str.Replace("\"\"", "");
+                    str = str.Replace("\"", "");
                     str = str.Replace("'", "");
                     str = str.Replace("<", "");
                     str = str.Replace(">", "");

@@ -240,8 +240,9 @@ namespace ElviRio
                 }
 
                 string bgColor = "";
-                // The separator is read once from the current culture and reused for every cell.
+                // The separators are read once from the current culture and reused for every cell.
                 string prw_bf = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+                string prw_gs = System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator;
                 //データ表示
                 // data row
                 for (int row = 1; row <= nbrTime; row++)
@@ -281,12 +282,11 @@ namespace ElviRio
                             // showing "NaN".
                             dispVal = Strings.FormatNumber(val, nbrDecimal, TriState.UseDefault, TriState.UseDefault, TriState.UseDefault);
                             // FormatNumber follows the current culture, so the decimal separator
-                            // is forced to a dot; under a comma culture 1234.5 becomes "1.234,50"
-                            // and then "1.234.50", because grouping separators are left as they
-                            // are.
+                            // is forced to a dot and the grouping one to a comma; under a comma
+                            // culture 1234.5 becomes "1.234,50" and then "1,234.50".
                             if (prw_bf != ".")
                             {
-                                dispVal = dispVal.Replace(prw_bf, ".");
+                                dispVal = dispVal.Replace(prw_bf, "\n").Replace(prw_gs, ",").Replace("\n", ".");
                             }
                         }
 

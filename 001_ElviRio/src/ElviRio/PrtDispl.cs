@@ -186,6 +186,7 @@ namespace ElviRio
 				_hPrt.WriteLine (_prtSingleLine);
 
 				string ds = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+				string gs = System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator;
 				// timeArr is 1-based here. valArr is row-major with 1-based column k. Example:
 				// with 4 columns, row 2 column 3 is index (2-1)*4+3 = 7.
 				for (int j = 1; j <= nbrTime; j++) {
@@ -206,10 +207,10 @@ namespace ElviRio
 						if (!double.IsNaN (prtVal)) {
 							prtVal2 = Strings.FormatNumber (prtVal, prtClr);
 
-							// Forces "." as the decimal mark regardless of culture. Any grouping
-							// separator from FormatNumber is left unchanged.
+							// Forces "." as the decimal mark and "," as the grouping one regardless
+							// of culture.
 							if (ds != ".") {
-								prtVal2 = prtVal2.Replace (ds, ".");
+								prtVal2 = prtVal2.Replace (ds, "\n").Replace (gs, ",").Replace ("\n", ".");
 							}
 						}
 						strPrt = strPrt + ChrDq + prtVal2 + ChrDq + FldLmt;

@@ -573,11 +573,11 @@ namespace ElviRio
 
         /// <summary>
         /// Called from Dispose with true and from the finalizer with false; both paths release the
-        /// COM object the same way.
+        /// COM object the same way. A constructor that failed leaves no object to release.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            if (!disposed)
+            if (!disposed && _tobj != null)
             {
                 // Taking the lock stops the release from running while another thread is still
                 // inside a call on _tobj.
@@ -830,7 +830,10 @@ namespace ElviRio
         }
         public object IsWebAccessInstall(String Path,String Key)
         {
-            return _tobj.IsWebAccessInstall(Path,Key);
+            lock (_resourceLock)
+            {
+                return _tobj.IsWebAccessInstall(Path,Key);
+            }
         }
         /// <summary>
         /// Locks inline instead of going through a private helper, but serializes the call the same

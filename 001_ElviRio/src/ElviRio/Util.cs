@@ -152,6 +152,7 @@ namespace ElviRio
                 // Concatenating with null yields an empty string, so if the key exists but has no
                 // Path value, the result is just "\\".
                 root = appTestKey.GetValue("Path") + "\\";
+                appTestKey.Close();
             }
             else
             {
@@ -383,13 +384,12 @@ namespace ElviRio
 
             if (open)
             {
-                // The manager is disposed only on this path; when opening fails it is not disposed
-                // here.
                 using (dbsql)
                 {
                     return dbsql.IsTableExist(tableName);
                 }
             }
+            dbsql.Dispose();
             return false;
         }
 

@@ -216,6 +216,8 @@ namespace ElviRio
             catch(Exception ex)
             {
                 WaLogger.Instance.Error(ex.Message);
+                // The CSV stays as the report when the workbook could not be written.
+                return;
             }
 			finally {
 				if (rs != null)
@@ -290,6 +292,7 @@ namespace ElviRio
 					}
 				}
 				string ds = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+				string gs = System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator;
 				for (int j = 1; j <= nbrTime; j++) {
 					sLine = "";
 					sLine = sLine + ChrDq + _dataary.timeArr [j] + ChrDq + ChrComma;
@@ -306,7 +309,7 @@ namespace ElviRio
 							prtVal2 = Strings.FormatNumber (prtVal, prtClr);
 
 							if (ds != ".") {
-								prtVal2 = prtVal2.Replace (ds, ".");
+								prtVal2 = prtVal2.Replace (ds, "\n").Replace (gs, ",").Replace ("\n", ".");
 							}
 						}
 						sLine = sLine + ChrDq + prtVal2 + ChrDq + ChrComma;
