@@ -56,6 +56,7 @@ namespace DatabaseManager {
         return "";
       }
       object dbq = SigKey.GetValue("DBQ");
+      SigKey.Close();
       if (dbq == null) {
         return "";
       }

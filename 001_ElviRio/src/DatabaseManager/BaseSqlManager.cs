@@ -162,23 +162,24 @@ namespace DatabaseManager {
           }
         }
       }
-      DbDataReader r = _cmd.ExecuteReader();
-      while (r.Read()) {
-        Dictionary<string, object> data = new Dictionary<string, object>();
-        for (int i = 0; i < r.FieldCount; ++i) {
+      using (DbDataReader r = _cmd.ExecuteReader()) {
+        while (r.Read()) {
+          Dictionary<string, object> data = new Dictionary<string, object>();
+          for (int i = 0; i < r.FieldCount; ++i) {
 
-          if (r[i] == DBNull.Value) {
-            data.Add(r.GetName(i), null);
-          }
-          else {
-            data.Add(r.GetName(i), r[i]);
+            if (r[i] == DBNull.Value) {
+              data.Add(r.GetName(i), null);
+            }
+            else {
+              data.Add(r.GetName(i), r[i]);
+            }
+
           }
 
+          result.Add(data);
         }
-
-        result.Add(data);
+        r.Close();
       }
-      r.Close();
       return result;
     }
     /// <summary>
@@ -200,19 +201,20 @@ namespace DatabaseManager {
           }
         }
       }
-      DbDataReader r = _cmd.ExecuteReader();
-      if (r.Read()) {
-        for (int i = 0; i < r.FieldCount; ++i) {
+      using (DbDataReader r = _cmd.ExecuteReader()) {
+        if (r.Read()) {
+          for (int i = 0; i < r.FieldCount; ++i) {
 
-          if (r[i] == DBNull.Value) {
-            result.Add(r.GetName(i), null);
-          } else {
-            result.Add(r.GetName(i), r[i]);
+            if (r[i] == DBNull.Value) {
+              result.Add(r.GetName(i), null);
+            } else {
+              result.Add(r.GetName(i), r[i]);
+            }
+
           }
-
         }
+        r.Close();
       }
-      r.Close();
       return result;
     }
 
@@ -346,17 +348,17 @@ namespace DatabaseManager {
           _commandBuilder.Dispose();
         }
         _commandBuilder = MakeCommandBuilder(_dbDataAdapter);
+        // This handler clears the cached adapter once the caller disposes it, so the next call
+        // builds a new one. It is added once, to the adapter just made.
+        _dbDataAdapter.Disposed += (object sender, EventArgs args) => {
+          //關閉 CommandBuilder
+          if (_commandBuilder != null) {
+            _commandBuilder.Dispose();
+          }
+          _dbDataAdapter = null;
+          _commandBuilder = null;
+        };
       }
-      // This handler clears the cached adapter once the caller disposes it, so the next call
-      // builds a new one.
-      _dbDataAdapter.Disposed += (object sender, EventArgs args) => {
-        //關閉 CommandBuilder
-        if (_commandBuilder != null) {
-          _commandBuilder.Dispose();
-        }
-        _dbDataAdapter = null;
-        _commandBuilder = null;
-      };
       return _dbDataAdapter;
     }
 
