@@ -962,11 +962,11 @@ namespace ElviRio
                     case 3:                                     // yearly
                         getSelItem(colInfo[3], true, ref selItem);
                         // The yearly range runs from the first to the last day label of the month;
-                        // queryDate moves to the first day for the last-value query below.
+                        // queryDate moves to the last day for the last-value query below.
                         if(Callee.i.TryGetDate(monthStr + "/" + Callee.i.AddLeadingZero2(timeArr[1]) + "/" + yearStr, "MM/dd/yyyy", out DateTime stDt)
                             && Callee.i.TryGetDate(monthStr + "/" + Callee.i.AddLeadingZero2(timeArr[nbrTime]) + "/" + yearStr, "MM/dd/yyyy", out DateTime edDt))
                         {
-                            queryDate = stDt;
+                            queryDate = edDt;
                             if(bAccess)
                             {
                                 strSql = "Select " + selItem + " From " + dataTbl + " Where " + Callee.i.GetPDbCol("ProjNodeId") + "=" + nid + " AND " + Callee.i.GetPDbCol("TagName") + "='" + tagName + "' AND " + Callee.i.GetPDbCol("LogDate") + " between " + dSrcType + stDt.ToString("MM/dd/yyyy", Util.cult_tw) + dSrcType + " and " + dSrcType + edDt.ToString("MM/dd/yyyy", Util.cult_tw) + dSrcType + " Order by " + Callee.i.GetPDbCol("LogDate") + "," + Callee.i.GetPDbCol("LogTime");
@@ -1048,10 +1048,7 @@ namespace ElviRio
                                         double avgVal = (double)rsData.Fields["AvgValue"].Value;
                                         if (double.IsNaN(avgVal))
                                         {
-                                            // continue skips the MoveNext below, so the same row
-                                            // is read again and the loop never ends once it meets
-                                            // a NaN sample.
-                                            continue;
+                                            break;
                                         }
 
                                         if (false == double.IsNaN(avgTmp))
@@ -1069,7 +1066,7 @@ namespace ElviRio
                                         double maxVal = (double)rsData.Fields["MaxValue"].Value;
                                         if (double.IsNaN(maxVal))
                                         {
-                                            continue;
+                                            break;
                                         }
 
                                         if (false == double.IsNaN(avgTmp))
@@ -1090,7 +1087,7 @@ namespace ElviRio
                                         double minVal = (double)rsData.Fields["MinValue"].Value;
                                         if (double.IsNaN(minVal))
                                         {
-                                            continue;
+                                            break;
                                         }
 
                                         if (false == double.IsNaN(avgTmp))
@@ -1111,7 +1108,7 @@ namespace ElviRio
                                         double lastVal = (double)rsData.Fields["LastValue"].Value;
                                         if (double.IsNaN(lastVal))
                                         {
-                                            continue;
+                                            break;
                                         }
 
                                         avgTmp = lastVal;
@@ -1221,8 +1218,7 @@ namespace ElviRio
                             }
 
                             // For yearly reports the range runs from the first of the month up to
-                            // queryDate, which is the first day label, so only rows on that day
-                            // can match.
+                            // queryDate, which is the last day label.
                             strSql = "Select " + Callee.i.GetPDbCol("LastValue") + " From " + dataTbl + " Where " + Callee.i.GetPDbCol("ProjNodeId") + "=" + nid + " AND " + Callee.i.GetPDbCol("TagName") + "='" + tagName + "' AND " + Callee.i.GetPDbCol("LogDate") + " Between " + dSrcType + startTime + dSrcType + " AND " + dSrcType + currDate + dSrcType + " Order by " + Callee.i.GetPDbCol("LogDate") + " desc, " + Callee.i.GetPDbCol("LogTime") + " desc";
                             break;
                     } // end switch
@@ -1375,15 +1371,9 @@ namespace ElviRio
                         valArr[idx] = v[idx2];
                     }
 
-                    // continue right after the last valid value
-                    for (; idx >= 0 && idx < valArr.Length; --idx)
-                    {
-                        if (!double.IsNaN(valArr[idx]))
-                        {
-                            ++idx;
-                            break;
-                        }
-                    }
+                    // continue right after the day's last slot: v ends with nbrOfCol - 1 values
+                    // past it, which the next day overwrites
+                    idx -= nbrOfCol - 1;
 
                     if (idx <= 0)
                     {
@@ -1400,16 +1390,7 @@ namespace ElviRio
                         valCntArr[idx] = v[idx2];
                     }
 
-                    for (; idx >= 0 && idx < valCntArr.Length; --idx)
-                    {
-                        // An int cast to double is never NaN, so this loop always stops right away
-                        // and just adds one back to the index.
-                        if (!double.IsNaN((double)valCntArr[idx]))
-                        {
-                            ++idx;
-                            break;
-                        }
-                    }
+                    idx -= nbrOfCol - 1;
 
                     if (idx <= 0)
                     {
