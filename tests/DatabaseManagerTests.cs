@@ -71,6 +71,7 @@ namespace Tests
             {
                 Assert.True(manager.beConnected);
                 manager.Close();
+                Assert.False(manager.beConnected);
                 manager.Open();
                 Assert.True(manager.beConnected);
                 Assert.Equal(0, Count(manager));
@@ -120,6 +121,18 @@ namespace Tests
                 Assert.Equal("B", single["Name"]);
                 Assert.Null(single["Val"]);
                 Assert.Empty(manager.ExecuteQuerySingleResult("select Name from Item where Name = 'none'"));
+            }
+        }
+
+        [Theory, MemberData(nameof(Managers))]
+        public void AQueryThatFailsWhileReadingLeavesTheConnectionUsable(string kind)
+        {
+            using (var manager = Open(kind))
+            {
+                manager.ExecuteNonQuery("insert into Item (Name) values ('a')");
+                Assert.Throws<ArgumentException>(() => manager.ExecuteQueryMultiResult("select Name, Name from Item"));
+                Assert.Throws<ArgumentException>(() => manager.ExecuteQuerySingleResult("select Name, Name from Item"));
+                Assert.Equal(1, Count(manager));
             }
         }
 
@@ -205,6 +218,17 @@ namespace Tests
                 Assert.Equal(1, item.ID);
                 Assert.Equal("n", item.Name);
                 Assert.Equal(3, item.Val);
+            }
+        }
+
+        [Fact]
+        public void InsertStoresANullPropertyAsDbNull()
+        {
+            using (var manager = Open("access"))
+            {
+                manager.Insert("Item", new Item { Name = "n", Val = null });
+
+                Assert.Null(manager.ExecuteQuerySingleResult("select Val from Item")["Val"]);
             }
         }
 

@@ -73,6 +73,7 @@ namespace DatabaseManager
                 return "";
             }
             object dbq = dsnKey.GetValue("DBQ");
+            dsnKey.Close();
             return dbq == null ? "" : dbq.ToString();
         }
 

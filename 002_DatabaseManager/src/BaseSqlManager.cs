@@ -196,7 +196,7 @@ namespace DatabaseManager
 
         /******************** connectino ******************************/
 
-        public Boolean beConnected   { get { return _conn.State == System.Data.ConnectionState.Open; } }
+        public Boolean beConnected   { get { return _conn != null && _conn.State == System.Data.ConnectionState.Open; } }
 
         public void BeginTransaction()
         {
@@ -224,11 +224,14 @@ namespace DatabaseManager
 
         public void Commit()
         {
-            // A transaction left on the command after Commit stays attached; later commands still
-            // refer to it.
+            // The finished transaction is disposed and taken off the command, so later commands
+            // run outside it.
             if (_cmd.Transaction != null)
             {
-                _cmd.Transaction.Commit();
+                DbTransaction transaction = _cmd.Transaction;
+                transaction.Commit();
+                transaction.Dispose();
+                _cmd.Transaction = null;
             }
         }
 
@@ -361,29 +364,30 @@ namespace DatabaseManager
                 }
             }
 
-            // The reader is closed only on the normal path; an exception while reading leaves it
-            // open on the shared connection.
-            DbDataReader dr = _cmd.ExecuteReader();
-            while (dr.Read())
+            // The reader is closed also when reading throws, so the shared connection stays usable.
+            using (DbDataReader dr = _cmd.ExecuteReader())
             {
-                Dictionary<String, Object> row = new Dictionary<String, Object>();
-                for (int i = 0; i < dr.FieldCount; ++i)
+                while (dr.Read())
                 {
-                    // DBNull becomes null so ToValueObject sees null and does not try
-                    // Convert.ChangeType on DBNull.
-                    if (dr[i] == DBNull.Value)
+                    Dictionary<String, Object> row = new Dictionary<String, Object>();
+                    for (int i = 0; i < dr.FieldCount; ++i)
                     {
-                        // A repeated column name throws ArgumentException from Dictionary.Add.
-                        row.Add(dr.GetName(i), null);
+                        // DBNull becomes null so ToValueObject sees null and does not try
+                        // Convert.ChangeType on DBNull.
+                        if (dr[i] == DBNull.Value)
+                        {
+                            // A repeated column name throws ArgumentException from Dictionary.Add.
+                            row.Add(dr.GetName(i), null);
+                        }
+                        else
+                        {
+                            row.Add(dr.GetName(i), dr[i]);
+                        }
                     }
-                    else
-                    {
-                        row.Add(dr.GetName(i), dr[i]);
-                    }
+                    res.Add(row);
                 }
-                res.Add(row);
+                dr.Close();
             }
-            dr.Close();
             return res;
         }
          
@@ -415,24 +419,26 @@ namespace DatabaseManager
                 }
             }
 
-            DbDataReader dr = _cmd.ExecuteReader();
-            // Only the first row is read; with no rows the result is an empty dictionary, not
-            // null.
-            if (dr.Read())
+            using (DbDataReader dr = _cmd.ExecuteReader())
             {
-                for (int i = 0; i < dr.FieldCount; ++i)
+                // Only the first row is read; with no rows the result is an empty dictionary, not
+                // null.
+                if (dr.Read())
                 {
-                    if (dr[i] == DBNull.Value)
+                    for (int i = 0; i < dr.FieldCount; ++i)
                     {
-                        row.Add(dr.GetName(i), null);
-                    }
-                    else
-                    {
-                        row.Add(dr.GetName(i), dr[i]);
+                        if (dr[i] == DBNull.Value)
+                        {
+                            row.Add(dr.GetName(i), null);
+                        }
+                        else
+                        {
+                            row.Add(dr.GetName(i), dr[i]);
+                        }
                     }
                 }
+                dr.Close();
             }
-            dr.Close();
             return row;
         }
 
@@ -478,7 +484,10 @@ namespace DatabaseManager
         {
             if (_cmd.Transaction != null)
             {
-                _cmd.Transaction.Rollback();
+                DbTransaction transaction = _cmd.Transaction;
+                transaction.Rollback();
+                transaction.Dispose();
+                _cmd.Transaction = null;
             }
         }
 
@@ -705,9 +714,8 @@ namespace DatabaseManager
                     // case-sensitive.
                     if (columnsName.Contains(propName))
                     {
-                        // A null property value throws for a value column; DataRow needs
-                        // DBNull.Value there.
-                        dr[propName] = o.GetPropertyValue(propName);
+                        // DataRow takes no null, so a null property is stored as DBNull.Value.
+                        dr[propName] = o.GetPropertyValue(propName) ?? DBNull.Value;
                     }
                 });
                 dt.Rows.Add(dr);
