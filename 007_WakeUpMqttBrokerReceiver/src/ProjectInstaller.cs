@@ -24,10 +24,11 @@ namespace WakeUpMqttBrokerReceiver
         private void ProjectInstaller_AfterInstall(object sender, InstallEventArgs e)
         {
             // The constructor never returns null, so the check does not guard anything; Start
-            // throws if the service is missing or already running.
-            ServiceController sc = new ServiceController(serviceInstaller1.ServiceName);
-            if (sc != null)
-                sc.Start();
+            // throws if the service is missing or already running. The controller is disposed
+            // to free its service manager handle.
+            using (ServiceController sc = new ServiceController(serviceInstaller1.ServiceName))
+                if (sc != null)
+                    sc.Start();
         }
     }
 }

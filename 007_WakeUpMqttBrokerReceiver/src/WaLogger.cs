@@ -105,10 +105,9 @@ namespace WakeUpMqttBrokerReceiver
 
                             using (var textW = File.AppendText(_errLogFile))
                             {
-                                // Braces in fmt are format placeholders; a literal "{" in a
-                                // message without args makes Format throw, and that line is
-                                // dropped.
-                                var msg = string.Format(fmt, args);
+                                // Braces in fmt are format placeholders only when args are
+                                // given; a message without args is written as it is.
+                                var msg = args.Length == 0 ? fmt : string.Format(fmt, args);
                                 textW.WriteLine("[" + DateTime.Now.ToString("MM/dd/yy HH:mm:ss") + "] " + msg);
                             }
                         }
