@@ -173,8 +173,9 @@ namespace WaCloudWhitelist
                 // Built-in tags have no device name: their empty entries keep the arrays aligned.
                 DisDevName = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[disdevname]])).Split(glue);
                 DisComportNbr = decodeAndSplitFormData(allKeys[discomportNbrIdx], glue);
-                AddScanType = decodeAndSplitFormData(allKeys[addScanTypeIdx], glue);
-                DisScanType = decodeAndSplitFormData(allKeys[disScanTypeIdx], glue);
+                // An empty scan type keeps its entry too.
+                AddScanType = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[addScanTypeIdx]])).Split(glue);
+                DisScanType = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[disScanTypeIdx]])).Split(glue);
 
                 List<WhitelistData> updateWhitelistDatas = new List<WhitelistData>();
 

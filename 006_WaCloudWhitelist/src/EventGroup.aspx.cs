@@ -19,7 +19,7 @@ namespace WaCloudWhitelist
         public string TBName;
         public string RTDBCss;
         public List<EventObject> eventList;
-        private static EventGroupAPI api;
+        private EventGroupAPI api;
 
         public EventGroup()
         {
@@ -78,16 +78,18 @@ namespace WaCloudWhitelist
             }
             Singleton<ServerConfig>.Instance.TryGetProjScadaInfo(pid, nid, out ProjInfo);
 
-            api = new EventGroupAPI(pid, nid, tbtype == 1);
+            Session["WaCloudWhitelist_EventGroupAPI"] = api = new EventGroupAPI(pid, nid, tbtype == 1);
             eventList = api.GetEventList();
             
         }
 
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static void Delete(int eventId)
         {
-            api.Delete(eventId);
+            // The list that this session opened last, after its sign-in was checked.
+            var api = HttpContext.Current.Session["WaCloudWhitelist_EventGroupAPI"] as EventGroupAPI;
+            if (api != null) api.Delete(eventId);
         }
     }
 }

@@ -214,7 +214,7 @@ namespace WaCloudWhitelist
         {
             foreach (ListItem item in listBox.Items)
             {
-                if (selectedItems.Contains(item.Value))
+                if (selectedItems != null && selectedItems.Contains(item.Value))
                 {
                     item.Selected = true;
                 }

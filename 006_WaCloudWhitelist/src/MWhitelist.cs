@@ -105,11 +105,11 @@ namespace WaCloudWhitelist
         public void Create(WhitelistData item, string tb)
         {
             string condi = string.Format(
-                "insert into {0} (`ProjIdbw`, `ProjNodeIdbw`, `TagName`, `Deadband`, `BeUploadCloud`, `TagType`, `DeviceIdbw `, ` ComportIdbw `, ` CloudDataLog `,`TagName`) " +
-              "values({1}, {2},'{3}',{4},{5},{6}, {7}, {8}, {9}, '{10}') " +
+                "insert into {0} (`ProjIdbw`, `ProjNodeIdbw`, `TagName`, `Deadband`, `BeUploadCloud`, `TagType`, `DeviceIdbw`, `ComportIdbw`, `CloudDataLog`,`DeviceName`,`TagTypeWA`,`ArraySize`,`ScanType`) " +
+              "select {1}, {2},'{3}',{4},{5},{6}, {7}, {8}, {9}, '{10}', '{11}', {12}, {13} from (select count(*) from {0}) as one_row" +
                 " where not exists (select 1 from {0} WHERE TagName = '{3}' and ProjIdbw={1} and ProjNodeIdbw={2}) ",
                 tb, item.ProjID, item.ScadaID, EscapeSql(item.TagName), item.Deadband, item.BeUploadCloud.ToString(), item.TagType
-                ,item.DeviceIdbw, item.ComportIdbw,item.CloudDataLog.ToString(), EscapeSql(item.DeviceName));
+                ,item.DeviceIdbw, item.ComportIdbw,item.CloudDataLog.ToString(), EscapeSql(item.DeviceName), EscapeSql(item.TagTypeWA), item.ArraySize, (int)item.ScanType);
 
             SQLCommand<OleSQLFactory>.Instance.Query(condi, null, true);
         }

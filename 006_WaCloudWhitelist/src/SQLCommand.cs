@@ -295,7 +295,7 @@ namespace WaCloudWhitelist
             catch (Exception ex)
             {
                 transaction.Rollback();
-                Singleton<WaLogger>.Instance.Error("[SQLCommand.Query] error:" + ex.Message + " cmdString=\"" + sqlScript[i] + "\"");
+                Singleton<WaLogger>.Instance.Error("[SQLCommand.Query] error:" + ex.Message + " cmdString=\"" + (i < sqlScript.Length ? sqlScript[i] : "commit") + "\"");
             }
             finally
             {

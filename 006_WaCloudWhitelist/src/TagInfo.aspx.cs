@@ -409,8 +409,8 @@ namespace WaCloudWhitelist
         }
         private string[] ConvertToWA(string DeviceName)
         {
-            string[] Wa = new string[2];
-            if (DeviceName.IndexOf("_") > 0 && !string.IsNullOrEmpty(DeviceName))
+            string[] Wa = new string[] { "0", DeviceName };
+            if (!string.IsNullOrEmpty(DeviceName) && DeviceName.IndexOf("_") > 0)
             {
                 Wa = DeviceName.Split(new string[] { "_" }, StringSplitOptions.RemoveEmptyEntries);
                 Wa[0] = Wa[0].Remove(0, 1);

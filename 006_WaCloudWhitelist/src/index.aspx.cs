@@ -101,7 +101,7 @@ namespace WaCloudWhitelist
             }
             isConfig9 = ((Convert.ToString(Request.QueryString["entry"]) == "config9")) ? true : false;
             //tbtype 可指定及連線的Project是何種Table架構 1 WISEPaaS , other Cloud
-            tbtype = (String.IsNullOrEmpty(Request.QueryString["tb"])) ? -1 : Convert.ToInt32(Request.QueryString["tb"]);
+            tbtype = (String.IsNullOrEmpty(Request.QueryString["tb"])) ? 0 : Convert.ToInt32(Request.QueryString["tb"]);
             string whitelistTB = (tbtype == 1) ? "pWSCloudWhitelist" : "pCloudWhitelist";
             WhitelistTitle = (tbtype == 1) ? "WISE-PaaS" : "Cloud";
 

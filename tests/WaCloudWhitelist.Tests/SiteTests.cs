@@ -39,6 +39,14 @@ namespace WaCloudWhitelist.Tests
         }
 
         [Fact]
+        public void WithoutATableTypeTheEditorShowsTheCloudConnection()
+        {
+            var editor = new Browser().Post("index.aspx?pname=Proj1&pid=1&nid=1", "username", "admin", "password", "0123456789ABCDEF");
+            Assert.Contains("<title>Cloud whitelist", editor);
+            Assert.Contains("name=\"CLOUD_PASSWORD_ENCRYPT\" value=\"cloudpw\"", editor);
+        }
+
+        [Fact]
         public void TagsOfACategoryOrADeviceAreListed()
         {
             var user = new Browser();
@@ -50,6 +58,15 @@ namespace WaCloudWhitelist.Tests
             // The block's member comes after the device's own tags.
             Assert.Equal(new[] { "AIX01", "AI_01", "DI_01", "BLK1:PV" },
                 user.Tags(0, "DeviceType", "&comportid=1&deviceid=1&devicename=DEV1&comportNbr=1"));
+        }
+
+        [Fact]
+        public void ADeviceTagWhitelistedBeforeDeviceNamesWereKeptIsListed()
+        {
+            var user = new Browser();
+            user.SignIn(1);
+            _site.Scalar("insert into pWSCloudWhitelist values (1, 'AIX01', 1, 0.5, 1, 1, '6', 1, 1, 0, 0, null, 0)");
+            Assert.Contains("AIX01", user.Tags(1, "DeviceType", "&comportid=1&deviceid=1&devicename=DEV1&comportNbr=1"));
         }
 
         [Fact]
@@ -97,6 +114,17 @@ namespace WaCloudWhitelist.Tests
         }
 
         [Fact]
+        public void ATagWithoutAScanTypeLeavesTheNextTagItsOwn()
+        {
+            var user = new Browser();
+            user.SignIn(1);
+            var noScanType = Di01.Take(7).Concat(new[] { "" }).ToArray();
+            user.SaveWhitelist(1, new[] { noScanType, Ai02 }, new string[0][]);
+            Assert.Equal(0, _site.Scalar("select ScanType from pWSCloudWhitelist where TagName = 'DI_01'"));
+            Assert.Equal(2, _site.Scalar("select ScanType from pWSCloudWhitelist where TagName = 'AI_02'"));
+        }
+
+        [Fact]
         public void TheCloudConnectionIsSavedWithThePasswordEncrypted()
         {
             // Node 2, whose settings no other test reads.
@@ -140,6 +168,28 @@ namespace WaCloudWhitelist.Tests
             user.PostJson("EventGroup.aspx/Delete", "{\"eventId\":" + eventId + "}");
             Assert.Equal(HttpStatusCode.OK, user.Last.StatusCode);
             Assert.DoesNotContain("<td>Ev2</td>", user.Get(list));
+        }
+
+        [Fact]
+        public void AnEventIsDeletedOnlyBySignedInUsersFromTheListTheyOpened()
+        {
+            var user = new Browser();
+            user.SignIn(1);
+            user.SaveWhitelist(1, new[] { Di01, Ai02 }, new string[0][]);
+            const string list = "EventGroup.aspx?pid=1&nid=1&tb=1";
+            user.PostBack("EventGroupForm.aspx?pid=1&nid=1&tb=1", "EventName", "Ev4", "TriggerTags", "DI_01", "SendTags", "AI_02",
+                "Description", "", "EventType", "dbandOr", "FormSubmit", "Save");
+            var delete = "{\"eventId\":" + Regex.Match(user.Get(list), "<td>(\\d+)</td><td>Ev4</td>").Groups[1].Value + "}";
+
+            new Browser().PostJson("EventGroup.aspx/Delete", delete);
+            Assert.Contains("<td>Ev4</td>", user.Get(list));
+
+            // Another user opens the list of node 2 after this user opened node 1's.
+            var other = new Browser();
+            other.SignIn(1, nid: 2);
+            other.Get("EventGroup.aspx?pid=1&nid=2&tb=1");
+            user.PostJson("EventGroup.aspx/Delete", delete);
+            Assert.DoesNotContain("<td>Ev4</td>", user.Get(list));
         }
 
         [Fact]

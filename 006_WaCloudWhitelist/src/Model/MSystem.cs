@@ -53,7 +53,7 @@ namespace WaCloudWhitelist.Model
                 WHERE ProjIdbw=@ProjIdbw
                     AND ProjNodeIdbw=@ProjNodeIdbw
                     AND Section=@Section
-                    AND Key in ({0})
+                    AND [Key] in ({0})
             ", delKeysInSqlInString);
 
             var allParams = new OleDbParameter[] { projIdbwParam, projNodeIdbwParam, sectionParam };
