@@ -42,6 +42,10 @@ namespace ExlViewer
 
         protected void submitTemplate_Click(object sender, EventArgs e)
         {
+            if (!isAuth)
+            {
+                return;
+            }
             if (uploadTemplate.HasFile)//如果确实传了文件
             {
                 string szFileName = uploadTemplate.FileName;
@@ -181,15 +185,6 @@ namespace ExlViewer
                 this.szLogPath = Server.MapPath("webCfg.log");
                 return true;
             }
-            if (Request != null && Request.Cookies["ssProjName"] != null && Request.Cookies["ssNodeName"] != null && Request.Cookies["ssWaPath"] != null)
-            {
-                this.szProjName = Request.Cookies["ssProjName"].Value;
-                this.szNodeName = Request.Cookies["ssNodeName"].Value;
-                this.szWaPath = Request.Cookies["ssWaPath"].Value;
-                this.szMdbPath = Path.Combine(this.szWaPath, "config/bwCfg.mdb");
-                this.szLogPath = Server.MapPath("webCfg.log");
-                return true;
-            }
             return false;
         }
 
@@ -216,23 +211,11 @@ namespace ExlViewer
             {
                 return true;
             }
-            if (cookies != null && cookies["ssProjName"] != null && cookies["ssNodeName"] != null && cookies["ssWaPath"] != null)
-            {
-                return true;
-            }
             return false;
         }
 
         public Boolean isSessionExistAndGetInfo(HttpCookieCollection cookies, out String projName, out String nodeName, out String waPath)
         {
-            if (cookies != null && cookies["ssProjName"] != null && cookies["ssNodeName"] != null && cookies["ssWaPath"] != null)
-            {
-                projName = cookies["ssProjName"].Value;
-                nodeName = cookies["ssNodeName"].Value;
-                waPath = cookies["ssWaPath"].Value;
-
-                return true;
-            }
             if (Session["ssProjName"] != null && Session["ssNodeName"] != null && Session["ssWaPath"] != null)
             {
                 projName = Server.UrlDecode(Convert.ToString(Session["ssProjName"]));

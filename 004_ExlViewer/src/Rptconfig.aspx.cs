@@ -96,7 +96,7 @@ namespace ExlViewer
 
             jsAllTemplates = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(lstAllTemplates);
             jsAllOdbcDataSource = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(lstAllOdbcDataSource);
-            jsActiveOdbcDataSource = lstActiveOdbcDataSource[0].dataSrcName;
+            jsActiveOdbcDataSource = lstActiveOdbcDataSource.Count > 0 ? lstActiveOdbcDataSource[0].dataSrcName : string.Empty;
             u.writeLog(jsActiveOdbcDataSource);
 
             jsDatalogTagList = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(tmpLeftList);
@@ -135,19 +135,6 @@ namespace ExlViewer
                 u.writeLog("szNodeName0: " + szNodeName);
                 return true;
             }
-            else
-            {
-                if (Request != null && Request.Cookies[sessionProjName] != null  && Request.Cookies[sessionNodeName] != null && Request.Cookies[sessionWaPath] != null)
-                {
-                    szProjName = Server.UrlDecode(Request.Cookies[sessionProjName].Value);
-                    szNodeName = Server.UrlDecode(Request.Cookies[sessionNodeName].Value);
-                    szWaPath = Server.UrlDecode(Request.Cookies[sessionWaPath].Value);
-                    szMdbPath = Server.UrlDecode(Path.Combine(szWaPath, RptConstant.configBwCfgMdb));
-                    szLogPath = Server.UrlDecode(Server.MapPath(RptConstant.webCfgLog));
-
-                    return true;
-                }
-            }
 
             return false;
         }
@@ -155,6 +142,10 @@ namespace ExlViewer
         //Insert Configuration DB
         protected void cfgSubmit_Click(object sender, EventArgs e)
         {
+            if (!isAuth)
+            {
+                return;
+            }
             Utility u = new Utility();
             List<DateTime> lstArraytStart = new List<DateTime>();
             List<DateTime> lstArraytEnd = new List<DateTime>();

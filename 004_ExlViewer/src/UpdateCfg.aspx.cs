@@ -77,13 +77,13 @@ namespace ExlViewer
             if (isFromUti)
             {
                 if(Request != null && 
-                    (Request.Cookies["ssProjName"] != null) && 
-                    (Request.Cookies["ssNodeName"] != null) &&
-                    (Request.Cookies["ssWaPath"] != null))
+                    (Session["ssProjName"] != null) && 
+                    (Session["ssNodeName"] != null) &&
+                    (Session["ssWaPath"] != null))
                 {
-                    szProjName = Server.UrlDecode(Request.Cookies["ssProjName"].Value);
-                    szNodeName = Server.UrlDecode(Request.Cookies["ssNodeName"].Value);
-                    szWaPath = Server.UrlDecode(Request.Cookies["ssWaPath"].Value);
+                    szProjName = Server.UrlDecode(Convert.ToString(Session["ssProjName"]));
+                    szNodeName = Server.UrlDecode(Convert.ToString(Session["ssNodeName"]));
+                    szWaPath = Server.UrlDecode(Convert.ToString(Session["ssWaPath"]));
                 }
                 else
                 {
@@ -252,6 +252,11 @@ namespace ExlViewer
             string path = "~/report/" + szProjName + "_" + szNodeName + "/" + oldRptName + "/";
             string pathFinal = HttpContext.Current.Server.MapPath(path);
             string searchPattern = oldRptName + "_*";
+            string reportRoot = Path.GetFullPath(HttpContext.Current.Server.MapPath("~/report/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(pathFinal).StartsWith(reportRoot, StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
 
             string[] filePaths = null;
 
@@ -286,6 +291,10 @@ namespace ExlViewer
         }
         protected void cfgUpdate_Click(object sender, EventArgs e)
         {          
+            if (!isAuth)
+            {
+                return;
+            }
             string newRptName;
 
             newRptName = Request.Form["rptName"];

@@ -24,13 +24,13 @@ namespace ExlViewer
         {
             Authority mAuth = new Authority();   
             isFromUti = Convert.ToInt32(Request.QueryString["uti"]) == 1;
-            if (isFromUti)                          //如果是从帮助工具界面进行请求的删除，则用Cookies获得相关配置信息。
+            if (isFromUti)                          //如果是从帮助工具界面进行请求的删除，则用Session获得相关配置信息。
             {
-                if (Request != null && Request.Cookies["ssProjName"] != null && Request.Cookies["ssNodeName"] != null && Request.Cookies["ssWaPath"] != null)
+                if (Request != null && Session["ssProjName"] != null && Session["ssNodeName"] != null && Session["ssWaPath"] != null)
                 {
-                    szProjName = Request.Cookies["ssProjName"].Value;
-                    szNodeName = Request.Cookies["ssNodeName"].Value;
-                    szWaPath = Request.Cookies["ssWaPath"].Value;
+                    szProjName = Convert.ToString(Session["ssProjName"]);
+                    szNodeName = Convert.ToString(Session["ssNodeName"]);
+                    szWaPath = Convert.ToString(Session["ssWaPath"]);
                 }
                 else
                 {
@@ -83,6 +83,11 @@ namespace ExlViewer
             string nodeName = Convert.ToString(szNodeName);
             string urlDirPath = "~/report/" + projName + "_" + nodeName + "/" + rptName + "/";
             string rptDirPath = HttpContext.Current.Server.MapPath(urlDirPath);
+            string reportRoot = Path.GetFullPath(HttpContext.Current.Server.MapPath("~/report/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(rptDirPath).StartsWith(reportRoot, StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
 
             if (!Directory.Exists(rptDirPath))
             {

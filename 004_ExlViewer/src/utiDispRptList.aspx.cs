@@ -107,7 +107,8 @@ namespace ExlViewer
             bool isSucc = false;
             NameValueCollection NV = Request.Form;
 
-            if (this.bypass != "true")
+            //bypass skips the sign-in only for a session that has signed in already
+            if (this.bypass != "true" || Convert.ToString(Session["false"]) != "true")
             {
                 if (Convert.ToString(Session["false"]) != "true")
                 {
@@ -115,7 +116,7 @@ namespace ExlViewer
                     {
                         String user = Request.QueryString["user"];
                         string password = Request.QueryString["password"];
-                        Byte[] StrToByteArry = System.Text.Encoding.ASCII.GetBytes(password);
+                        Byte[] StrToByteArry = System.Text.Encoding.ASCII.GetBytes((password ?? "").PadRight(32));
                         Byte[] fPassword = new Byte[16];
                         Byte[] Salt = new Byte[16];
                         int i = 0;
@@ -129,10 +130,10 @@ namespace ExlViewer
 
                         }
 
-                        DAO dao = new DAO(Path.Combine(NV["waPath"], RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
+                        DAO dao = new DAO(Path.Combine(new DAO("webCfg.log").getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
                         List<string> retUserPwd = dao.getUserPwd(user);
 
-                        if (System.Text.Encoding.ASCII.GetString(fPassword) != retUserPwd[0] || System.Text.Encoding.ASCII.GetString(Salt) != retUserPwd[1])
+                        if (retUserPwd.Count == 0 || System.Text.Encoding.ASCII.GetString(fPassword) != retUserPwd[0] || System.Text.Encoding.ASCII.GetString(Salt) != retUserPwd[1])
                         {
                             uti.writeLog("password is false ");
                             Session.Add("false", "false");
@@ -155,6 +156,11 @@ namespace ExlViewer
                 Session.Add("false", "true");
             }
 
+            if (Convert.ToString(Session["false"]) != "true")
+            {
+                return isSucc;
+            }
+
             string codePage = NV["codePage"];
             if (!string.IsNullOrEmpty(NV["projName"]) && !string.IsNullOrEmpty(NV["nodeName"]) && !string.IsNullOrEmpty(NV["waPath"]))
             {
@@ -175,24 +181,27 @@ namespace ExlViewer
 
                     szProjName = strProjName;
                     szNodeName = strNodeName;
-                    szWaPath = NV["waPath"];
+                    szWaPath = new DAO(Server.MapPath("webCfg.log")).getWaPath();
                     Response.Cookies["ssProjName"].Value = szProjName;
                     Response.Cookies["ssNodeName"].Value = szNodeName;
                     Response.Cookies["ssWaPath"].Value = szWaPath;
+                    Session.Add("ssProjName", szProjName);
+                    Session.Add("ssNodeName", szNodeName);
+                    Session.Add("ssWaPath", szWaPath);
                     isSucc = true;
                 }
               
             }
             else if (Request != null
-              && Request.Cookies["ssProjName"] != null
-              && Request.Cookies["ssNodeName"] != null
-              && Request.Cookies["ssWaPath"] != null
+              && Session["ssProjName"] != null
+              && Session["ssNodeName"] != null
+              && Session["ssWaPath"] != null
               )
             {
 
-                szProjName = Convert.ToString(Request.Cookies["ssProjName"].Value);
-                szNodeName = Convert.ToString(Request.Cookies["ssNodeName"].Value);
-                szWaPath = Convert.ToString(Request.Cookies["ssWaPath"].Value);
+                szProjName = Convert.ToString(Session["ssProjName"]);
+                szNodeName = Convert.ToString(Session["ssNodeName"]);
+                szWaPath = Convert.ToString(Session["ssWaPath"]);
 
 
                 isSucc = true;
