@@ -1111,10 +1111,9 @@ namespace ExlViewer
                             rODS.textData2 = Convert.ToInt32(reader["TextData2"]);
                         }
 
-                        // textData1 must be non-NULL here. A NULL TextData1 leaves it null,
-                        // ToLower then throws, and the outer catch returns only the rows read
-                        // before it. The comparison is case-insensitive, so "MongoDB" matches too.
-                        if (rODS.textData1.ToLower() == "mongodb")  //mongodb have other table
+                        // A NULL TextData1 is no MongoDB source. The comparison is
+                        // case-insensitive, so "MongoDB" matches too.
+                        if (rODS.textData1 != null && rODS.textData1.ToLower() == "mongodb")  //mongodb have other table
                         {
                             rODS.dbName = GetMongoDBDataBaseName(rODS.dataSrcId);
                         }
@@ -1171,9 +1170,8 @@ namespace ExlViewer
                             rODS.textData2 = Convert.ToInt32(reader["TextData2"]);
                         }
 
-                        // The same NULL rule as in getAllOdbcDataSource applies. A NULL TextData1
-                        // ends the read at this row.
-                        if (rODS.textData1.ToLower() == "mongodb")  //mongodb have other table
+                        // The same NULL rule as in getAllOdbcDataSource applies.
+                        if (rODS.textData1 != null && rODS.textData1.ToLower() == "mongodb")  //mongodb have other table
                         {
                             rODS.dbName = GetMongoDBDataBaseName(rODS.dataSrcId);
                         }
@@ -1206,6 +1204,7 @@ namespace ExlViewer
             {
                 DBName = Convert.ToString(reader["OptionValue"]);
             }
+            reader.Close();
 
             return DBName;
         }

@@ -54,10 +54,10 @@ namespace ExlViewer
         string rptDirPath;
         string mapPath;
 
-        static string projName;
-        static string nodeName;
-        static string waPath;
-        static string loggingPath;
+        string projName;
+        string nodeName;
+        string waPath;
+        string loggingPath;
 
         public int utiMode = 0;
 
@@ -186,6 +186,11 @@ namespace ExlViewer
                 downDir = "report/" + Server.UrlDecode(projName) + "_" + Server.UrlDecode(nodeName) + "/" + Server.UrlDecode(reportName) + "/";
             }
             rptDirPath = Server.UrlDecode(HttpContext.Current.Server.MapPath(mapPath));
+            if (!Utility.isUnderFolder(rptDirPath, Server.MapPath("~/report/")))
+            {
+                Response.StatusCode = 404;
+                Response.End();
+            }
 
 
             loggingPath = Server.MapPath("webCfg.log");
@@ -207,11 +212,11 @@ namespace ExlViewer
             {
                 tempNames = Directory.GetFiles(rptDirPath, reportFileName, SearchOption.AllDirectories);
 
-                if (tempNames != null && tempNames.Length != 0)
+                if (tempNames != null && tempNames.Length != 0 && Utility.isUnderFolder(tempNames[0], rptDirPath))
                 {
                     string middleDir = tempNames[0].Substring(rptDirPath.Length);
                     int places = middleDir.Length - reportFileName.Length - 1;
-                    string middlePath = middleDir.Substring(0, places);
+                    string middlePath = middleDir.Substring(0, Math.Max(places, 0));
 
                     g_szRptDirShortPathPublic = g_szRptDirShortPathPublic + "/" + middlePath + "/";
 
@@ -329,6 +334,10 @@ namespace ExlViewer
             {
                 reportWPNM = Session["report"].ToString();
                 sheetWPNM = Session["sheet"].ToString();
+            }
+            if (!String.IsNullOrEmpty(reportWPNM) && !Utility.isUnderFolder(Path.Combine(rptDirPath, reportWPNM), rptDirPath))
+            {
+                reportWPNM = null;
             }
 
             if (!String.IsNullOrEmpty(reportWPNM) && !String.IsNullOrEmpty(sheetWPNM))
@@ -512,7 +521,7 @@ namespace ExlViewer
 
                     string userPwd = Request.QueryString["password"];
 
-                    Byte[] byPwd = System.Text.Encoding.ASCII.GetBytes(userPwd);
+                    Byte[] byPwd = System.Text.Encoding.ASCII.GetBytes((userPwd ?? "").PadRight(32));
                     Byte[] bySalt = new Byte[16];
                     Byte[] byPwdSalted = new Byte[16];
 
@@ -531,10 +540,10 @@ namespace ExlViewer
                         k++;
                     }
 
-                    DAO dr = new DAO(Path.Combine(postScr["waPath"], "config/bwCfg.mdb"), Server.MapPath("webCfg.log"));
+                    DAO dr = new DAO(Path.Combine(new DAO(Server.MapPath("webCfg.log")).getWaPath(), "config/bwCfg.mdb"), Server.MapPath("webCfg.log"));
                     List<string> rstZ = dr.getUserPwd(userName);
 
-                    if (System.Text.Encoding.ASCII.GetString(bySalt) != rstZ[0] || System.Text.Encoding.ASCII.GetString(byPwdSalted) != rstZ[1])
+                    if (rstZ.Count == 0 || System.Text.Encoding.ASCII.GetString(bySalt) != rstZ[0] || System.Text.Encoding.ASCII.GetString(byPwdSalted) != rstZ[1])
                     {
                         Session.Add("false", "false");
                         ret = false;
@@ -566,7 +575,7 @@ namespace ExlViewer
                 util.writeLog("debug - 01");
 
                 ret = true;
-                waPath = Server.UrlDecode(postScr["waPath"]);
+                waPath = new DAO(Server.MapPath("webCfg.log")).getWaPath();
                 if (utiMode == 1)
                 {
                     util.writeLog("utiMode");
@@ -583,6 +592,9 @@ namespace ExlViewer
                     Response.Cookies["ssProjName"].Value = projName;
                     Response.Cookies["ssNodeName"].Value = nodeName;
                     Response.Cookies["ssWaPath"].Value = waPath;
+                    Session.Add("ssProjName", projName);
+                    Session.Add("ssNodeName", nodeName);
+                    Session.Add("ssWaPath", waPath);
                 }
                 else
                 {
@@ -614,7 +626,7 @@ namespace ExlViewer
             {
                 projName = Convert.ToString(Request.Cookies["ssProjName"].Value);
                 nodeName = Convert.ToString(Request.Cookies["ssNodeName"].Value);
-                waPath = Convert.ToString(Request.Cookies["ssWaPath"].Value);
+                waPath = new DAO(Server.MapPath("webCfg.log")).getWaPath();
 
                 ret = true;
             }

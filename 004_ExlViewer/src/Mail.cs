@@ -214,10 +214,12 @@ namespace ExlViewer
         {
             string returnResult = msgObj.getMsg(971);
             BaseMailInfo baseinfo = new BaseMailInfo();
+            MailMessage mailObj = null;
+            SmtpClient smtp = null;
             try
             {
                 MailAddress from = new MailAddress(fromAddress, dispName);
-                MailMessage mailObj = new MailMessage();
+                mailObj = new MailMessage();
 
                 mailObj.From = from;
                 mailObj.Subject = subject;
@@ -255,7 +257,7 @@ namespace ExlViewer
                 // This callback is process-wide, so it also governs every other
                 // ServicePointManager-based TLS connection in the process.
                 ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
-                SmtpClient smtp = new SmtpClient();
+                smtp = new SmtpClient();
                 smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
                 smtp.UseDefaultCredentials = false;
 
@@ -307,6 +309,12 @@ namespace ExlViewer
             }
             catch (Exception _exception)
             { new Utility().writeLog(_exception.ToString()); returnResult = _exception.Message;}
+            finally
+            {
+                // Disposing the attachments closes their files.
+                if (mailObj != null) { mailObj.Attachments.Dispose(); mailObj.Dispose(); }
+                if (smtp != null) smtp.Dispose();
+            }
 
             return returnResult;
         }

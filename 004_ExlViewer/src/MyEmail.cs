@@ -97,9 +97,13 @@ namespace ExlViewer
                 // With Auto, MailKit uses implicit SSL on port 465 and STARTTLS elsewhere when the
                 // server offers it.
                 client.Connect(baseinfo.host, baseinfo.port, MailKit.Security.SecureSocketOptions.Auto);
-                client.Authenticate(baseinfo.user, baseinfo.password);
                 client.AuthenticationMechanisms.Remove("XOAUTH2");
-                client.Send(this.convertMail(baseinfo));
+                client.Authenticate(baseinfo.user, baseinfo.password);
+                // Disposing the message closes the attachments' files.
+                using (var message = this.convertMail(baseinfo))
+                {
+                    client.Send(message);
+                }
                 client.Disconnect(true);
             }
         }

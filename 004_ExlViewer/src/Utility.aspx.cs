@@ -40,6 +40,13 @@ namespace ExlViewer
             return retIISRootPath;
         }
 
+        // True when path is the folder itself or lies under it, once any ".." are resolved.
+        public static bool isUnderFolder(string path, string folder)
+        {
+            string root = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return (Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
         public void runSilentProcess(String workingDir, String processName, String arguments)
         {
 
@@ -140,8 +147,8 @@ namespace ExlViewer
             {
 
 
-                RegistryKey thisKey = Registry.ClassesRoot.OpenSubKey("CLSID", true);
-                thisKey = thisKey.OpenSubKey(excelClassSpecificKey, true);
+                RegistryKey thisKey = Registry.ClassesRoot.OpenSubKey("CLSID");
+                thisKey = thisKey.OpenSubKey(excelClassSpecificKey);
 
                 if (thisKey != null)
                 {
@@ -152,7 +159,7 @@ namespace ExlViewer
                 else
                 {
 
-                    thisKey = Registry.ClassesRoot.OpenSubKey("AppID", true);
+                    thisKey = Registry.ClassesRoot.OpenSubKey("AppID");
                     if (thisKey != null)
                     {
                         isSucceed = true;
@@ -161,8 +168,9 @@ namespace ExlViewer
                 }
 
             }
-            catch (Exception)
+            catch (Exception e1)
             {
+                writeLog("IsInstallExcel Ex: " + e1.ToString());
             }
 
             return isSucceed;

@@ -51,11 +51,19 @@ namespace ExlViewer
 
         protected void updateSubmit_Click(object sender, EventArgs e)
         {
+            if (!isAuth)
+            {
+                return;
+            }
             DAO dao = new DAO(this.mdbPath, this.logPath);
             int templateId = dao.getTemplateIdByName(templateName);
             
             DAO.RptTemplate currentTemplateInfo = dao.getTemplateDetailByName(templateName);
             string description = Request.Form["templateDescription"];
+            if (!IsValid || currentTemplateInfo.name == null) //workbook or image of a type not supported, or no template of this name: nothing is replaced
+            {
+                return;
+            }
             string excelTemplateFile = uploadTempalteFile(templateName);
             if (excelTemplateFile != templateName)
             {
@@ -130,7 +138,7 @@ namespace ExlViewer
             string path = "~/templates/" + oldTemplateName;
             string pathFinal = HttpContext.Current.Server.MapPath(path);
 
-            if (!File.Exists(pathFinal))
+            if (!File.Exists(pathFinal) || !Utility.isUnderFolder(pathFinal, HttpContext.Current.Server.MapPath("~/templates/")))
             {
                 return;
             }

@@ -60,6 +60,13 @@ namespace ExlViewer.Tests
             return Path.Combine(SiteDir, "report", "Proj1_Node1", report);
         }
 
+        // The files that the site's server process holds open: its /proc/<pid>/fd links.
+        public static string OpenFiles()
+        {
+            var ls = Process.Start(new ProcessStartInfo("ls", "-l /proc/" + File.ReadAllText("/tmp/site-8041/fastcgi.pid").Trim() + "/fd") { UseShellExecute = false, RedirectStandardOutput = true });
+            return ls.StandardOutput.ReadToEnd();
+        }
+
         private void Run(string file, string arguments, string input)
         {
             var start = new ProcessStartInfo(file, arguments) { WorkingDirectory = Root, UseShellExecute = false, RedirectStandardInput = input != null };

@@ -56,6 +56,83 @@ namespace ExlViewer.Tests
             Assert.Equal(Login, stranger.Get("templateList.aspx").Headers.Location.OriginalString);
         }
 
+        [Fact]
+        public void NeitherTheNodeCookiesNorTheUtilitysFlagsSignAClientIn()
+        {
+            int id = CreateReport(Unique("Kept"));
+            Output("Daily", "Daily.xlsx");
+            var stranger = new Browser(site);
+            foreach (var cookie in new[] { "ssProjName=Proj1", "ssNodeName=Node1", "ssWaPath=" + site.HostDir }) stranger.Cookies.SetCookies(new Uri(Site.Url), cookie);
+            foreach (var page in new[] { "templateList.aspx?idbw=1", "Rptconfig.aspx?idbw=1", "UpdateCfg.aspx?uti=1&idbw=1&rptid=" + id, "utiDispRptList.aspx?idbw=1", "rmCfg.aspx?uti=1&idbw=1&rptid=" + id })
+            {
+                Assert.Equal(Login, stranger.Get(page).Headers.Location?.OriginalString);
+            }
+            Assert.Equal("1", site.Scalar("SELECT COUNT(*) FROM rRptCfg WHERE RptId = " + id));
+            Assert.Equal("", stranger.Post("AjaxAction.aspx", Browser.Fields("actionName=sendMail&idbw=1&rptName=Daily&rptDir=WaExlViewer/report/Proj1_Node1/Daily/&file=Daily.xlsx")).Content.ReadAsStringAsync().Result);
+            Assert.Equal(Login, new Browser(site).Get("utiDispRptList.aspx?newreport=true&update=true&delete=true&bypass=true").Headers.Location?.OriginalString);
+        }
+
+        [Fact]
+        public void FormsPostedWithoutASignInWriteNothingAndLeadToTheSignIn()
+        {
+            var stranger = new Browser(site);
+            string dir = Path.Combine(Site.SiteDir, "templates"), name = Unique("Tpl"), work = Path.Combine(site.HostDir, name + ".xlsx");
+            File.Copy(Path.Combine(dir, "blank.xlsx"), work);
+            Assert.Equal(Login, stranger.Upload("addTemplate.aspx?idbw=1", "templateDescription=x&templateType=0&submitTemplate=Add", "uploadTemplate", work).Headers.Location?.OriginalString);
+            Assert.Equal(Login, stranger.Upload("updateTemplate.aspx?idbw=1&template=" + Unique("Old") + ".xlsx", "templateDescription=x&templateType=0&updateSubmit=Save", "updateTemplateFile", work).Headers.Location?.OriginalString);
+            Assert.False(File.Exists(Path.Combine(dir, name + ".xlsx")));
+            Assert.Equal(Login, stranger.Submit("Rptconfig.aspx?idbw=1", NewReport + name).Headers.Location?.OriginalString);
+            Assert.Equal(Login, stranger.Submit("UpdateCfg.aspx?idbw=1&rptid=1", NewReport + name).Headers.Location?.OriginalString);
+        }
+
+        [Theory]
+        [InlineData("utiDispRptList.aspx")]
+        [InlineData("Default.aspx?uti=1")]
+        public void UtilitySignInReadsTheServersUsersAndRefusesAShortPassword(string page)
+        {
+            // The host folder that the form names is not where the users are read from.
+            var user = new Browser(site);
+            var response = user.Post(page + (page.Contains("?") ? "&" : "?") + "proj=Proj1&node=Node1&user=admin&password=" + Pwd32, Browser.Fields("projName=Proj1&nodeName=Node1&codePage=65001&waPath=/opt/elsewhere"));
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            // The web password alone (16 characters) is no utility password.
+            Assert.Equal(Login, new Browser(site).UtilitySignIn(page, "0123456789ABCDEF").Headers.Location?.OriginalString);
+        }
+
+        [Fact]
+        public void ATemplateAddedAfterTheUtilitySignInIsRecorded()
+        {
+            var user = new Browser(site);
+            user.UtilitySignIn("utiDispRptList.aspx", Pwd32);
+            string dir = Path.Combine(Site.SiteDir, "templates"), name = Unique("UtiTpl"), work = Path.Combine(site.HostDir, name + ".xlsx");
+            File.Copy(Path.Combine(dir, "blank.xlsx"), work);
+            user.Upload("addTemplate.aspx?idbw=1", "templateDescription=mine&templateType=0&submitTemplate=Add", "uploadTemplate", work);
+            Assert.Equal("1", site.Scalar("SELECT COUNT(*) FROM rRptTemplate WHERE TemplateName = '" + name + ".xlsx'"));
+            File.Delete(Path.Combine(dir, name + ".xlsx"));
+        }
+
+        [Fact]
+        public void TheViewerStartsTheAgentOfTheServersInstallFolder()
+        {
+            string name = Unique("Gen");
+            CreateReport(name);
+            string page = browser.Post("Default.aspx?mode=1&rptName=" + name, Browser.Fields("projName=Proj1&nodeName=Node1&waPath=/opt/elsewhere")).Content.ReadAsStringAsync().Result;
+            Assert.Matches("<span id=\"fileName\">" + name + @"_\d{14}\.xlsx</span>", page);
+        }
+
+        [Fact]
+        public void TheNewReportFormLoadsWithNoActiveDataSource()
+        {
+            site.Scalar("UPDATE pODBCSrcEnc SET Active = 0");
+            try
+            {
+                Assert.Contains("id=\"activeOdbc\"></span>", browser.Text("Rptconfig.aspx?idbw=1"));
+            }
+            finally
+            {
+                site.Scalar("UPDATE pODBCSrcEnc SET Active = 1 WHERE DataSourceId = 1");
+            }
+        }
+
         [Theory]
         [InlineData("utiDispRptList.aspx")]
         [InlineData("Default.aspx?uti=1")]
@@ -235,6 +312,7 @@ namespace ExlViewer.Tests
             Output(name, name + ".xlsx");
             string dir = "WaExlViewer/report/Proj1_Node1/" + name + "/";
             Assert.Equal("\"SUCCESS\"", Mail(name, dir, name + ".xlsx"));
+            Assert.DoesNotContain(name + ".xlsx", Site.OpenFiles());
             site.Scalar("UPDATE rRptCfg SET AttachmentType = 2 WHERE RptId = " + id);
             Assert.Equal("\"SUCCESS\"", Mail(name, dir, name + ".xlsx"));
             var mails = Directory.GetFiles(site.MailDir).Select(File.ReadAllText).Where(m => m.Contains("Subject: " + name)).ToList();
@@ -260,6 +338,54 @@ namespace ExlViewer.Tests
             {
                 site.Scalar("UPDATE pSystem SET \"Value\" = '8046' WHERE \"Key\" = 'EMAIL_PORT'");
             }
+        }
+
+        [Fact]
+        public void ViewingByFileNameFindsAFileDirectlyInTheNodeFolder()
+        {
+            string name = Unique("Direct") + ".xlsx";
+            Output("", name);
+            Assert.Equal(name, Shown("Default.aspx?mode=1&utiDisp=1&report=" + name));
+            File.Delete(Path.Combine(Site.ReportDir(""), name));
+        }
+
+        [Fact]
+        public void TheNewReportFormListsTheDataSourcesAfterOneWithoutAType()
+        {
+            site.Scalar("INSERT INTO pODBCSrcEnc VALUES (1, 8, 'untyped_src', '', 0, NULL, 0)");
+            site.Scalar("INSERT INTO pODBCSrcEnc VALUES (1, 9, 'later_src', '', 0, 'Access', 0)");
+            try
+            {
+                Assert.Contains("later_src", browser.Text("Rptconfig.aspx?idbw=1"));
+            }
+            finally
+            {
+                site.Scalar("DELETE FROM pODBCSrcEnc WHERE DataSourceId IN (8, 9)");
+            }
+        }
+
+        [Fact]
+        public void ReplacingATemplateWithAnUnsupportedImageKeepsItsRowOnAnExistingFile()
+        {
+            string dir = Path.Combine(Site.SiteDir, "templates"), name = Unique("ImgTpl"), work = Path.Combine(site.HostDir, name + "v2.xlsx");
+            File.Copy(Path.Combine(dir, "blank.xlsx"), Path.Combine(dir, name + ".xlsx"));
+            File.Copy(Path.Combine(dir, "blank.xlsx"), work);
+            File.WriteAllText(Path.Combine(site.HostDir, name + ".txt"), "txt");
+            site.Scalar("INSERT INTO rRptTemplate (TemplateName, Description, TagsLimit, ImageName, Type) VALUES ('" + name + ".xlsx', '', 50, '', 0)");
+            browser.Upload("updateTemplate.aspx?idbw=1&template=" + name + ".xlsx", "templateDescription=v2&templateType=0&updateSubmit=Save", "updateTemplateFile", work, "uploadImage", Path.Combine(site.HostDir, name + ".txt"));
+            string row = site.Scalar("SELECT TemplateName FROM rRptTemplate WHERE TemplateName LIKE '" + name + "%'");
+            Assert.True(File.Exists(Path.Combine(dir, row)));
+            foreach (var f in Directory.GetFiles(dir, name + "*")) File.Delete(f);
+        }
+
+        [Fact]
+        public void ReplacingATemplateNoLongerListedChangesNoOtherRow()
+        {
+            string name = Unique("Stale"), work = Path.Combine(site.HostDir, name + ".xlsx");
+            File.Copy(Path.Combine(Site.SiteDir, "templates", "blank.xlsx"), work);
+            browser.Upload("updateTemplate.aspx?idbw=1&template=" + Unique("Replaced") + ".xlsx", "templateDescription=v2&templateType=0&updateSubmit=Save", "updateTemplateFile", work);
+            Assert.Equal("Value.xlsx", site.Scalar("SELECT TemplateName FROM rRptTemplate WHERE TemplateId = 1"));
+            File.Delete(Path.Combine(Site.SiteDir, "templates", name + ".xlsx"));
         }
     }
 }
