@@ -252,8 +252,7 @@ namespace ExlViewer
             string path = "~/report/" + szProjName + "_" + szNodeName + "/" + oldRptName + "/";
             string pathFinal = HttpContext.Current.Server.MapPath(path);
             string searchPattern = oldRptName + "_*";
-            string reportRoot = Path.GetFullPath(HttpContext.Current.Server.MapPath("~/report/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            if (!Path.GetFullPath(pathFinal).StartsWith(reportRoot, StringComparison.OrdinalIgnoreCase))
+            if (!Utility.isUnderFolder(pathFinal, HttpContext.Current.Server.MapPath("~/report/")))
             {
                 return;
             }

@@ -83,8 +83,7 @@ namespace ExlViewer
             string nodeName = Convert.ToString(szNodeName);
             string urlDirPath = "~/report/" + projName + "_" + nodeName + "/" + rptName + "/";
             string rptDirPath = HttpContext.Current.Server.MapPath(urlDirPath);
-            string reportRoot = Path.GetFullPath(HttpContext.Current.Server.MapPath("~/report/")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            if (!Path.GetFullPath(rptDirPath).StartsWith(reportRoot, StringComparison.OrdinalIgnoreCase))
+            if (!Utility.isUnderFolder(rptDirPath, HttpContext.Current.Server.MapPath("~/report/")))
             {
                 return;
             }
