@@ -111,10 +111,9 @@ namespace Receiver
 
                             using (StreamWriter sw = File.AppendText(_errLogFile))
                             {
-                                // Format runs even with no arguments, so literal braces in a
-                                // message must be doubled; a format error is caught below and only
-                                // printed to the console.
-                                string log = string.Format(fmt, args);
+                                // Braces are format placeholders only when arguments are given;
+                                // a message without arguments is written as it is.
+                                string log = args.Length == 0 ? fmt : string.Format(fmt, args);
                                 sw.WriteLine("[" + DateTime.Now.ToString("MM/dd/yy HH:mm:ss") + "] " + log);
                             }
                         }
