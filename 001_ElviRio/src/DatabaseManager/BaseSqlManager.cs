@@ -75,10 +75,13 @@ namespace DatabaseManager {
     }
 
     public void Commit() {
-      // Without a transaction this does nothing. The transaction object is left on the command
-      // after it is committed.
+      // Without a transaction this does nothing. The finished transaction is disposed and taken
+      // off the command.
       if (_cmd.Transaction != null) {
-        _cmd.Transaction.Commit();
+        DbTransaction transaction = _cmd.Transaction;
+        transaction.Commit();
+        transaction.Dispose();
+        _cmd.Transaction = null;
       }
     }
 
@@ -232,7 +235,10 @@ namespace DatabaseManager {
 
     public void Rollback() {
       if (_cmd.Transaction != null) {
-        _cmd.Transaction.Rollback();
+        DbTransaction transaction = _cmd.Transaction;
+        transaction.Rollback();
+        transaction.Dispose();
+        _cmd.Transaction = null;
       }
     }
 
