@@ -174,12 +174,12 @@ namespace DatabaseManager
                 result = true;
                 return res;
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
                 result = false;
                 // On failure the exception message is returned in place of a name; check result
                 // before using the string.
-                return xx.Message;
+                return ex.Message;
             }            
         }
 
@@ -702,20 +702,19 @@ namespace DatabaseManager
             using (DbDataAdapter da = NewDataAdapter("SELECT * FROM " + tableName, null))
             {
                 if (vo == null) throw new Exception("[BaseSqlManager.Insert] object vo cannot be null");
-                var o = vo;
                 DataTable dt = new DataTable();
                 // Fills every existing row just to get the schema, so the cost grows with the
                 // table size.
                 da.Fill(dt);
                 DataRow dr = dt.NewRow();
-                o.GetPropertiesName().ToList().ForEach(propName =>
+                vo.GetPropertiesName().ToList().ForEach(propName =>
                 {
                     // Properties with no matching column are skipped; the lookup is
                     // case-sensitive.
                     if (columnsName.Contains(propName))
                     {
                         // DataRow takes no null, so a null property is stored as DBNull.Value.
-                        dr[propName] = o.GetPropertyValue(propName) ?? DBNull.Value;
+                        dr[propName] = vo.GetPropertyValue(propName) ?? DBNull.Value;
                     }
                 });
                 dt.Rows.Add(dr);

@@ -58,12 +58,12 @@ namespace DatabaseManager
                         if (ToValueObjectRoute != null)                 // 特別處理
                         {
                             bool next = true;
-                            foreach (ToValueObjectRouteFunc item2 in ToValueObjectRoute)
+                            foreach (ToValueObjectRouteFunc route in ToValueObjectRoute)
                             {
                                 // Reset before each hook so a hook that leaves the out value at
                                 // true lets the next hook run.
                                 next = true;
-                                item2(res, item, PropInfo, out next);
+                                route(res, item, PropInfo, out next);
                                 if (!next) break;
                             }
                             // Skips the Convert.ChangeType below for this key only; the outer loop
@@ -171,8 +171,8 @@ namespace DatabaseManager
             // Matches are processed from the highest index down so earlier insertions do not shift
             // indexes still to be handled; the query is lazy, but ordering buffers it before the
             // list changes.
-            var temp = list.Select((o, i) => new { Value = o, Index = i }).Where(p => condition(p.Value)).OrderByDescending(p => p.Index);
-            foreach (var p in temp)
+            var matches = list.Select((o, i) => new { Value = o, Index = i }).Where(p => condition(p.Value)).OrderByDescending(p => p.Index);
+            foreach (var p in matches)
             {
                 // Insert at Count would also append; this branch only spells out the last-item
                 // case.

@@ -12,9 +12,9 @@ namespace DatabaseManager
     {
         private string _connStr;
 
-        public OdbcSqlManager(String odbcConnectSrt)
+        public OdbcSqlManager(String odbcConnectStr)
         {
-            _connStr = odbcConnectSrt;
+            _connStr = odbcConnectStr;
         }
 
         #region implement BaseSqlManager

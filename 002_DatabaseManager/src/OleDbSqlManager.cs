@@ -13,9 +13,9 @@ namespace DatabaseManager
         private string _connStr;
 
 
-        public OleDbSqlManager(string odbcConnectSrt)
+        public OleDbSqlManager(string oleDbConnectStr)
         {
-            _connStr = odbcConnectSrt;
+            _connStr = oleDbConnectStr;
         }
 
         #region implement BaseSqlManager
