@@ -540,10 +540,10 @@ namespace ExlViewer
                         k++;
                     }
 
-                    DAO dr = new DAO(Path.Combine(new DAO(Server.MapPath("webCfg.log")).getWaPath(), "config/bwCfg.mdb"), Server.MapPath("webCfg.log"));
-                    List<string> rstZ = dr.getUserPwd(userName);
+                    DAO dao = new DAO(Path.Combine(new DAO(Server.MapPath("webCfg.log")).getWaPath(), "config/bwCfg.mdb"), Server.MapPath("webCfg.log"));
+                    List<string> lstUserInfo = dao.getUserPwd(userName);
 
-                    if (rstZ.Count == 0 || System.Text.Encoding.ASCII.GetString(bySalt) != rstZ[0] || System.Text.Encoding.ASCII.GetString(byPwdSalted) != rstZ[1])
+                    if (lstUserInfo.Count == 0 || System.Text.Encoding.ASCII.GetString(bySalt) != lstUserInfo[0] || System.Text.Encoding.ASCII.GetString(byPwdSalted) != lstUserInfo[1])
                     {
                         Session.Add("false", "false");
                         ret = false;

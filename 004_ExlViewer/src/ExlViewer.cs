@@ -29,8 +29,8 @@ namespace ExlViewer
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            Authority aa = new Authority();
-            if (!aa.isSessionExistSimple(Request.Cookies))
+            Authority auth = new Authority();
+            if (!auth.isSessionExistSimple(Request.Cookies))
             {
                 this.isAuth = false;
                 return;

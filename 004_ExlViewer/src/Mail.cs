@@ -261,10 +261,10 @@ namespace ExlViewer
                 smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
                 smtp.UseDefaultCredentials = false;
 
-                WEBDOBJLib.webdraw p = new WEBDOBJLib.webdraw();
-                string sSet = p.GetServerPath();
+                WEBDOBJLib.webdraw helperObject = new WEBDOBJLib.webdraw();
+                string szBwRootPath = helperObject.GetServerPath();
                 StringBuilder sTmp = new StringBuilder(255);
-                GetPrivateProfileString("smtp", "SSL", "", sTmp, 255, sSet + "\\bwserver.ini");
+                GetPrivateProfileString("smtp", "SSL", "", sTmp, 255, szBwRootPath + "\\bwserver.ini");
                 // A missing or empty SSL key in bwserver.ini counts as "1", so SSL is on by
                 // default.
                 string bForceTLS = "1";

@@ -602,10 +602,10 @@ namespace ExlViewer
             var helperObject = new WEBDOBJLib.webdraw();
             String szBwRootPath = helperObject.GetServerPath();
             String szbwIni = System.IO.Path.Combine(szBwRootPath, "bwclient.ini");
-            System.Text.StringBuilder ipaddress = new System.Text.StringBuilder(255);
-            GetPrivateProfileString("excel_report", "sec", "", ipaddress, 255, szbwIni);
+            System.Text.StringBuilder secondRadio = new System.Text.StringBuilder(255);
+            GetPrivateProfileString("excel_report", "sec", "", secondRadio, 255, szbwIni);
 
-            return ipaddress.ToString();
+            return secondRadio.ToString();
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace ExlViewer
         protected void Page_Load(object sender, EventArgs e)
         {
             Utility objUti = new Utility();
-            Authority obj = new Authority();
+            Authority auth = new Authority();
 
             isFromUti = Convert.ToInt32(Request.QueryString["uti"]) == 1 ? true : false;
 
@@ -93,7 +93,7 @@ namespace ExlViewer
             }
             else
             {
-                if (!obj.isSessionExistAndGetInfo(Request.Cookies, out szProjName, out szNodeName, out szWaPath))
+                if (!auth.isSessionExistAndGetInfo(Request.Cookies, out szProjName, out szNodeName, out szWaPath))
                 {
                     isAuth = false;
                     return;
@@ -210,13 +210,13 @@ namespace ExlViewer
 
         // Only right list items (selected) control which tags are in the report.
         // Left list items come from the ODBC or data logger tags of the project.
-        private void getAllTagsAndHandleTagListBox(DAO obj, int idbw, int rptid, DAO.RptCfg config)
+        private void getAllTagsAndHandleTagListBox(DAO dao, int idbw, int rptid, DAO.RptCfg config)
         {
             List<string> lstDataloggerDefnNodeTag;
             List<string> lstOdbcDefnNodeTag;
             List<string> lstAnaChgLogDefnNodeTag;
-            obj.getProjectAllTags(idbw, szProjName, szNodeName, out lstDataloggerDefnNodeTag, out lstOdbcDefnNodeTag, out lstAnaChgLogDefnNodeTag);
-            List<string> lstAlarmNoticeTag = obj.getAlarmAllTags(idbw);
+            dao.getProjectAllTags(idbw, szProjName, szNodeName, out lstDataloggerDefnNodeTag, out lstOdbcDefnNodeTag, out lstAnaChgLogDefnNodeTag);
+            List<string> lstAlarmNoticeTag = dao.getAlarmAllTags(idbw);
 
             jsDatalogTagList = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(lstDataloggerDefnNodeTag);
             jsOdbcTagList = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(lstOdbcDefnNodeTag);
@@ -224,7 +224,7 @@ namespace ExlViewer
             jsAlarmTagList = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(lstAlarmNoticeTag);
 
             List <DAO.ReqTagsAndType> reqTagList = new List<DAO.ReqTagsAndType>();
-            reqTagList = obj.getReqTagsAndTypeById(idbw, rptid);
+            reqTagList = dao.getReqTagsAndTypeById(idbw, rptid);
             foreach (DAO.ReqTagsAndType newTag in reqTagList)
             {
                 tagsRightList.Items.Add(new ListItem(newTag.szTagName, newTag.szTagName));
@@ -284,8 +284,8 @@ namespace ExlViewer
             }
             catch(Exception ex)
             {
-                Utility obj = new Utility();
-                obj.writeLog(ex.ToString());
+                Utility util = new Utility();
+                util.writeLog(ex.ToString());
             }            
         }
         protected void cfgUpdate_Click(object sender, EventArgs e)
@@ -298,12 +298,12 @@ namespace ExlViewer
 
             newRptName = Request.Form["rptName"];
 
-            string oobust = Request.Form["interval"];
-            if (oobust.Length > 4)
+            string interval = Request.Form["interval"];
+            if (interval.Length > 4)
             {
-                oobust = "9999";
+                interval = "9999";
             }
-            string fTimeSt = Request.Form["valueType"];
+            string valueType = Request.Form["valueType"];
             int fTypeId = Convert.ToInt32(Request.Form["fileType"]);
             string timeFormatIdx = Request.Form["speTimeFmt"];
             int lastValueType = Convert.ToInt32(Request.Form["lastType"]);  //-1,0,1...
@@ -533,7 +533,7 @@ namespace ExlViewer
                     tagsRightList.Items.Add(newTag);
 
                     tagNameList.Add(newTag);
-                    tagValueType.Add(Convert.ToInt32(fTimeSt));
+                    tagValueType.Add(Convert.ToInt32(valueType));
                 }
             }      
 
@@ -543,7 +543,7 @@ namespace ExlViewer
             string fextra = String.Empty;
 
             string SEPERATOR = ";";
-            int oobuit = 0;   //moddelaymode
+            int priority = 0;   //moddelaymode
             int alarmSymbol = 0;
             int dataSrcType = Convert.ToInt32(Request.Form["dataSrc"]);
 
@@ -572,7 +572,7 @@ namespace ExlViewer
                         break;
                     case 2: //alarm
                         speTimeFmt = 300;
-                        oobust = "1";
+                        interval = "1";
 
                         /* Currently File Type parameter is useless for alarm report*/
                         fTypeId = 0;
@@ -599,7 +599,7 @@ namespace ExlViewer
                         break;
                     case 3: //log
                         speTimeFmt = 500;
-                        oobust = "1";
+                        interval = "1";
                         /* Currently File Type parameter is useless for alarm report*/
                         fTypeId = 0;
 
@@ -619,7 +619,7 @@ namespace ExlViewer
                         break;
                     case 4: //event
                         speTimeFmt = 400;
-                        oobust = "1";
+                        interval = "1";
 
                         /* Currently File Type parameter is useless for alarm report*/
                         fTypeId = 0;
@@ -645,9 +645,9 @@ namespace ExlViewer
             }
 
             int ret = dao.updateCfgRec(pubicIdbw, g_nRptID, newRptName, 
-                selectedTemplateID, "", Convert.ToInt32(oobust), Convert.ToInt32(timeFormatIdx),
+                selectedTemplateID, "", Convert.ToInt32(interval), Convert.ToInt32(timeFormatIdx),
                 timeOffset, fTypeId, attachFormat, emailto, ccto, 
-                oobuit, alarmSymbol, fextra, dataSrc, dataSrcID, valueDecimalPlace, lastValueType, sendMail);
+                priority, alarmSymbol, fextra, dataSrc, dataSrcID, valueDecimalPlace, lastValueType, sendMail);
 
 
             if (ret > 0)

@@ -195,11 +195,11 @@ namespace ExlViewer
 
         private bool CheckRptName(string RptName)
         {
-            bool de = true;
+            bool isTrimmed = true;
             if (RptName.TrimStart().TrimEnd() != RptName)
-                de = false;
+                isTrimmed = false;
 
-            return de;
+            return isTrimmed;
         }
     }
 }

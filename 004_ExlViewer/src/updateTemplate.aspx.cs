@@ -67,20 +67,20 @@ namespace ExlViewer
             string excelTemplateFile = uploadTempalteFile(templateName);
             if (excelTemplateFile != templateName)
             {
-                Utility obj = new Utility();
-                obj.writeLog(string.Format("Template: {0} REPLACE BY: {1}",templateName,excelTemplateFile));
+                Utility util = new Utility();
+                util.writeLog(string.Format("Template: {0} REPLACE BY: {1}",templateName,excelTemplateFile));
             }
             if (excelTemplateFile == "NOT SUPPORT") //template file not support
             {
-                Utility obj = new Utility();
-                obj.writeLog("TEMPLATE NOT SUPPORT: " + excelTemplateFile);
+                Utility util = new Utility();
+                util.writeLog("TEMPLATE NOT SUPPORT: " + excelTemplateFile);
                 return;
             }
             string imageFile = uploadPreviewImage();
             if (imageFile == "NOT SUPPORT") //image file not support
             {
-                Utility obj = new Utility();
-                obj.writeLog("IMAGE NOT SUPPORT: " + imageFile);
+                Utility util = new Utility();
+                util.writeLog("IMAGE NOT SUPPORT: " + imageFile);
                 return;
             }
             if (string.IsNullOrEmpty(imageFile))
@@ -124,8 +124,8 @@ namespace ExlViewer
                 }
                 catch(Exception ex)
                 {
-                    Utility obj = new Utility();
-                    obj.writeLog(ex.ToString());
+                    Utility util = new Utility();
+                    util.writeLog(ex.ToString());
                 }
             }
             return expectedName;
@@ -176,8 +176,8 @@ namespace ExlViewer
             }
             catch(Exception ex)
             {
-                Utility obj = new Utility();
-                obj.writeLog(ex.ToString());
+                Utility util = new Utility();
+                util.writeLog(ex.ToString());
             }
         }
 
@@ -219,8 +219,8 @@ namespace ExlViewer
                     }
                     catch (Exception ex)
                     {
-                        Utility obj = new Utility();
-                        obj.writeLog(ex.ToString());
+                        Utility util = new Utility();
+                        util.writeLog(ex.ToString());
                     }
                 }
 
@@ -235,8 +235,8 @@ namespace ExlViewer
                 }
                 catch (Exception ex)
                 {
-                    Utility obj = new Utility();
-                    obj.writeLog(ex.ToString());
+                    Utility util = new Utility();
+                    util.writeLog(ex.ToString());
                 }
             }
             return expcetedImageName;
