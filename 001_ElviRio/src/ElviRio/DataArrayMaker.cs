@@ -396,11 +396,11 @@ namespace ElviRio
                         // startHour 6, startMin 30.
                         startHour = (int)rsRec.Fields["ShiftStartTime"].Value / 60;
                         startMin = rsRec.Fields["ShiftStartTime"].Value;
-                        startMin = (int)(startMin % 60);
+                        startMin = startMin % 60;
 
                         int shiftTime = rsRec.Fields["ShiftInterval"].Value;
-                        shiftHour = (int)(shiftTime % oneMin) / 60;
-                        shiftMin = (int)(shiftTime % oneMin) % 60;
+                        shiftHour = (shiftTime % oneMin) / 60;
+                        shiftMin = (shiftTime % oneMin) % 60;
 
                         shiftArr[1] = Callee.i.AddLeadingZero2(startHour) + ":" + Callee.i.AddLeadingZero2(startMin);
 
@@ -677,7 +677,7 @@ namespace ElviRio
                     // The slot count is shift minutes divided by slot minutes with the remainder
                     // dropped. Example: 480/60 gives 8 slots. A zero slot length throws
                     // DivideByZeroException.
-                    nbrTime = (int)((shiftHour * 60 + shiftMin) / (rptHour * 60 + rptMin));
+                    nbrTime = (shiftHour * 60 + shiftMin) / (rptHour * 60 + rptMin);
                     timeArr = new string[nbrTime + 1];
 
                     for (int i = 1; i < nbrTime + 1; ++i)

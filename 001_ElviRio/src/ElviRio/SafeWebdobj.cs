@@ -25,7 +25,7 @@ namespace ElviRio
         public SafeWebdobj(object resourceLock)
             : base()
         {
-            _tobj = (webdraw)new webdraw();
+            _tobj = new webdraw();
             _resourceLock = resourceLock;
         }
 
@@ -36,7 +36,7 @@ namespace ElviRio
         public SafeWebdobj()
             : base()
         {
-            _tobj = (webdraw)new webdraw();
+            _tobj = new webdraw();
             // This is the static resourceLock field, not a parameter, so every parameterless
             // instance gets the same lock.
             _resourceLock = resourceLock;

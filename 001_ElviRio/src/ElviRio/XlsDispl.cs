@@ -161,7 +161,7 @@ namespace ElviRio
 
                 for (j = 0; j <= FCount; j++)
                 {
-                    InsertStr = InsertStr + Convert.ToString((char)((int)'A' + (int)j)) + " TEXT,";
+                    InsertStr = InsertStr + Convert.ToString((char)('A' + j)) + " TEXT,";
                 }
 
                 InsertStr = Strings.Left(InsertStr, Strings.InStrRev(InsertStr, ",", Strings.Len(InsertStr)) - 1);
