@@ -173,7 +173,7 @@ namespace ElviRio
             {
                 // rsRec is shared by every method, so it must be closed before the next Open or
                 // that call fails on an already open recordset.
-                if (rsRec.State != 0)
+                if (rsRec.State != (int)ObjectStateEnum.adStateClosed)
                 {
                     rsRec.Close();
                 }
@@ -334,7 +334,7 @@ namespace ElviRio
             }
             finally
             {
-                if (rsRec.State != 0)
+                if (rsRec.State != (int)ObjectStateEnum.adStateClosed)
                 {
                     rsRec.Close();
                 }
@@ -466,7 +466,7 @@ namespace ElviRio
             }
             finally
             {
-                if (rsRec.State != 0)
+                if (rsRec.State != (int)ObjectStateEnum.adStateClosed)
                 {
                     rsRec.Close();
                 }
@@ -535,7 +535,7 @@ namespace ElviRio
             }
             finally
             {
-                if (rsData.State != 0)
+                if (rsData.State != (int)ObjectStateEnum.adStateClosed)
                 {
                     rsData.Close();
                 }
@@ -1148,7 +1148,7 @@ namespace ElviRio
                 }
                 finally
                 {
-                    if (rsData.State != 0)
+                    if (rsData.State != (int)ObjectStateEnum.adStateClosed)
                     {
                         rsData.Close();
                     }
@@ -1242,7 +1242,7 @@ namespace ElviRio
                     }
                     finally
                     {
-                        if (rsData.State != 0)
+                        if (rsData.State != (int)ObjectStateEnum.adStateClosed)
                         {
                             rsData.Close();
                         }

@@ -221,17 +221,17 @@ namespace ElviRio
             }
 			finally {
 				if (rs != null)
-					if (rs.State != 0)
+					if (rs.State != (int)ObjectStateEnum.adStateClosed)
 						rs.Close();
 				
 				if (rsOut != null)
-					if (rsOut.State != 0)
+					if (rsOut.State != (int)ObjectStateEnum.adStateClosed)
 						rsOut.Close();
 
-				if (cnn.State != 0)
+				if (cnn.State != (int)ObjectStateEnum.adStateClosed)
 					cnn.Close();
 
-				if (cnnOut.State != 0)
+				if (cnnOut.State != (int)ObjectStateEnum.adStateClosed)
 					cnnOut.Close();
 			}
 
