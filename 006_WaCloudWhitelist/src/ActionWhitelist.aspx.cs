@@ -84,8 +84,8 @@ namespace WaCloudWhitelist
             {
                 var apiPara = WaTool.getValidPara(member_id);
                 var webService = new WEBDOBJLib.webdraw();
-                dynamic dynamicJsonObject = webService.ChkUserInfo(member_id, apiPara[1], apiPara[2], apiPara[3], int.Parse(apiPara[4]));
-                if (dynamicJsonObject[0] != session_pw && !string.IsNullOrEmpty(session_pw))
+                dynamic userInfo = webService.ChkUserInfo(member_id, apiPara[1], apiPara[2], apiPara[3], int.Parse(apiPara[4]));
+                if (userInfo[0] != session_pw && !string.IsNullOrEmpty(session_pw))
                 {
                     return;
                 }
@@ -130,10 +130,10 @@ namespace WaCloudWhitelist
                 int addDeviceIdbwIdx = Array.IndexOf(allKeys, "adddeviceIdbw");
                 int addComportIdbwIdx = Array.IndexOf(allKeys, "addcomportIdbw");
                 int addCloudLogIdx = Array.IndexOf(allKeys, "addcloudLog");
-                int address = Array.IndexOf(allKeys, "addarrSize");
-                int disaddress = Array.IndexOf(allKeys, "disarrSize");
-                int devname = Array.IndexOf(allKeys, "addDevName");
-                int disdevname = Array.IndexOf(allKeys, "disDevName");
+                int addArrSizeIdx = Array.IndexOf(allKeys, "addarrSize");
+                int disArrSizeIdx = Array.IndexOf(allKeys, "disarrSize");
+                int addDevNameIdx = Array.IndexOf(allKeys, "addDevName");
+                int disDevNameIdx = Array.IndexOf(allKeys, "disDevName");
 
                 int disTagIdx = Array.IndexOf(allKeys, "disTags");
                 int disTagTableIdx = Array.IndexOf(allKeys, "disTables");
@@ -156,13 +156,13 @@ namespace WaCloudWhitelist
                 AddDeviceIdbw = decodeAndSplitFormData(allKeys[addDeviceIdbwIdx], glue);
                 AddComportIdbw = decodeAndSplitFormData(allKeys[addComportIdbwIdx], glue);
                 AddCloudLog = decodeAndSplitFormData(allKeys[addCloudLogIdx], glue);
-                AddArraySizes = decodeAndSplitFormData(allKeys[address], glue);
+                AddArraySizes = decodeAndSplitFormData(allKeys[addArrSizeIdx], glue);
                 // Built-in tags have no device name: their empty entries keep the arrays aligned.
-                AddDevName = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[devname]])).Split(glue);
+                AddDevName = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[addDevNameIdx]])).Split(glue);
                 AddComportNbr = decodeAndSplitFormData(allKeys[addcomportNbrIdx], glue);
 
 
-                DisArraySizes = decodeAndSplitFormData(allKeys[disaddress], glue);
+                DisArraySizes = decodeAndSplitFormData(allKeys[disArrSizeIdx], glue);
                 DisTags = decodeAndSplitFormData(allKeys[disTagIdx], glue);
                 DisTagTables = decodeAndSplitFormData(allKeys[disTagTableIdx], glue);
                 DisDeadband = decodeAndSplitFormData(allKeys[disDeadbandIdx], glue);
@@ -171,7 +171,7 @@ namespace WaCloudWhitelist
                 DisComportIdbw = decodeAndSplitFormData(allKeys[disComportIdbwIdx], glue);
                 DisCloudLog = decodeAndSplitFormData(allKeys[disCloudLogIdx], glue);
                 // Built-in tags have no device name: their empty entries keep the arrays aligned.
-                DisDevName = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[disdevname]])).Split(glue);
+                DisDevName = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[disDevNameIdx]])).Split(glue);
                 DisComportNbr = decodeAndSplitFormData(allKeys[discomportNbrIdx], glue);
                 // An empty scan type keeps its entry too.
                 AddScanType = Uri.UnescapeDataString(Convert.ToString(Request.Form[allKeys[addScanTypeIdx]])).Split(glue);
@@ -286,8 +286,8 @@ namespace WaCloudWhitelist
             if (systemDatas == null) return;
             if (systemDatas.Count() == 0) return;
 
-            WaCloudWhitelist.Model.MSystem prod = new WaCloudWhitelist.Model.MSystem();
-            prod.Update(systemDatas.ToArray(), null);
+            WaCloudWhitelist.Model.MSystem mSystem = new WaCloudWhitelist.Model.MSystem();
+            mSystem.Update(systemDatas.ToArray(), null);
         }
 
         private List<SystemData> convertWAFormToSystemData(int projIdbw, int projNodeIdbw)
