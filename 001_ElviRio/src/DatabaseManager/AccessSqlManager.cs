@@ -45,8 +45,7 @@ namespace DatabaseManager {
     public string GetOdbcDBQ(string dsnName) {
       string regPath = @"SOFTWARE\ODBC\ODBC.INI\" + dsnName;
       string regPath64 = @"SOFTWARE\Wow6432Node\ODBC\ODBC.INI\" + dsnName;
-      RegistryKey LocalMach = Registry.LocalMachine;
-      RegistryKey SigKey = LocalMach.OpenSubKey(regPath);
+      RegistryKey SigKey = Registry.LocalMachine.OpenSubKey(regPath);
       // If the key is missing from the native registry view, the Wow6432Node view is tried next.
       if (SigKey == null) {
         SigKey = Registry.LocalMachine.OpenSubKey(regPath64);

@@ -233,7 +233,7 @@ namespace ElviRio
             int local_print_flag = 0;                // GWA 8.2 added 
             
             int fmtResult = Callee.i.ChkCommandFormat(cmd, ref rptid, ref fName, ref curDate, ref rptType, ref shiftIdx, ref fPrtName, ref orient, ref nbrOfPrt);
-            BwMspool.log_sh("{0},{1},{2}", new object[] { rptid, rptType, shiftIdx });
+            BwMspool.log_sh("{0},{1},{2}", rptid, rptType, shiftIdx);
 
             // The output file is deleted before the format result is checked, so an old report of
             // the same name is gone even when this run stops on a format error and writes nothing.

@@ -110,7 +110,7 @@ namespace ElviRio
             }
             catch (Exception ex)
             {
-                WaLogger.Instance.Error("[XlsDispl] failed to create dir. " + ex.Message, new object[0]);
+                WaLogger.Instance.Error("[XlsDispl] failed to create dir. " + ex.Message);
             }
 
             // check file extension.
@@ -306,7 +306,7 @@ namespace ElviRio
                 _hHtml.WriteLine("<td bgcolor=#B8B8B8 nowrap colSpan=13 align=center height=20 ><font class=e3><b>" + Callee.i.gval.TextMsg1588 + "</b></font></td></tr>");
 
                 // 求計、平均...
-                string sumV = ""; ;
+                string sumV = "";
                 string sumVm = "";
                 for (int nRow = 0; nRow <= 4; nRow++)
                 {

@@ -127,7 +127,6 @@ namespace ElviRio
 		{
 			int prtClr;
 			double prtVal;
-			string fmtAttr = "";
 			string prtVal2;
 			string sumType = "";
 			string sumVal = "";
