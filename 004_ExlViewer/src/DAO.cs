@@ -378,7 +378,7 @@ namespace ExlViewer
                         myCfg.szTemplateName = Convert.ToString(reader["TemplateName"]);
                         // A SpeTimeFmt of 100 or more marks the report as ODBC-based. For example,
                         // 100 and 250 set isODBC and 99 does not.
-                        if (myCfg.nSpeTimeFmt >= 100)
+                        if (myCfg.nSpeTimeFmt >= RptConstant.ODBC_Threshold)
                         {
                             myCfg.isODBC = true;
                         }
@@ -537,7 +537,7 @@ namespace ExlViewer
                             // Only the first row's StartTime feeds the millisecond value. Later
                             // time sets of the same report do not change it.
                             myCfg.jsStarttimeMiliseconds = this.toJavaScriptDatetimeMiliseconds(Convert.ToDateTime(reader["StartTime"]));
-                            if (myCfg.nSpeTimeFmt >= 100)
+                            if (myCfg.nSpeTimeFmt >= RptConstant.ODBC_Threshold)
                             {
                                 myCfg.isODBC = true;
                             }

@@ -139,13 +139,13 @@ namespace ExlViewer
                     else
                     {
                         string disp = Request.QueryString["disp"];
-                        if (String.IsNullOrEmpty(disp) || disp == (1).ToString())
+                        if (String.IsNullOrEmpty(disp) || disp == RptConstant.fillAndDispReprt.ToString())
                         {
-                            fillRptAndDisp4NormalMode(1);
+                            fillRptAndDisp4NormalMode(RptConstant.fillAndDispReprt);
                         }
                         else
                         {
-                            fillRptAndDisp4NormalMode(2);
+                            fillRptAndDisp4NormalMode(RptConstant.onlyDispReport);
                         }
                     
                     }
@@ -343,7 +343,7 @@ namespace ExlViewer
             if (!String.IsNullOrEmpty(reportWPNM) && !String.IsNullOrEmpty(sheetWPNM))
             {//show report normally
 
-                if (mode == 1)
+                if (mode == RptConstant.fillAndDispReprt)
                 {
                     string originFileSysPathWPNM = Path.Combine(rptDirPath, reportWPNM);
                     if (File.Exists(originFileSysPathWPNM))

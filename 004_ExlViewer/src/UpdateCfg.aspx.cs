@@ -137,7 +137,7 @@ namespace ExlViewer
             //string for oldrptname
             rptNameBeforeUpdate = rptCfgObj.szRptName;
 
-            if(nTimeFmt >= 400 && nTimeFmt < 500){
+            if(nTimeFmt >= RptConstant.ODBC_EventThreshold && nTimeFmt < RptConstant.ODBC_ActionThreshold){
                 //type is event
                 eventName = dao.getReportEventName(pubicIdbw, g_nRptID);
             }
@@ -369,11 +369,11 @@ namespace ExlViewer
 
             switch (Convert.ToInt32(timeFormatIdx))
             {
-                case 0: //Customer Define.
+                case RptConstant.specialTimeFormatDefault: //Customer Define.
                      timeStFmt = Request.Form["tStart"];
                      timeEndFmt = Request.Form["tEnd"];
                     break;
-                case 4: //yesterday
+                case RptConstant.specialTimeFormatDaily: //yesterday
                     if (isThaiCalendar)
                     {
                         System.DateTime thaiDt = objUti.thaiToUs(DateTime.Now);
@@ -386,13 +386,13 @@ namespace ExlViewer
                         timeEndFmt = DateTime.Now.ToString("yyyy-MM-dd") + " " + Request.Form["tEnd"];
                     }
                     break;
-                case 6: //month
+                case RptConstant.specialTimeFormatMonthly: //month
                     string monthStr = DateTime.Now.Year + "-01-";
                     string defaultTime = ":00:00";
                     timeStFmt = monthStr + Request.Form["tStart"] + " " + Request.Form["tStartHr"] + defaultTime;
                     timeEndFmt = monthStr + Request.Form["tEnd"] + " " + Request.Form["tEndHr"] + ":59:59";
                     break;
-                case 5: //Last Month
+                case RptConstant.specialTimeFormatWeekly: //Last Month
                    {
                         DateTime timeNow = DateTime.Now.AddMonths(-1);
                         DateTime thisMonthTime = new System.DateTime(timeNow.Year, timeNow.Month,1);                       
@@ -426,7 +426,7 @@ namespace ExlViewer
                        
                     }
                     break;
-                case 7: //period of last year
+                case RptConstant.specialTimeFormatYearly: //period of last year
                     {
                         int dayOfMonthStart = Convert.ToInt32(Request.Form["tStart"]);
                         int dayOfMonthEnd = Convert.ToInt32(Request.Form["tEnd"]);
@@ -450,7 +450,7 @@ namespace ExlViewer
                     }
 
                     break;
-                case 8: //day
+                case RptConstant.specialTimeFormatThisDay: //day
                     if (isThaiCalendar)
                     {
                         System.DateTime thaiDt = objUti.thaiToUs(DateTime.Now);
@@ -463,7 +463,7 @@ namespace ExlViewer
                         timeEndFmt = DateTime.Now.ToString("yyyy-MM-dd") + " " + Request.Form["tStart"];
                     }
                     break;
-                case 9: //last week
+                case RptConstant.specialTimeFormatThisWeek: //last week
                     int dayOfWeek = Convert.ToInt32(Request.Form["tStart"]);
                     DateTime lastWeekTime = DateTime.Now;
                     if (isThaiCalendar)
@@ -478,7 +478,7 @@ namespace ExlViewer
                     timeStFmt = specLastWeek.ToString("yyyy-MM-dd HH:mm:ss");
                     timeEndFmt = specLastWeek.ToString("yyyy-MM-dd HH:mm:ss");
                     break;
-                case 10: //period of last month
+                case RptConstant.specialTimeFormatThisMonth: //period of last month
                     string thisMonthStr = DateTime.Now.Year + "-01-";
                     if (isThaiCalendar)
                     {
@@ -488,7 +488,7 @@ namespace ExlViewer
                     timeStFmt = thisMonthStr + Request.Form["tStart"] + " " + Request.Form["tStartHr"] + ":00:00";
                     timeEndFmt = thisMonthStr + Request.Form["tStart"] + " " + Request.Form["tStartHr"] + ":00:00";
                     break;
-                case 11: //the current month of this year
+                case RptConstant.specialTimeFormatThisYear: //the current month of this year
                     {
                         int dayOfMonth = Convert.ToInt32(Request.Form["tStart"]);
                         DateTime currentMonthTime = DateTime.Now;
@@ -503,7 +503,7 @@ namespace ExlViewer
                     }
 
                     break;
-                case 12: //event duration
+                case RptConstant.specialTimeFormatCrossDay: //event duration
                     timeStFmt = Request.Form["tStart"] + ":00";
                     timeEndFmt = Request.Form["tStart"] + ":00";
                     break;
@@ -568,10 +568,10 @@ namespace ExlViewer
                 switch (dataSrcType)
                 {
                     case 1:
-                        speTimeFmt = 100;
+                        speTimeFmt = RptConstant.ODBC_Threshold;
                         break;
                     case 2: //alarm
-                        speTimeFmt = 300;
+                        speTimeFmt = RptConstant.ODBC_AlarmThreshold;
                         interval = "1";
 
                         /* Currently File Type parameter is useless for alarm report*/
@@ -598,7 +598,7 @@ namespace ExlViewer
                         fextra = String.Format("{0}{1}{2}{1}{3}{1}{4}{1}{5}{1}", new object[]{ flevel,SEPERATOR,fuserGroup,fuserName,fnodeName,fIp});
                         break;
                     case 3: //log
-                        speTimeFmt = 500;
+                        speTimeFmt = RptConstant.ODBC_ActionThreshold;
                         interval = "1";
                         /* Currently File Type parameter is useless for alarm report*/
                         fTypeId = 0;
@@ -618,7 +618,7 @@ namespace ExlViewer
                         fextra = String.Format("{0}{1}{2}{1}{3}{1}{4}{1}{5}{1}", new object[] { String.Empty, SEPERATOR, fuserName2, fnodeName2, fIp2, fTagName2 });
                         break;
                     case 4: //event
-                        speTimeFmt = 400;
+                        speTimeFmt = RptConstant.ODBC_EventThreshold;
                         interval = "1";
 
                         /* Currently File Type parameter is useless for alarm report*/
@@ -653,7 +653,7 @@ namespace ExlViewer
             if (ret > 0)
             {
                 //clear this report's all tags related info
-                if (Convert.ToInt32(timeFormatIdx) < 500)
+                if (Convert.ToInt32(timeFormatIdx) < RptConstant.specialMultiYear)
                 {
                     dao.deleteRptAllTags(pubicIdbw, g_nRptID);
                     dao.insertRptTags(pubicIdbw, g_nRptID, tagNameList, tagValueType);
@@ -681,7 +681,7 @@ namespace ExlViewer
             string msgid = "";
             if (msgOBj != null)
             {
-                msgid = msgOBj.getMsg(114);//Workstation Charset
+                msgid = msgOBj.getMsg((int)RptConstant.MSG.MSG_CodePage);//Workstation Charset
             }
             string languageExtension = "";
             switch (msgid)
