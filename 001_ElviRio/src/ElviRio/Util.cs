@@ -273,7 +273,7 @@ namespace ElviRio
         /// <returns></returns>
         public static bool IsAlreadyRunning()
         {
-            bool Running = false;
+            bool createdNew = false;
             try
             {
                 // The mutex is named after the executable's file name, so renamed copies of the
@@ -281,10 +281,10 @@ namespace ElviRio
                 // only within the current session.
                 string FileName = new FileInfo(
                     Assembly.GetExecutingAssembly().Location).Name;
-                _mutex = new Mutex(true, FileName, out Running);
+                _mutex = new Mutex(true, FileName, out createdNew);
                 // createdNew is true only for the first holder. Ownership is released, but the
                 // static _mutex keeps the named object alive for as long as this process runs.
-                if (Running)
+                if (createdNew)
                     _mutex.ReleaseMutex();
             }
             catch (Exception ex)
@@ -294,7 +294,7 @@ namespace ElviRio
                 // a second copy.
                 return true;
             }
-            return !Running;
+            return !createdNew;
         }
 
         /// <summary>
@@ -303,13 +303,13 @@ namespace ElviRio
         /// <returns></returns>
         public static bool IsAlreadyRunning(string sExeName)
         {
-            bool Running = false;
+            bool createdNew = false;
             try
             {
                 // Same check as above, but the caller picks the mutex name. Calling either
                 // overload again replaces the Mutex kept in _mutex.
-                _mutex = new Mutex(true, sExeName, out Running);
-                if (Running)
+                _mutex = new Mutex(true, sExeName, out createdNew);
+                if (createdNew)
                     _mutex.ReleaseMutex();
             }
             catch (Exception ex)
@@ -317,7 +317,7 @@ namespace ElviRio
                 WaLogger.Instance.Error(ex.Message);
                 return true;
             }
-            return !Running;
+            return !createdNew;
         }
 
         /// <summary>
