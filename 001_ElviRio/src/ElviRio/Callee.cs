@@ -84,13 +84,13 @@ namespace ElviRio
         }
 
         /// <summary>
-        /// dt is true when the system's ANSI code page is a double-byte one (Japanese, Chinese,
-        /// Korean).
+        /// isDBCS is true when the system's ANSI code page is a double-byte one (Japanese,
+        /// Chinese, Korean).
         /// </summary>
-        public void ChkIsDBCS(ref bool dt)
+        public void ChkIsDBCS(ref bool isDBCS)
         {
             int cp = CultureInfo.CurrentCulture.TextInfo.ANSICodePage;
-            dt = cp == 932 || cp == 936 || cp == 949 || cp == 950;
+            isDBCS = cp == 932 || cp == 936 || cp == 949 || cp == 950;
         }
 
         /// <summary>

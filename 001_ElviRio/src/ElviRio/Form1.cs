@@ -92,11 +92,11 @@ namespace ElviRio
 
                 if (!rsRec.EOF)
                 {
-                    dynamic tb = rsRec.Fields["TextData2"].Value;
-                    // tb is dynamic, so comparing it with "0" works only when the field comes back
-                    // as a string. A numeric 0 would fail the binding and be caught below as
+                    dynamic textData2 = rsRec.Fields["TextData2"].Value;
+                    // textData2 is dynamic, so comparing it with "0" works only when the field comes
+                    // back as a string. A numeric 0 would fail the binding and be caught below as
                     // false.
-                    if (tb == null || tb is DBNull || tb == "0")
+                    if (textData2 == null || textData2 is DBNull || textData2 == "0")
                     {
                         return false;
                     }
@@ -153,13 +153,13 @@ namespace ElviRio
 
                 if (!rsRec.EOF)
                 {
-                    dynamic tb = rsRec.Fields["ReportData2"].Value;
-                    if (tb == null || tb is DBNull)
+                    dynamic reportData2 = rsRec.Fields["ReportData2"].Value;
+                    if (reportData2 == null || reportData2 is DBNull)
                     {
                         dataSourceID = -1;
                     }
                     else
-                        dataSourceID = tb;
+                        dataSourceID = reportData2;
                 }
                 else
                 {
@@ -259,8 +259,8 @@ namespace ElviRio
                 Callee.i.gval.cmdTypeArr[0] = "PRT";
             }
 
-            bool dt = false;
-            Callee.i.ChkIsDBCS(ref dt);
+            bool isDBCS = false;
+            Callee.i.ChkIsDBCS(ref isDBCS);
             Callee.i.GetTextStr();
 
 
@@ -338,23 +338,23 @@ namespace ElviRio
                 {
                     int projNodeIdbw = rsRec.Fields["ProjNodeIdbw"].Value;
                     nid = projNodeIdbw.ToString();
-                    string str = rsRec.Fields["ReportName"].Value;
-                    reportName = str;
+                    string name = rsRec.Fields["ReportName"].Value;
+                    reportName = name;
                     nbrOfShift = rsRec.Fields["ShiftCount"].Value;
 
                     // Strips characters that are not allowed in Windows file names, since the
                     // report name is used to name output files.
-                    str = str.Replace("\\", "");
-                    str = str.Replace("/", "");
-                    str = str.Replace(":", "");
-                    str = str.Replace("*", "");
-                    str = str.Replace("?", "");
-                    str = str.Replace("\"", "");
-                    str = str.Replace("'", "");
-                    str = str.Replace("<", "");
-                    str = str.Replace(">", "");
-                    str = str.Replace("|", "");
-                    reportName = str;
+                    name = name.Replace("\\", "");
+                    name = name.Replace("/", "");
+                    name = name.Replace(":", "");
+                    name = name.Replace("*", "");
+                    name = name.Replace("?", "");
+                    name = name.Replace("\"", "");
+                    name = name.Replace("'", "");
+                    name = name.Replace("<", "");
+                    name = name.Replace(">", "");
+                    name = name.Replace("|", "");
+                    reportName = name;
 
                 }
             }
@@ -467,7 +467,7 @@ namespace ElviRio
             prop.fPrtName                   = fPrtName;
             prop.orient                     = orient;
             prop.nbrOfPrt                   = nbrOfPrt;
-            prop.isDBCS                     = dt;
+            prop.isDBCS                     = isDBCS;
             prop.local_print_flag           = local_print_flag;
             prop.dSrc                       = dataFilePath;
             prop.dSrcType                   = dataSType;
@@ -582,14 +582,14 @@ namespace ElviRio
                         foreach (var item in dtTime)
                         {
 
-                            foreach (var i in values)
+                            foreach (var tagValue in values)
                             {
                                 string found = "";
-                                foreach (var j in i.TimeLine)
+                                foreach (var timeValue in tagValue.TimeLine)
                                 {
-                                    if(j.Time == item)
+                                    if(timeValue.Time == item)
                                     {
-                                        found = j.Value;
+                                        found = timeValue.Value;
                                         break;
                                     }
                                 }
@@ -632,51 +632,51 @@ namespace ElviRio
                         data.AvgValueArr = new string [values.Count];
                         data.LastValueArr = new string[values.Count];
                         data.TotalValueArr = new string[values.Count];
-                        int nn = 0;
+                        int tagIdx = 0;
                         foreach (var value in values)
                         {
                             if(value.MaximumEnable == true)
                             {
-                                data.MaxValueArr[nn] = value.Maximum;
+                                data.MaxValueArr[tagIdx] = value.Maximum;
                             }
                             else
                             {
-                                data.MaxValueArr[nn] = "";
+                                data.MaxValueArr[tagIdx] = "";
                             }
                             if(value.MinimumEnable == true)
                             {
-                                data.MinValueArr[nn] = value.Minimum;
+                                data.MinValueArr[tagIdx] = value.Minimum;
                             }
                             else
                             {
-                                data.MinValueArr[nn] = "";
+                                data.MinValueArr[tagIdx] = "";
                             }
                             if (value.AverageEnable == true)
                             {
-                                data.AvgValueArr[nn] = value.Average;
+                                data.AvgValueArr[tagIdx] = value.Average;
                             }
                             else
                             {
-                                data.AvgValueArr[nn] = "";
+                                data.AvgValueArr[tagIdx] = "";
                             }
                             if (value.LastValueEnable == true)
                             {
-                                data.LastValueArr[nn] = value.LastValue;
+                                data.LastValueArr[tagIdx] = value.LastValue;
                             }
                             else
                             {
-                                data.LastValueArr[nn] = "";
+                                data.LastValueArr[tagIdx] = "";
                             }
                             if (value.TotalEnable == true)
                             {
-                                data.TotalValueArr[nn] = value.Total;
+                                data.TotalValueArr[tagIdx] = value.Total;
                             }
                             else
                             {
-                                data.TotalValueArr[nn] = "";
+                                data.TotalValueArr[tagIdx] = "";
                             }
 
-                            nn++;
+                            tagIdx++;
                         }
                         
                     }
