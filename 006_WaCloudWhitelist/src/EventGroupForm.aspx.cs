@@ -24,11 +24,11 @@ namespace WaCloudWhitelist
             get
             {
                 var items = new List<string>();
-                foreach (ListItem servers in TriggerTags.Items)
+                foreach (ListItem item in TriggerTags.Items)
                 {
-                    if (servers.Selected)
+                    if (item.Selected)
                     {
-                        items.Add(servers.Value);
+                        items.Add(item.Value);
                     }
                 } 
                 return items;
@@ -40,11 +40,11 @@ namespace WaCloudWhitelist
             get
             {
                 var items = new List<string>();
-                foreach (ListItem servers in SendTags.Items)
+                foreach (ListItem item in SendTags.Items)
                 {
-                    if (servers.Selected)
+                    if (item.Selected)
                     {
-                        items.Add(servers.Value);
+                        items.Add(item.Value);
                     }
                 }
                 return items;
@@ -200,14 +200,14 @@ namespace WaCloudWhitelist
             if (eventObj.EventId == 0)
             {
                 this.api.Create(eventObj);
-                string afterUpdateUri = String.Format("{0}?{1}", "EventGroup.aspx", eventGroupGridUriQueryString());
-                this.Response.Redirect(afterUpdateUri);
+                string afterCreateUri = String.Format("{0}?{1}", "EventGroup.aspx", eventGroupGridUriQueryString());
+                this.Response.Redirect(afterCreateUri);
                 return;
             }
 
             this.api.Update(eventObj);
-            string afterCreateUri = String.Format("{0}?{1}", "EventGroup.aspx", eventGroupGridUriQueryString());
-            this.Response.Redirect(afterCreateUri);
+            string afterUpdateUri = String.Format("{0}?{1}", "EventGroup.aspx", eventGroupGridUriQueryString());
+            this.Response.Redirect(afterUpdateUri);
         }
 
         private void setMultiListBoxValue(ListBox listBox, string[] selectedItems)
