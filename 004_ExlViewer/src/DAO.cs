@@ -54,7 +54,7 @@ namespace ExlViewer
             // This sets the database path as a side effect, even when the registry lookup failed.
             // In that case path is empty and szMdbPath becomes the relative "config/bwCfg.mdb".
             // The DAO(string logPath) constructor relies on this call before any query.
-            szMdbPath = Path.Combine(path, "config/bwCfg.mdb");
+            szMdbPath = Path.Combine(path, RptConstant.configBwCfgMdb);
             return path;
         }
 

@@ -37,7 +37,7 @@ namespace ExlViewer
 
         public bool isAuth = true;
 
-        public string redirectUrl = "/waconfig/index#/login";
+        public string redirectUrl = RptConstant.signinPage;
 
         public string g_szFileNamePublic;
         public string g_szFileFullPathPublic;
@@ -193,11 +193,11 @@ namespace ExlViewer
             }
 
 
-            loggingPath = Server.MapPath("webCfg.log");
+            loggingPath = Server.MapPath(RptConstant.webCfgLog);
 
             if (String.IsNullOrEmpty(pubicIdbw))
             {
-                DAO dao = new DAO(Path.Combine(waPath, "config/bwCfg.mdb"), loggingPath);
+                DAO dao = new DAO(Path.Combine(waPath, RptConstant.configBwCfgMdb), loggingPath);
 
                 pubicIdbw = dao.getIdbwFromProjNodeName(projName, nodeName).ToString();
             }
@@ -429,7 +429,7 @@ namespace ExlViewer
         {
             Utility util = new Utility();
 
-            string prgPath = Path.Combine(waPath, "WaRptAgent\\WaRptAgent.exe");
+            string prgPath = Path.Combine(waPath, RptConstant.rptAgentExe);
 
             ProcessStartInfo startInfo = new ProcessStartInfo();
 
@@ -454,7 +454,7 @@ namespace ExlViewer
 
             util.writeLog("pushExlData4NormalMode");
 
-            string prgPath = Path.Combine(waPath, "WaRptAgent\\WaRptAgent.exe");
+            string prgPath = Path.Combine(waPath, RptConstant.rptAgentExe);
 
             string arg1 = filename;
 
@@ -540,7 +540,7 @@ namespace ExlViewer
                         k++;
                     }
 
-                    DAO dao = new DAO(Path.Combine(new DAO(Server.MapPath("webCfg.log")).getWaPath(), "config/bwCfg.mdb"), Server.MapPath("webCfg.log"));
+                    DAO dao = new DAO(Path.Combine(new DAO(Server.MapPath(RptConstant.webCfgLog)).getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath(RptConstant.webCfgLog));
                     List<string> lstUserInfo = dao.getUserPwd(userName);
 
                     if (lstUserInfo.Count == 0 || System.Text.Encoding.ASCII.GetString(bySalt) != lstUserInfo[0] || System.Text.Encoding.ASCII.GetString(byPwdSalted) != lstUserInfo[1])
@@ -575,7 +575,7 @@ namespace ExlViewer
                 util.writeLog("debug - 01");
 
                 ret = true;
-                waPath = new DAO(Server.MapPath("webCfg.log")).getWaPath();
+                waPath = new DAO(Server.MapPath(RptConstant.webCfgLog)).getWaPath();
                 if (utiMode == 1)
                 {
                     util.writeLog("utiMode");
@@ -626,7 +626,7 @@ namespace ExlViewer
             {
                 projName = Convert.ToString(Request.Cookies["ssProjName"].Value);
                 nodeName = Convert.ToString(Request.Cookies["ssNodeName"].Value);
-                waPath = new DAO(Server.MapPath("webCfg.log")).getWaPath();
+                waPath = new DAO(Server.MapPath(RptConstant.webCfgLog)).getWaPath();
 
                 ret = true;
             }

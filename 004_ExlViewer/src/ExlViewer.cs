@@ -13,7 +13,7 @@ namespace ExlViewer
     public class addTemplate : System.Web.UI.Page
     {
         public bool isAuth = true;
-        public string redirectUrl = "/waconfig/index#/login";
+        public string redirectUrl = RptConstant.signinPage;
 
         public string pubicIdbw;
 
@@ -82,8 +82,8 @@ namespace ExlViewer
                     }
                     return;
                 }
-                string szMdbPath = System.IO.Path.Combine(System.Convert.ToString(Session["ssWaPath"]), "config/bwCfg.mdb");
-                string szLogPath = Server.MapPath("webCfg.log");
+                string szMdbPath = System.IO.Path.Combine(System.Convert.ToString(Session["ssWaPath"]), RptConstant.configBwCfgMdb);
+                string szLogPath = Server.MapPath(RptConstant.webCfgLog);
                 DAO dao = new DAO(szMdbPath, szLogPath);
                 string szDescription = Request.Form["templateDescription"];
                 uploadTemplate.SaveAs(szSaveFullName);
@@ -181,8 +181,8 @@ namespace ExlViewer
                 this.szProjName = Convert.ToString(Session[szCsKeyName]);
                 this.szNodeName = Convert.ToString(Session[szCsKeyName2]);
                 this.szWaPath = Convert.ToString(Session[szCsKeyName3]);
-                this.szMdbPath = Path.Combine(this.szWaPath, "config/bwCfg.mdb");
-                this.szLogPath = Server.MapPath("webCfg.log");
+                this.szMdbPath = Path.Combine(this.szWaPath, RptConstant.configBwCfgMdb);
+                this.szLogPath = Server.MapPath(RptConstant.webCfgLog);
                 return true;
             }
             return false;

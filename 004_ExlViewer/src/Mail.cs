@@ -101,7 +101,7 @@ namespace ExlViewer
 
                 if (!System.IO.File.Exists(rptPath)) { return msgObj.getMsg(974);  }
 
-                ExlViewer.DAO dao = new ExlViewer.DAO(Path.Combine(waPath, "config/bwCfg.mdb"), logPath);
+                ExlViewer.DAO dao = new ExlViewer.DAO(Path.Combine(waPath, RptConstant.configBwCfgMdb), logPath);
                 RptCfgWithMailInfo mailInfo = dao.getRptConfigDetailFromIdbwAndRptName(idbw, reportName);
 
                 // Mode 2 converts the report to PDF with the external agent before attaching it.
@@ -305,7 +305,7 @@ namespace ExlViewer
                 
 
                 // On failure the exception text is returned instead of a localized message.
-                returnResult = "SUCCESS";
+                returnResult = RptConstant.MAIL_SUCCESS;
             }
             catch (Exception _exception)
             { new Utility().writeLog(_exception.ToString()); returnResult = _exception.Message;}

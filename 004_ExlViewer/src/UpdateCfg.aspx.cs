@@ -42,7 +42,7 @@ namespace ExlViewer
         public int alarmOrderBy = 1;
         public string eventName = "";
         public bool isAuth = true;
-        public string redirectUrl = "/waconfig/index#/login";
+        public string redirectUrl = RptConstant.signinPage;
         public string newRpt = "false";
         public string updateRpt = "false";
         public string deleteRpt = "false";
@@ -104,8 +104,8 @@ namespace ExlViewer
 
             msgOBj = new MuiMsg();
 
-            szMdbPath = Path.Combine(szWaPath, "config/bwCfg.mdb");
-            szLogPath = Server.MapPath("webCfg.log");
+            szMdbPath = Path.Combine(szWaPath, RptConstant.configBwCfgMdb);
+            szLogPath = Server.MapPath(RptConstant.webCfgLog);
 
             //get query string
             pubicIdbw = Convert.ToInt32(Request.QueryString["idbw"]);

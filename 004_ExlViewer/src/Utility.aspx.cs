@@ -74,7 +74,7 @@ namespace ExlViewer
 
         public void writeLog(String msg)
         {
-            using (System.IO.StreamWriter sw = System.IO.File.AppendText(Server.MapPath("rptLog.log")))
+            using (System.IO.StreamWriter sw = System.IO.File.AppendText(Server.MapPath(RptConstant.rptLog)))
             {
                 sw.WriteLine(System.DateTime.Now.ToString() + " - " + msg);
             }

@@ -26,7 +26,7 @@ namespace ExlViewer
         public int pubicIdbw = -1;
         public MuiMsg msgOBj;
         public bool isAuth = true;
-        public string redirectUrl = "/waconfig/index#/login";
+        public string redirectUrl = RptConstant.signinPage;
         public string CrossDayReportStr = "Cross-day report";
 
         private List<RptFile> existRptFiles;
@@ -46,8 +46,8 @@ namespace ExlViewer
             {
                 msgOBj = new MuiMsg();
                 CrossDayReportStr = util.GetStringFromResource(msgOBj, "CrossDayReport");
-                string sw_ConfigDbPath = Path.Combine(szWaPath, "config/bwCfg.mdb"); 
-                DAO dao = new DAO(sw_ConfigDbPath, Server.MapPath("webCfg.log"));
+                string sw_ConfigDbPath = Path.Combine(szWaPath, RptConstant.configBwCfgMdb); 
+                DAO dao = new DAO(sw_ConfigDbPath, Server.MapPath(RptConstant.webCfgLog));
                 string idbwsign = Request.QueryString["idbw"];
                 if (string.IsNullOrEmpty(idbwsign))
                 {
@@ -86,7 +86,7 @@ namespace ExlViewer
                     string szUserPwd = form["Password"];
                     sUser = szUserName;
                     sPwd = szUserPwd;
-                    DAO dao0 = new DAO(Server.MapPath("webCfg.log"));
+                    DAO dao0 = new DAO(Server.MapPath(RptConstant.webCfgLog));
                     szWaPath = dao0.getWaPath();
                     List<string> lstUserInfo = dao0.getUserPwd(szUserName);
                     //a.	根据传入的user参数获取对应的用户类型，并验证是否和原数据一致
@@ -116,7 +116,7 @@ namespace ExlViewer
                 NameValueCollection query = HttpUtility.ParseQueryString(Request.RawUrl.Substring(Request.RawUrl.IndexOf('?') + 1), Encoding.GetEncoding(Convert.ToInt32(codePage)));
                 szProjName = query["proj"];
                 szNodeName = query["node"];
-                DAO dao0 = new DAO(Server.MapPath("webCfg.log"));
+                DAO dao0 = new DAO(Server.MapPath(RptConstant.webCfgLog));
                 szWaPath = dao0.getWaPath();
                 Session.Add("ssProjName", szProjName);
                 Session.Add("ssNodeName", szNodeName);

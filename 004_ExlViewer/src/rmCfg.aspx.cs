@@ -15,7 +15,7 @@ namespace ExlViewer
         private string szNodeName;
         private string szWaPath;
         public bool isAuth = true;
-        public string redirectUrl = "/waconfig/index#/login";
+        public string redirectUrl = RptConstant.signinPage;
 
         public bool isFromUti = false;
 
@@ -49,9 +49,9 @@ namespace ExlViewer
 
             #region deleteFunction
             string idbw = Request.QueryString["idbw"];
-            string AbsPath = System.IO.Path.Combine(Convert.ToString(szWaPath), "config/bwCfg.mdb");
+            string AbsPath = System.IO.Path.Combine(Convert.ToString(szWaPath), RptConstant.configBwCfgMdb);
             string rptid = Request.QueryString["rptid"];
-            DAO dao0 = new DAO(AbsPath,Server.MapPath("webCfg.log"));
+            DAO dao0 = new DAO(AbsPath,Server.MapPath(RptConstant.webCfgLog));
             DAO.RptCfg oRptCfg = dao0.getSingleCfgRec(Convert.ToInt32(idbw), Convert.ToInt32(rptid));
             
             moveRptFolderToRemoveDir(oRptCfg.szRptName);

@@ -17,7 +17,7 @@ namespace ExlViewer
         private string logPath;
         private string templateName;
         public bool isAuth = true;
-        public string redirectUrl = "/waconfig/index#/login";
+        public string redirectUrl = RptConstant.signinPage;
 
         protected HtmlForm form1;
         protected FileUpload updateTemplateFile;
@@ -41,8 +41,8 @@ namespace ExlViewer
             pubicIdbw = Request.QueryString["idbw"];
 
             waPath = Convert.ToString(Session["ssWaPath"]);
-            mdbPath = Path.Combine(waPath, @"config/bwCfg.mdb");
-            logPath = Server.MapPath("webCfg.log");
+            mdbPath = Path.Combine(waPath, RptConstant.configBwCfgMdb);
+            logPath = Server.MapPath(RptConstant.webCfgLog);
 
             DAO dao = new DAO(this.mdbPath, logPath);
             DAO.RptTemplate tempInfo = dao.getTemplateDetailByName(templateName);
@@ -70,14 +70,14 @@ namespace ExlViewer
                 Utility util = new Utility();
                 util.writeLog(string.Format("Template: {0} REPLACE BY: {1}",templateName,excelTemplateFile));
             }
-            if (excelTemplateFile == "NOT SUPPORT") //template file not support
+            if (excelTemplateFile == RptConstant.ERR_NOT_SUPPORT) //template file not support
             {
                 Utility util = new Utility();
                 util.writeLog("TEMPLATE NOT SUPPORT: " + excelTemplateFile);
                 return;
             }
             string imageFile = uploadPreviewImage();
-            if (imageFile == "NOT SUPPORT") //image file not support
+            if (imageFile == RptConstant.ERR_NOT_SUPPORT) //image file not support
             {
                 Utility util = new Utility();
                 util.writeLog("IMAGE NOT SUPPORT: " + imageFile);
@@ -105,12 +105,12 @@ namespace ExlViewer
 
                     if (String.Compare(ext, "XLS", true) != 0 && String.Compare(ext, "XLSX", true) != 0)
                     {                       
-                        return "NOT SUPPORT"; //file not support
+                        return RptConstant.ERR_NOT_SUPPORT; //file not support
                     }
                 }
                 else
                 {
-                    return "NOT SUPPORT"; //file not support
+                    return RptConstant.ERR_NOT_SUPPORT; //file not support
                 }
 
                 string path = "~/templates/";
@@ -192,7 +192,7 @@ namespace ExlViewer
 
                 if (oldImageName.IndexOf('.') <= 0)
                 {
-                    return "NOT SUPPORT"; //error,this is not a image designation no dot
+                    return RptConstant.ERR_NOT_SUPPORT; //error,this is not a image designation no dot
                 }
 
                 string path = "~/templates/"; 
@@ -206,7 +206,7 @@ namespace ExlViewer
                 if (String.Compare(fileExt, "JPG", true) != 0 &&
                     String.Compare(fileExt, "PNG", true) != 0)
                 {
-                    return "NOT SUPPORT"; //error
+                    return RptConstant.ERR_NOT_SUPPORT; //error
                 }               
 
                 string pathFile = path_Final + newImageName;

@@ -15,7 +15,7 @@ namespace ExlViewer
     public partial class utiDispRptList : System.Web.UI.Page
     {
         public bool isAuth = true;
-        public string redirectUrl = "/waconfig/index#/login";
+        public string redirectUrl = RptConstant.signinPage;
         public List<DAO.RptCfg> lstRptCfg;
         public string CrossDayReportStr = "Cross-day report";
         public int pubicIdbw = -1;
@@ -72,7 +72,7 @@ namespace ExlViewer
             {
                 this.msgOBj = new MuiMsg();
                 this.CrossDayReportStr = thisUti.GetStringFromResource(this.msgOBj, "CrossDayReport");
-                DAO dao = new DAO(Path.Combine(new DAO("webCfg.log").getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
+                DAO dao = new DAO(Path.Combine(new DAO(RptConstant.webCfgLog).getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath(RptConstant.webCfgLog));
 
                 szWaPath = dao.getWaPath();
                 thisUti.writeLog("szWaPath: " + szWaPath);
@@ -130,7 +130,7 @@ namespace ExlViewer
 
                         }
 
-                        DAO dao = new DAO(Path.Combine(new DAO("webCfg.log").getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath("webCfg.log"));
+                        DAO dao = new DAO(Path.Combine(new DAO(RptConstant.webCfgLog).getWaPath(), RptConstant.configBwCfgMdb), Server.MapPath(RptConstant.webCfgLog));
                         List<string> retUserPwd = dao.getUserPwd(user);
 
                         if (retUserPwd.Count == 0 || System.Text.Encoding.ASCII.GetString(fPassword) != retUserPwd[0] || System.Text.Encoding.ASCII.GetString(Salt) != retUserPwd[1])
@@ -181,7 +181,7 @@ namespace ExlViewer
 
                     szProjName = strProjName;
                     szNodeName = strNodeName;
-                    szWaPath = new DAO(Server.MapPath("webCfg.log")).getWaPath();
+                    szWaPath = new DAO(Server.MapPath(RptConstant.webCfgLog)).getWaPath();
                     Response.Cookies["ssProjName"].Value = szProjName;
                     Response.Cookies["ssNodeName"].Value = szNodeName;
                     Response.Cookies["ssWaPath"].Value = szWaPath;
