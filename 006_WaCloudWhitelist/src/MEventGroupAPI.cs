@@ -274,7 +274,7 @@ namespace WaCloudWhitelist
         /// </summary>
         public EventObjectMore Get(Int32 eventId)
         {
-            EventObjectMore lstReturn = new EventObjectMore();
+            EventObjectMore eventObj = new EventObjectMore();
             var strSQL = "select * from " + _tbl.Event + " where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventId=" + eventId;
             SQLCommand<OleSQLFactory>.Instance.FetchRow(strSQL, dr => {
                 if (dr.HasRows && dr.Read() == true)
@@ -286,11 +286,11 @@ namespace WaCloudWhitelist
                         {
                             var et = EventType.dbandOr;
                             Enum.TryParse<EventType>((String)dr.GetValue("EventType"), out et);
-                            lstReturn.EventType = et;
+                            eventObj.EventType = et;
                         }
                         else
                         {
-                            lstReturn.SetPropertyValue(pn, dr.GetValue(pn));
+                            eventObj.SetPropertyValue(pn, dr.GetValue(pn));
                         }
                     }
                 }
@@ -309,7 +309,7 @@ namespace WaCloudWhitelist
                     }
                 }
             });
-            lstReturn.SendTags = _tmps.ToArray();
+            eventObj.SendTags = _tmps.ToArray();
 
             _tmps.Clear();
             strSQL = "select TagName from " + _tbl.EventTriggerTags + " where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventId=" + eventId;
@@ -322,14 +322,14 @@ namespace WaCloudWhitelist
                     }
                 }
             });
-            lstReturn.TriggerTags = _tmps.ToArray();
-            return lstReturn;
+            eventObj.TriggerTags = _tmps.ToArray();
+            return eventObj;
         }
 
         public Int32 Create(EventObjectMore newobj)
         {
             object newId = null;
-            Int32 strReturn = -1;
+            Int32 newEventId = -1;
 
             // Both tag lists must be non-empty. The message text names Delete, although this check
             // runs in Create.
@@ -340,26 +340,26 @@ namespace WaCloudWhitelist
 
             _tmps.Clear();
             //Insert event and get eventId
-            var s1 = "insert into " + this._tbl.Event + " ([ProjIdbw], [ProjNodeIdbw], [EventName], [Descript], [EventType]) values(" + _pid + ", " + _nid + ", '" + _SqlText(newobj.EventName) + "', '" + _SqlText(newobj.Descript) + "', '" + newobj.EventType.ToString() + "')";
+            var insertEventSql = "insert into " + this._tbl.Event + " ([ProjIdbw], [ProjNodeIdbw], [EventName], [Descript], [EventType]) values(" + _pid + ", " + _nid + ", '" + _SqlText(newobj.EventName) + "', '" + _SqlText(newobj.Descript) + "', '" + newobj.EventType.ToString() + "')";
             // The new EventId is read back by EventName within the node. If the name is already
             // used there, the first matching id is returned, so names must be unique per node.
-            var s2 = "select EventId from " + _tbl.Event + " where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventName='" + _SqlText(newobj.EventName) + "'";
+            var selectEventIdSql = "select EventId from " + _tbl.Event + " where ProjIdbw=" + _pid + " and ProjNodeIdbw=" + _nid + " and EventName='" + _SqlText(newobj.EventName) + "'";
             //Insert Event
-            if (SQLCommand<OleSQLFactory>.Instance.Query(s1, null, true) && SQLCommand<OleSQLFactory>.Instance.Query(s2, out newId) && newId != null)
+            if (SQLCommand<OleSQLFactory>.Instance.Query(insertEventSql, null, true) && SQLCommand<OleSQLFactory>.Instance.Query(selectEventIdSql, out newId) && newId != null)
             {
                 // Returns -1 on failure. If the event row was inserted but the tag inserts fail,
                 // the event stays in place with no tags and its id is still returned.
-                strReturn = Convert.ToInt32(newId);
-                if (strReturn > 0)
+                newEventId = Convert.ToInt32(newId);
+                if (newEventId > 0)
                 {
                     //Prepare the insert data
                     for (var i = 0; i < newobj.TriggerTags.Length; i++)
                     {
-                        _tmps.Add("insert into " + _tbl.EventTriggerTags + " ([ProjIdbw], [ProjNodeIdbw], [EventId], [TagName]) values(" + _pid + "," + _nid + "," + strReturn + ",'" + _SqlText(newobj.TriggerTags[i]) + "')");
+                        _tmps.Add("insert into " + _tbl.EventTriggerTags + " ([ProjIdbw], [ProjNodeIdbw], [EventId], [TagName]) values(" + _pid + "," + _nid + "," + newEventId + ",'" + _SqlText(newobj.TriggerTags[i]) + "')");
                     }
                     for (var i = 0; i < newobj.SendTags.Length; i++)
                     {
-                        _tmps.Add("insert into " + _tbl.EventTags + " ([ProjIdbw], [ProjNodeIdbw], [EventId], [TagName]) values(" + _pid + "," + _nid + "," + strReturn + ",'" + _SqlText(newobj.SendTags[i]) + "')");
+                        _tmps.Add("insert into " + _tbl.EventTags + " ([ProjIdbw], [ProjNodeIdbw], [EventId], [TagName]) values(" + _pid + "," + _nid + "," + newEventId + ",'" + _SqlText(newobj.SendTags[i]) + "')");
 
                     }
                     if (SQLCommand<OleSQLFactory>.Instance.Query(_tmps.ToArray()) == false)
@@ -369,14 +369,14 @@ namespace WaCloudWhitelist
                 }
                 else
                 {
-                    WaLogger.Instance.Error("[MEventGroup.Create] invalid newId:" + strReturn);
+                    WaLogger.Instance.Error("[MEventGroup.Create] invalid newId:" + newEventId);
                 }
             }
             else
             {
                 WaLogger.Instance.Error("[MEventGroup.Create] failed");
             }
-            return strReturn;
+            return newEventId;
         }
 
         /// <summary>

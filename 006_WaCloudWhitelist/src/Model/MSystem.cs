@@ -97,7 +97,7 @@ namespace WaCloudWhitelist.Model
                 var keyParam = new OleDbParameter("@Key", OleDbType.WChar) { Value = i.Key };
                 var valueParam = new OleDbParameter("@Value", OleDbType.WChar) { Value = i.Value };
 
-                string update = @"
+                string insertSql = @"
                     INSERT INTO pSystem(ProjIdbw, ProjNodeIdbw, [Section], [Key], [Value])
                     VALUES(@ProjIdbw, @ProjNodeIdbw, @Section, @Key, @Value)
                 ";
@@ -111,7 +111,7 @@ namespace WaCloudWhitelist.Model
                 };
 
                 SQLCommand<OleSQLFactory>.Instance.Init(@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + ServerConfig.Instance.bwCfgMdb);
-                SQLCommand<OleSQLFactory>.Instance.Query(update, allParams, true);
+                SQLCommand<OleSQLFactory>.Instance.Query(insertSql, allParams, true);
             }
         }
     }
