@@ -456,15 +456,11 @@ namespace ExlViewer
 
             string prgPath = Path.Combine(waPath, RptConstant.rptAgentExe);
 
-            string arg1 = filename;
-
-            string arg2 = sheetname;
-
             ProcessStartInfo startInfo = new ProcessStartInfo();
 
             startInfo.FileName = prgPath;
 
-            startInfo.Arguments = quoteArg(arg1) + " " + quoteArg(arg2);
+            startInfo.Arguments = quoteArg(filename) + " " + quoteArg(sheetname);
 
             Process process = System.Diagnostics.Process.Start(startInfo);
             process.WaitForExit();

@@ -76,9 +76,8 @@ namespace ExlViewer
                     {
                         string szMsg = msgOBj.getMsg(3210);
                         szMsg = szMsg.Replace("%s", uploadTemplate.FileName);
-                        string szCsName = "PopupScript";
                         string szMapS = "alert('" + HttpUtility.JavaScriptStringEncode(szMsg) + "');";
-                        csm.RegisterStartupScript(cstype, szCsName, szMapS, true);
+                        csm.RegisterStartupScript(cstype, "PopupScript", szMapS, true);
                     }
                     return;
                 }

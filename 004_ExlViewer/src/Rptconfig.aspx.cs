@@ -580,8 +580,7 @@ namespace ExlViewer
                 _dao.getEventList(rptcfg.szProjName, rptcfg.szNodeName, out TypelstTags, out NamelstTags);
                 for (int i = 0; i < NamelstTags.Count; i++)
                 {
-                    string data = NamelstTags[i] + "$";
-                    eventList += data;
+                    eventList += NamelstTags[i] + "$";
                 }
                 return eventList;
             }

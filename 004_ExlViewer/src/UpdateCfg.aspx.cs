@@ -635,8 +635,7 @@ namespace ExlViewer
                         break;
                 }
 
-                string newRt = Convert.ToString(Convert.ToInt32(timeFormatIdx) + speTimeFmt);
-                timeFormatIdx = newRt;
+                timeFormatIdx = Convert.ToString(Convert.ToInt32(timeFormatIdx) + speTimeFmt);
             }
 
             if (dataSrcType != 0)
