@@ -245,7 +245,7 @@ namespace ExlViewer
                     reader = cmd.ExecuteReader();
                     while (reader.Read())
                     {
-                        // Analog alarm tags come first, then discrete ones. The sort at 233 merges
+                        // Analog alarm tags come first, then discrete ones. The sort below merges
                         // them, and a tag in both tables appears twice.
                         lstTagList.Add(Convert.ToString(reader["RefTagName"]));
                     }
