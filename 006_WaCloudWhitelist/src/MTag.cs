@@ -111,13 +111,13 @@ namespace WaCloudWhitelist
             // takes the first 20 names not among the first 40 that match the same condition. Both
             // queries must see the same order, which is why condi has to end in order by TagName.
             var start = pageSize * (curPage - 1);
-            string strTemp = "TagName not in (select top " + start + " TagName from pTag where " + condi + ") and ";
+            string excludePrevPages = "TagName not in (select top " + start + " TagName from pTag where " + condi + ") and ";
             // Page 1 needs no exclusion subquery.
             if (start == 0)
             {
-                strTemp = "";
+                excludePrevPages = "";
             }
-            string sql = string.Format("select top {0} TagName, TagType, DeviceIdbw, ComportIdbw from pTag where {1} {2}", pageSize, strTemp, condi);
+            string sql = string.Format("select top {0} TagName, TagType, DeviceIdbw, ComportIdbw from pTag where {1} {2}", pageSize, excludePrevPages, condi);
             SQLCommand<OleSQLFactory>.Instance.FetchRow(sql, (dr) =>
             {
                 if (dr.HasRows)

@@ -67,7 +67,7 @@ namespace WaCloudWhitelist
             // The name "admin" is looked up in pUserPassword, every other name in pAdmin.
             string table = user.Trim() == "admin" ? "pUserPassword" : "pAdmin";
             // Single quotes are doubled because the name is put straight into the SQL text.
-            string str = string.Format("select * from {0} where UserName= '{1}'", table, user.Replace("'", "''"));
+            string sql = string.Format("select * from {0} where UserName= '{1}'", table, user.Replace("'", "''"));
 
             string usr = string.Empty;
             string pw = string.Empty;
@@ -75,7 +75,7 @@ namespace WaCloudWhitelist
             string level = string.Empty;
             int crc = 0;
 
-            SQLCommand<OleSQLFactory>.Instance.FetchRow(str, dr =>
+            SQLCommand<OleSQLFactory>.Instance.FetchRow(sql, dr =>
             {
                 if (dr.HasRows)
                     while (dr.Read())
@@ -96,12 +96,12 @@ namespace WaCloudWhitelist
                                 fieldName = "Area0" + i.ToString();
                             else
                                 fieldName = "Area" + i.ToString();
-                            int tmp = Convert.ToInt32(dr[fieldName]);
+                            int areaValue = Convert.ToInt32(dr[fieldName]);
                             // Each area value is cast to one byte and written as two hex digits,
                             // so level is always 256 characters for a matched row; 10 becomes
                             // "0A", and values above 255 keep only their low byte.
-                            string hexLevel = BitConverter.ToString(new byte[] { (byte)tmp });
-                            if (tmp <= 15)
+                            string hexLevel = BitConverter.ToString(new byte[] { (byte)areaValue });
+                            if (areaValue <= 15)
                                 level += hexLevel;
                             else
                                 level += hexLevel;
@@ -199,15 +199,15 @@ namespace WaCloudWhitelist
             int DeviceIdbw = 0;
             int ComportIdbw = 0;
 
-            string[] strArrayTemp;
+            string[] searchParts;
 
             // Single quotes are doubled because the search text is built into the SQL.
             search = search.Replace("'", "''");
-            string tid = ")";
+            string orPrefixLike = ")";
             if (search.IndexOf(':') > -1)
             {
-                strArrayTemp = search.Split(':');
-                tid = "or a.TagName like '%" + strArrayTemp[0] + "%' )";
+                searchParts = search.Split(':');
+                orPrefixLike = "or a.TagName like '%" + searchParts[0] + "%' )";
             }
             List<string> tagNames = new List<string>();
             Dictionary<string, string> dicDeviceNames = new Dictionary<string, string>();
@@ -221,9 +221,9 @@ namespace WaCloudWhitelist
             int currentPos = pageSize * (curPage - 1);
             // The count covers types 0 to 12 and b, while the two page queries below each take a
             // subset, so one page can hold up to twice pageSize names.
-            string strWhereTemp = "a.ProjIdbw=" + projID + " and a.ProjNodeIdbw=" + scadaID + " and (a.TagName like '%" + search.Trim() + "%'" + tid + " and a.TagType in ('0','1','2','3','4','5','6','7','8','9','10','11','12','b')";
-            string strWhereTempTypeCanBeWhitelist = "a.ProjIdbw=" + projID + " and a.ProjNodeIdbw=" + scadaID + " and (a.TagName like '%" + search.Trim() + "%'" + tid + " and a.TagType in ('6','7','8','b','12')";
-            string strWhereTempTypeCanNotBeWhitelist = "a.ProjIdbw=" + projID + " and a.ProjNodeIdbw=" + scadaID + " and (a.TagName like '%" + search.Trim() + "%'" + tid + " and a.TagType in ('0','1','2','3','4','5','9','10','11')";
+            string strWhereTemp = "a.ProjIdbw=" + projID + " and a.ProjNodeIdbw=" + scadaID + " and (a.TagName like '%" + search.Trim() + "%'" + orPrefixLike + " and a.TagType in ('0','1','2','3','4','5','6','7','8','9','10','11','12','b')";
+            string strWhereTempTypeCanBeWhitelist = "a.ProjIdbw=" + projID + " and a.ProjNodeIdbw=" + scadaID + " and (a.TagName like '%" + search.Trim() + "%'" + orPrefixLike + " and a.TagType in ('6','7','8','b','12')";
+            string strWhereTempTypeCanNotBeWhitelist = "a.ProjIdbw=" + projID + " and a.ProjNodeIdbw=" + scadaID + " and (a.TagName like '%" + search.Trim() + "%'" + orPrefixLike + " and a.TagType in ('0','1','2','3','4','5','9','10','11')";
             object count = null;
             string sql1 = "select count(a.TagName) from pTag a where " + strWhereTemp;
             if (SQLCommand<OleSQLFactory>.Instance.Query(sql1, out count, false))
@@ -241,13 +241,13 @@ namespace WaCloudWhitelist
             string strWhereCanBeWhitelist = " and a.ComportIdbw=b.ComportIdbw  and  a.ProjNodeIdbw= b.ProjNodeIdbw and a.DeviceIdbw=b.DeviceIdbw";
             // Jet has no OFFSET, so paging excludes the first currentPos names in TagName order;
             // top 0 is not valid, hence the empty string on the first page.
-            string strTimeIDs = "a.TagName not in (select top " + currentPos + " TagName from pTag a where " + strWhereTemp + " order by TagName) and ";
+            string excludePrevPages = "a.TagName not in (select top " + currentPos + " TagName from pTag a where " + strWhereTemp + " order by TagName) and ";
             if (currentPos == 0)
-                strTimeIDs = "";
+                excludePrevPages = "";
             int comportNum = 0;
             // These types are joined with pDevice on port, node and device to get the device name
             // and port number.
-            string sql2 = "select top " + pageSize + " a.TagName, a.TagType, a.DeviceIdbw, a.ComportIdbw ,b.DeviceName , b.ComportNbr " + "from pTag a, pDevice b where " + strTimeIDs + strWhereTempTypeCanBeWhitelist + strWhereCanBeWhitelist + " order by TagName";
+            string sql2 = "select top " + pageSize + " a.TagName, a.TagType, a.DeviceIdbw, a.ComportIdbw ,b.DeviceName , b.ComportNbr " + "from pTag a, pDevice b where " + excludePrevPages + strWhereTempTypeCanBeWhitelist + strWhereCanBeWhitelist + " order by TagName";
             SQLCommand<OleSQLFactory>.Instance.FetchRow(sql2, dr =>
             {
                 if (dr.HasRows)
@@ -291,7 +291,7 @@ namespace WaCloudWhitelist
 
             // These types have no device join; their device name is the type name from
             // getDBTypeName and the port number is 0.
-            string sqlNotCanBeWhitelist = "select top " + pageSize + " a.TagName, a.TagType, a.DeviceIdbw, a.ComportIdbw from pTag a where " + strTimeIDs + strWhereTempTypeCanNotBeWhitelist + " order by TagName";
+            string sqlNotCanBeWhitelist = "select top " + pageSize + " a.TagName, a.TagType, a.DeviceIdbw, a.ComportIdbw from pTag a where " + excludePrevPages + strWhereTempTypeCanNotBeWhitelist + " order by TagName";
             SQLCommand<OleSQLFactory>.Instance.FetchRow(sqlNotCanBeWhitelist, dr =>
             {
                 if (dr.HasRows)
@@ -369,11 +369,11 @@ namespace WaCloudWhitelist
 
             // Same NOT IN paging as SearchTag; an empty string on page 1 because top 0 is not
             // valid.
-            string strTimeIDs = "TagName not in (select top " + currentPos + " TagName from " + tb + " where " + strWhere + " order by TagName) and ";
+            string excludePrevPages = "TagName not in (select top " + currentPos + " TagName from " + tb + " where " + strWhere + " order by TagName) and ";
             if (currentPos == 0)
-                strTimeIDs = "";
+                excludePrevPages = "";
 
-            string sql2 = "select top " + pageSize + " TagName, Deadband, TagTypeWA ,DeviceIdbw, ComportIdbw,CloudDataLog, ArraySize, DeviceName,ScanType  from " + tb + " where " + strTimeIDs + strWhere + " order by TagName";
+            string sql2 = "select top " + pageSize + " TagName, Deadband, TagTypeWA ,DeviceIdbw, ComportIdbw,CloudDataLog, ArraySize, DeviceName,ScanType  from " + tb + " where " + excludePrevPages + strWhere + " order by TagName";
             SQLCommand<OleSQLFactory>.Instance.FetchRow(sql2, dr =>
             {
                 if (dr.HasRows)
@@ -403,10 +403,10 @@ namespace WaCloudWhitelist
             });
 
             // Names are quoted and joined for the IN lists in the union below.
-            string tagName = string.Join("','", tagNames.Select(n => n.Replace("'", "''")));
+            string tagNameList = string.Join("','", tagNames.Select(n => n.Replace("'", "''")));
             // The third column gives the type, 1 analog or acc, 2 discrete, 3 text; calculated and
             // text tags give 0 as array size.
-            string sql3 = "select TagName, Description, 1 ," + "ArrayItemNumber from tAnalog where TagName in ('" + tagName + "')  and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 1," + "ArrayItemNumber from tAcc where TagName in ('" + tagName + "') and ProjNodeIdbw = " + scadaID + " order by TagName union  " + "select TagName, Description, 1,0 from tCalcAnalog where TagName in ('" + tagName + "') and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 2,ArrayItemNumber from tDiscrete where TagName in ('" + tagName + "') and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 2,0 from tCalcDiscrete where TagName in ('" + tagName + "') and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 3,0 from tText where TagName in ('" + tagName + "') and ProjNodeIdbw = " + scadaID + " order by TagName";
+            string sql3 = "select TagName, Description, 1 ," + "ArrayItemNumber from tAnalog where TagName in ('" + tagNameList + "')  and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 1," + "ArrayItemNumber from tAcc where TagName in ('" + tagNameList + "') and ProjNodeIdbw = " + scadaID + " order by TagName union  " + "select TagName, Description, 1,0 from tCalcAnalog where TagName in ('" + tagNameList + "') and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 2,ArrayItemNumber from tDiscrete where TagName in ('" + tagNameList + "') and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 2,0 from tCalcDiscrete where TagName in ('" + tagNameList + "') and ProjNodeIdbw = " + scadaID + " order by TagName union " + "select TagName, Description, 3,0 from tText where TagName in ('" + tagNameList + "') and ProjNodeIdbw = " + scadaID + " order by TagName";
             SQLCommand<OleSQLFactory>.Instance.FetchRow(sql3, dr =>
             {
                 if (dr.HasRows)
@@ -416,7 +416,7 @@ namespace WaCloudWhitelist
                         string tName = Convert.ToString(dr.GetValue(0));
                         string tDesc = Convert.ToString(dr.GetValue(1));
                         int tType = Convert.ToInt32(dr.GetValue(2));
-                        int tPos = Convert.ToInt32(dr.GetValue(3));
+                        int tArraySize = Convert.ToInt32(dr.GetValue(3));
                         // Linear match by name fills description, type and array size; tags not
                         // found keep the defaults set above.
                         for (int i = 0; i < listData.Count; i++)
@@ -425,7 +425,7 @@ namespace WaCloudWhitelist
                             {
                                 listData[i].Description = tDesc;
                                 listData[i].Type = tType;
-                                listData[i].ArraySize = tPos;
+                                listData[i].ArraySize = tArraySize;
                                 break;
                             }
                         }
