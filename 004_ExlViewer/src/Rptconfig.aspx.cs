@@ -187,13 +187,13 @@ namespace ExlViewer
             {
                 if (!Int32.TryParse(Request.Form["decimal"], out intRepDecimal))//precision ==> decimals
                 {
-                    String szMsg8 = msgOBj.getMsg(6254);
+                    String szMsg = msgOBj.getMsg(6254);
                     Type cstype = this.GetType();
                     ClientScriptManager cs = Page.ClientScript;
 
                     if (!cs.IsStartupScriptRegistered(cstype, "PopupScript"))
                     {
-                        String cstext = "alert('" + szMsg8 + "');";//"The value of precision needs to be a number between 1~15!";
+                        String cstext = "alert('" + szMsg + "');";//"The value of precision needs to be a number between 1~15!";
                         cs.RegisterStartupScript(cstype, "PopupScript", cstext, true);
                     }
                     return;
@@ -202,13 +202,13 @@ namespace ExlViewer
 
                 if (intRepDecimal <= 0 || intRepDecimal > 15)
                 {
-                    String szMsg9 = msgOBj.getMsg(6254);
+                    String szMsg = msgOBj.getMsg(6254);
                     Type cstype = this.GetType();
                     ClientScriptManager cs = Page.ClientScript;
 
                     if (!cs.IsStartupScriptRegistered(cstype, "PopupScript"))
                     {
-                        String cstext = "alert('" + szMsg9 + "');";//"The value of precision needs to be a number between 1~15!";
+                        String cstext = "alert('" + szMsg + "');";//"The value of precision needs to be a number between 1~15!";
                         cs.RegisterStartupScript(cstype, "PopupScript", cstext, true);
                     }
                     return;
