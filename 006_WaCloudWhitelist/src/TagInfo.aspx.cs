@@ -107,8 +107,8 @@ namespace WaCloudWhitelist
 
             string[] validPara = WaTool.getValidPara(userID);
             var mainSystem = new WEBDOBJLib.webdraw();
-            dynamic fRet = mainSystem.ChkUserInfo(userID, validPara[1], validPara[2], validPara[3], int.Parse(validPara[4]));
-            if (fRet[0] != password && !string.IsNullOrEmpty(password))
+            dynamic userInfo = mainSystem.ChkUserInfo(userID, validPara[1], validPara[2], validPara[3], int.Parse(validPara[4]));
+            if (userInfo[0] != password && !string.IsNullOrEmpty(password))
             {
                 return; // Do nothing
             }
@@ -160,10 +160,10 @@ namespace WaCloudWhitelist
             DeviceName = Uri.UnescapeDataString(Convert.ToString(Request.QueryString["devicename"]));
             ComportNbr = Convert.ToInt32(Request.QueryString["comportNbr"]);
             TagType = nvc["tagType"];
-            int searchName = Array.IndexOf(allKeys, "searchName");
-            if (searchName >= 0)
+            int searchNameIdx = Array.IndexOf(allKeys, "searchName");
+            if (searchNameIdx >= 0)
             {
-                SearchTagName = Uri.UnescapeDataString(Convert.ToString(nvc[allKeys[searchName]]));
+                SearchTagName = Uri.UnescapeDataString(Convert.ToString(nvc[allKeys[searchNameIdx]]));
                 SearchTagName = SearchTagName.Replace("[^", "");
                 SearchTagName = SearchTagName.Replace("[", "");
                 SearchTagName = SearchTagName.Replace("]", "");

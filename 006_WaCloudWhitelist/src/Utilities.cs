@@ -657,7 +657,7 @@ namespace WaCloudWhitelist
 		{
 			// The prefix picks the key family. A plain "CLOUD_%" pattern does not match keys
 			// starting with "WPCLOUD_", because like has no leading wildcard.
-			var str = isWISE ? "WPCLOUD_%" : "CLOUD_%";
+			var keyPattern = isWISE ? "WPCLOUD_%" : "CLOUD_%";
 			SQLCommand<OleSQLFactory>.Instance.Init("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + bwCfgMdb);
 
 
@@ -676,7 +676,7 @@ namespace WaCloudWhitelist
                     AND [Key] like '{2}'
                 GROUP BY ProjIdbw, ProjNodeIdbw
                 PIVOT[Key]
-            ", projIdbw, projNodeIdbw, str);
+            ", projIdbw, projNodeIdbw, keyPattern);
 
 			SQLCommand<OleSQLFactory>.Instance.FetchRow(script,
 				dr =>
@@ -853,8 +853,8 @@ namespace WaCloudWhitelist
 			{
 				// The text comes from a COM object created for each call. Any failure, including a
 				// missing registration, falls back to the message id as a string.
-				Type slo = Type.GetTypeFromCLSID(new Guid("5484805F-03B3-4837-8C70-BD2705605CE4"));
-                dynamic aspmsg = Activator.CreateInstance(slo);
+				Type aspMsgType = Type.GetTypeFromCLSID(new Guid("5484805F-03B3-4837-8C70-BD2705605CE4"));
+                dynamic aspmsg = Activator.CreateInstance(aspMsgType);
 				return aspmsg.GetTextMsg(msgID);
 			}
 			catch (Exception)
