@@ -195,11 +195,11 @@ namespace WaCloudWhitelist
                         data.TagTypeWA = DisTagTypes[i];
                         data.DeviceIdbw = int.Parse(DisDeviceIdbw[i]);
                         data.ComportIdbw = int.Parse(DisComportIdbw[i]);
-                        data.CloudDataLog = bool.Parse(DisCloudLog[i].ToString());
+                        data.CloudDataLog = bool.Parse(DisCloudLog[i]);
                         data.ArraySize = int.Parse(DisArraySizes[i]);
                         data.DeviceName = (string.IsNullOrEmpty(DisDevName[i]) ? "null" : DisDevName[i]);
                         Enum.TryParse(DisScanType[i], out data.ScanType);
-                        string comNo = int.Parse(DisComportNbr[i]) < 10 ? "0"+DisComportNbr[i].ToString() : DisComportNbr[i].ToString();
+                        string comNo = int.Parse(DisComportNbr[i]) < 10 ? "0"+DisComportNbr[i] : DisComportNbr[i];
                         Dictionary<int, String> dbTypeName = getDBTypeName(); //因為db tag type 跟 device 類型太多 做成 new dictionary
                         if (data.ComportIdbw == 0)
                         {
@@ -235,11 +235,11 @@ namespace WaCloudWhitelist
                         data.TagTypeWA = AddTagTypes[i];
                         data.DeviceIdbw = int.Parse(AddDeviceIdbw[i]);
                         data.ComportIdbw = int.Parse(AddComportIdbw[i]);
-                        data.CloudDataLog = bool.Parse(AddCloudLog[i].ToString());
+                        data.CloudDataLog = bool.Parse(AddCloudLog[i]);
                         data.ArraySize = int.Parse(AddArraySizes[i]);
                         data.DeviceName = (string.IsNullOrEmpty(AddDevName[i]) ? "null" : AddDevName[i]);
                         Enum.TryParse(AddScanType[i], out data.ScanType);
-                        string comNo = int.Parse(AddComportNbr[i]) < 10 ? "0" + AddComportNbr[i].ToString() : AddComportNbr[i].ToString();
+                        string comNo = int.Parse(AddComportNbr[i]) < 10 ? "0" + AddComportNbr[i] : AddComportNbr[i];
                         Dictionary<int, String> dbTypeName = getDBTypeName(); //因為db tag type 跟 device 類型太多 做成 new dictionary
                         if (data.ComportIdbw == 0)
                         {

@@ -747,8 +747,7 @@ namespace WaCloudWhitelist
 			{
 				// The value is read from the registry on every access. It defaults to an empty
 				// string when the key is missing, and the paths built from it are then relative.
-				string values = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\BroadWinExe", "Path", "");
-				return values;
+				return (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\BroadWinExe", "Path", "");
 			}
 		}
 
