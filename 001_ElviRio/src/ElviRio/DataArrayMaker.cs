@@ -926,23 +926,23 @@ namespace ElviRio
                     break;
             } // end switch
 
-            int idxTmp = 0;
-            double valTmp = 0;
+            int dispDigit = 0;
+            double factor = 0;
 
             for (i = 1; i <= nbrOfCol; ++i)
             {
                 colInfo = colArr[i].Split(new char[] { ',' });
                 // colInfo needs at least 12 fields, which the format written by MakeColArr
                 // provides; fewer throws IndexOutOfRangeException outside the try.
-                if(!int.TryParse(colInfo[10], out idxTmp))
+                if(!int.TryParse(colInfo[10], out dispDigit))
                 {
-                    idxTmp = 0;
+                    dispDigit = 0;
                 }
 
-                if(!double.TryParse(colInfo[11], out valTmp))
+                if(!double.TryParse(colInfo[11], out factor))
                 {
                     // An unreadable factor becomes NaN, and each slot value is then left unscaled.
-                    valTmp = Double.NaN;
+                    factor = Double.NaN;
                 }
 
                 // Single quotes are doubled so the tag name stays inside its SQL string literal.
@@ -988,7 +988,7 @@ namespace ElviRio
 
                 try
                 {
-                    double avgTmp = double.NaN;
+                    double slotVal = double.NaN;
                     int timeIdx = 1;
                     int validCnt = 0;
 
@@ -1015,25 +1015,25 @@ namespace ElviRio
                             {
                                 // Only method 1 is divided by the count; method 5 also sums
                                 // AvgValue but keeps the undivided total.
-                                if (colInfo[3] == "1" && double.IsNaN(avgTmp) == false && validCnt > 0)
+                                if (colInfo[3] == "1" && double.IsNaN(slotVal) == false && validCnt > 0)
                                 {   // Avg
-                                    avgTmp /= validCnt;
+                                    slotVal /= validCnt;
                                 }
 
-                                if (!double.IsNaN(avgTmp) && !double.IsNaN(valTmp))
+                                if (!double.IsNaN(slotVal) && !double.IsNaN(factor))
                                 {
-                                    avgTmp *= valTmp;
+                                    slotVal *= factor;
                                 }
 
                                 // valArr is laid out row-major with slots as rows and columns
                                 // 1..nbrOfCol. Example: slot 3 and column 2 with 5 columns give
                                 // index 12.
                                 valIdx = ((timeIdxSpare - 1) * nbrOfCol) + i;
-                                valArr[valIdx] = avgTmp;
+                                valArr[valIdx] = slotVal;
                                 valCntArr[valIdx] = validCnt;
 
                                 timeIdxSpare = timeIdx;
-                                avgTmp = Double.NaN;
+                                slotVal = Double.NaN;
                                 validCnt = 0;
                             }
 
@@ -1051,13 +1051,13 @@ namespace ElviRio
                                             break;
                                         }
 
-                                        if (false == double.IsNaN(avgTmp))
+                                        if (false == double.IsNaN(slotVal))
                                         {
-                                            avgTmp += avgVal;
+                                            slotVal += avgVal;
                                         }
                                         else
                                         {
-                                            avgTmp = avgVal;
+                                            slotVal = avgVal;
                                         }
                                     }
                                     break;
@@ -1069,16 +1069,16 @@ namespace ElviRio
                                             break;
                                         }
 
-                                        if (false == double.IsNaN(avgTmp))
+                                        if (false == double.IsNaN(slotVal))
                                         {
-                                            if (maxVal > avgTmp)
+                                            if (maxVal > slotVal)
                                             {
-                                                avgTmp = maxVal;
+                                                slotVal = maxVal;
                                             }
                                         }
                                         else
                                         {
-                                            avgTmp = maxVal;
+                                            slotVal = maxVal;
                                         }
                                     }
                                     break;
@@ -1090,16 +1090,16 @@ namespace ElviRio
                                             break;
                                         }
 
-                                        if (false == double.IsNaN(avgTmp))
+                                        if (false == double.IsNaN(slotVal))
                                         {
-                                            if (minVal < avgTmp)
+                                            if (minVal < slotVal)
                                             {
-                                                avgTmp = minVal;
+                                                slotVal = minVal;
                                             }
                                         }
                                         else
                                         {
-                                            avgTmp = minVal;
+                                            slotVal = minVal;
                                         }
                                     }
                                     break;
@@ -1111,7 +1111,7 @@ namespace ElviRio
                                             break;
                                         }
 
-                                        avgTmp = lastVal;
+                                        slotVal = lastVal;
                                     }
                                     break;
                             } // end switch                    
@@ -1123,20 +1123,20 @@ namespace ElviRio
                         // The last open slot is written only here, when the rows run out.
                         if (rsData.EOF && validCnt > 0)
                         {
-                            if (colInfo[3] == "1" && double.IsNaN(avgTmp) == false)
+                            if (colInfo[3] == "1" && double.IsNaN(slotVal) == false)
                             {                                //Avg
-                                avgTmp = avgTmp / validCnt;
+                                slotVal = slotVal / validCnt;
                             }
 
-                            if (!double.IsNaN(avgTmp) && !double.IsNaN(valTmp))
+                            if (!double.IsNaN(slotVal) && !double.IsNaN(factor))
                             {
-                                avgTmp *= valTmp;
+                                slotVal *= factor;
                             }
 
                             if (timeIdx > 0)
                             {
                                 valIdx = ((timeIdx - 1) * nbrOfCol) + i;
-                                valArr[valIdx] = avgTmp;
+                                valArr[valIdx] = slotVal;
                                 valCntArr[valIdx] = validCnt;
                             }
                         }
@@ -1162,8 +1162,8 @@ namespace ElviRio
                 {
                     colInfo = colArr[i].Split(new char[] { ',' });
 
-                    idxTmp = 0;
-                    if(!int.TryParse(colInfo[10], out idxTmp))
+                    dispDigit = 0;
+                    if(!int.TryParse(colInfo[10], out dispDigit))
                     {
                         WaLogger.Instance.Error("Wrong to parse dispdig. colinfo[10]:" + colInfo[10]);
                     }
@@ -1326,35 +1326,35 @@ namespace ElviRio
                 tss[tss.Count - 1].Add(opperand);
             } // end for
 
-            List<double[]> vas = new List<double[]>();
-            List<double[]> vars = new List<double[]>();
-            List<int[]> vacs = new List<int[]>();
+            List<double[]> lastValArrs = new List<double[]>();
+            List<double[]> valArrs = new List<double[]>();
+            List<int[]> valCntArrs = new List<int[]>();
             foreach (List<string> list in tss)
             {
                 // Each day's last values go into a fixed 20-slot buffer, so more than 19 columns
                 // throw IndexOutOfRangeException inside _MakeValArr.
-                double[] valArr_ = new double[20];
-                double[] varArr_ = new double[nbrOfCol * list.Count];
-                int[] vacArr_ = new int[nbrOfCol * list.Count];
+                double[] lastValArr_ = new double[20];
+                double[] valArr_ = new double[nbrOfCol * list.Count];
+                int[] valCntArr_ = new int[nbrOfCol * list.Count];
 
                 for (int i = 0; i < (nbrOfCol * list.Count); ++i)
                 {
-                    varArr_[i] = double.NaN;
-                    vacArr_[i] = 0;
+                    valArr_[i] = double.NaN;
+                    valCntArr_[i] = 0;
                 }
 
-                for (int i = 0; i < (valArr_.Length); ++i)
+                for (int i = 0; i < (lastValArr_.Length); ++i)
                 {
-                    valArr_[i] = double.NaN;
+                    lastValArr_[i] = double.NaN;
                 }
 
                 // Each run goes to _MakeValArr with its own length minus the unused slot 0,
                 // together with curDate for that day.
-                _MakeValArr(rptType, bAccess, curDate, dataTbl, nid, dSrcType, list.Count - 1, list.ToArray(), nbrOfCol, colArr, sumArr, ref valArr_, ref varArr_, ref vacArr_);
+                _MakeValArr(rptType, bAccess, curDate, dataTbl, nid, dSrcType, list.Count - 1, list.ToArray(), nbrOfCol, colArr, sumArr, ref lastValArr_, ref valArr_, ref valCntArr_);
                 curDate = curDate.AddDays(1);
-                vas.Add(valArr_);
-                vars.Add(varArr_);
-                vacs.Add(vacArr_);
+                lastValArrs.Add(lastValArr_);
+                valArrs.Add(valArr_);
+                valCntArrs.Add(valCntArr_);
             }
 
             int step = 0;
@@ -1362,7 +1362,7 @@ namespace ElviRio
             {
                 int idx = 1;
                 int idx2 = 1;
-                foreach (double[] v in vars)
+                foreach (double[] v in valArrs)
                 {
                     // Values from each day are copied in order into the caller's valArr, starting
                     // at index 1.
@@ -1383,7 +1383,7 @@ namespace ElviRio
 
                 step = 1;
                 idx = 1;
-                foreach(int[] v in vacs)
+                foreach(int[] v in valCntArrs)
                 {
                     for(idx2 = 1; idx2 < v.Length && idx < valCntArr.Length; ++idx2, ++idx)
                     {
@@ -1401,7 +1401,7 @@ namespace ElviRio
                 step = 2;
                 idx = 1;
                 // Last values come only from the final day's run.
-                double[] arr = vas[vas.Count - 1];
+                double[] arr = lastValArrs[lastValArrs.Count - 1];
 
                 idx2 = 1;
                 for(;  idx2 < arr.Length && idx < lastValArr.Length; ++idx2, ++idx)
