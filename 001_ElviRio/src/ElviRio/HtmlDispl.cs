@@ -205,14 +205,14 @@ namespace ElviRio
                     // colArr entries are comma-separated descriptors; index 2 is the header text,
                     // 5 the cell alignment, 6 to 9 the tag title lines and 10 the decimal count,
                     // so every entry must hold at least 11 fields.
-                    string[] tmpary = _dataary.colArr[vcol].Split(new char[] { ',' });
+                    string[] colInfo = _dataary.colArr[vcol].Split(new char[] { ',' });
 
-                    _hHtml.Write("<font class=e6><b>" + tmpary[2] + "</b></font></td>\r\n");
+                    _hHtml.Write("<font class=e6><b>" + colInfo[2] + "</b></font></td>\r\n");
                 }
                 _hHtml.WriteLine("</tr>");
 
 
-                string[] tmpary001 = null;
+                string[] titleColInfo = null;
 
                 // tag title 6-9
                 for (int tt = 6; tt <= 9; tt++)
@@ -230,8 +230,8 @@ namespace ElviRio
                             }
                             else
                             {
-                                tmpary001 = _dataary.colArr[cnt_col].Split(new char[] { ',' });
-                                _hHtml.WriteLine("<td nowrap bgcolor=#C8C8C8 align=center height=18><font class=e5>" + tmpary001[tt] + "</font></td>");
+                                titleColInfo = _dataary.colArr[cnt_col].Split(new char[] { ',' });
+                                _hHtml.WriteLine("<td nowrap bgcolor=#C8C8C8 align=center height=18><font class=e5>" + titleColInfo[tt] + "</font></td>");
                             }
                         }
 
@@ -241,8 +241,8 @@ namespace ElviRio
 
                 string bgColor = "";
                 // The separators are read once from the current culture and reused for every cell.
-                string prw_bf = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
-                string prw_gs = System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator;
+                string ds = System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator;
+                string gs = System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator;
                 //データ表示
                 // data row
                 for (int row = 1; row <= nbrTime; row++)
@@ -253,10 +253,10 @@ namespace ElviRio
                     // col
                     for (int vcol = 1; vcol <= nbrOfCol; vcol++)
                     {
-                        string[] tmpary = _dataary.colArr[vcol].Split(new char[] { ',' });
+                        string[] colInfo = _dataary.colArr[vcol].Split(new char[] { ',' });
 
                         // number of decimal places
-                        if (!int.TryParse(tmpary[10], out nbrDecimal))
+                        if (!int.TryParse(colInfo[10], out nbrDecimal))
                         {
                             // A missing or non-numeric decimal field falls back to two places.
                             nbrDecimal = 2;
@@ -284,13 +284,13 @@ namespace ElviRio
                             // FormatNumber follows the current culture, so the decimal separator
                             // is forced to a dot and the grouping one to a comma; under a comma
                             // culture 1234.5 becomes "1.234,50" and then "1,234.50".
-                            if (prw_bf != ".")
+                            if (ds != ".")
                             {
-                                dispVal = dispVal.Replace(prw_bf, "\n").Replace(prw_gs, ",").Replace("\n", ".");
+                                dispVal = dispVal.Replace(ds, "\n").Replace(gs, ",").Replace("\n", ".");
                             }
                         }
 
-                        _hHtml.WriteLine("<td nowrap " + bgColor + "align=" + tmpary[5] + "> <font class=e6>" + dispVal + "</font></td>");
+                        _hHtml.WriteLine("<td nowrap " + bgColor + "align=" + colInfo[5] + "> <font class=e6>" + dispVal + "</font></td>");
 
 
                     } // for (int vcol = 1; vcol <= nbrOfCol; vcol++)

@@ -125,9 +125,9 @@ namespace ElviRio
 
 		public void Print()
 		{
-			int prtClr;
+			int nbrDecimal;
 			double prtVal;
-			string prtVal2;
+			string dispVal;
 			string sumType = "";
 			string sumVal = "";
 
@@ -149,9 +149,9 @@ namespace ElviRio
 				}
 				_hPrt.WriteLine (_prtSingleLine);
 
-				prtClr = 0;
+				nbrDecimal = 0;
 				prtVal = 0.0;
-				prtVal2 = "";
+				dispVal = "";
 				int colWidth;
 
 				// colWidth is not used after this point. Example: 7 columns give 90 / 7 = 12.
@@ -161,8 +161,8 @@ namespace ElviRio
 				// column. Its third comma field is the caption.
 				strPrt = "I" + ChrLmt + (nbrOfCol + 1).ToString() + ChrLmt + "0" + ChrLmt + "0" + ChrLmt + "0" + FldLmt;
 				for (int j = 0; j <= nbrOfCol; j++) {
-					string[] arry = _dataary.colArrPrt [j].Split(new Char[]{ ',' });
-					strPrt = strPrt + arry [2] + FldLmt;
+					string[] colInfo = _dataary.colArrPrt [j].Split(new Char[]{ ',' });
+					strPrt = strPrt + colInfo [2] + FldLmt;
 				}
 				_hPrt.WriteLine (strPrt);
 
@@ -175,8 +175,8 @@ namespace ElviRio
 						strPrt = "I" + ChrLmt + (nbrOfCol + 1).ToString() + ChrLmt + "9" + ChrLmt + (j - 5).ToString() + ChrLmt + "0" + FldLmt + " " + FldLmt;
 						for (int k = 0; k <= nbrOfCol; k++) {
 							if (k > 0) {
-								string[] arry = _dataary.colArrPrt [k].Split (new Char[]{ ',' });
-								strPrt = strPrt + arry [j] + FldLmt;
+								string[] colInfo = _dataary.colArrPrt [k].Split (new Char[]{ ',' });
+								strPrt = strPrt + colInfo [j] + FldLmt;
 							}
 						}
 						_hPrt.WriteLine (strPrt);
@@ -192,27 +192,27 @@ namespace ElviRio
 					strPrt = "I" + ChrLmt + (nbrOfCol + 1).ToString() + ChrLmt + "1" + ChrLmt + "9" + ChrLmt + "0" + FldLmt;
 					strPrt = strPrt + _dataary.timeArr [j] + FldLmt;
 					for (int k = 1; k <= nbrOfCol; k++) {
-						string[] arry = _dataary.colArrPrt [k].Split (new Char[]{ ',' });
+						string[] colInfo = _dataary.colArrPrt [k].Split (new Char[]{ ',' });
 
-						prtClr = 2;
+						nbrDecimal = 2;
 						// Field 10 gives the decimal places. If it is missing or not numeric, 2 is
 						// used.
-						if (!int.TryParse(arry[10], out prtClr))
-							prtClr = 2;
+						if (!int.TryParse(colInfo[10], out nbrDecimal))
+							nbrDecimal = 2;
 
-						prtVal2 = "";
+						dispVal = "";
 						prtVal = _dataary.valArr [(j - 1) * nbrOfCol + k];
 						// NaN marks a missing sample and is written as an empty cell.
 						if (!double.IsNaN (prtVal)) {
-							prtVal2 = Strings.FormatNumber (prtVal, prtClr);
+							dispVal = Strings.FormatNumber (prtVal, nbrDecimal);
 
 							// Forces "." as the decimal mark and "," as the grouping one regardless
 							// of culture.
 							if (ds != ".") {
-								prtVal2 = prtVal2.Replace (ds, "\n").Replace (gs, ",").Replace ("\n", ".");
+								dispVal = dispVal.Replace (ds, "\n").Replace (gs, ",").Replace ("\n", ".");
 							}
 						}
-						strPrt = strPrt + ChrDq + prtVal2 + ChrDq + FldLmt;
+						strPrt = strPrt + ChrDq + dispVal + ChrDq + FldLmt;
 					}
 					_hPrt.WriteLine (strPrt);
 				}

@@ -151,9 +151,9 @@ namespace ElviRio
 
                 str1 = "SELECT * from " + tableName;
 
-                object oi;
+                object recordsAffected;
 
-                rs = cnn.Execute(str1, out oi, -1);
+                rs = cnn.Execute(str1, out recordsAffected, -1);
 
                 // Fields.Count - 2 makes the loop define Fields.Count - 1 columns named A, B, and
                 // so on. Names past Z would run into non-letter characters.
@@ -167,10 +167,10 @@ namespace ElviRio
                 InsertStr = Strings.Left(InsertStr, Strings.InStrRev(InsertStr, ",", Strings.Len(InsertStr)) - 1);
                 str1 = "CREATE TABLE Report (" + InsertStr + ")";
 
-                object oi2;
+                object recordsAffectedOut;
 
                 
-                rsOut = cnnOut.Execute(str1, out oi2, -1);
+                rsOut = cnnOut.Execute(str1, out recordsAffectedOut, -1);
                 rsOut.Open("Report", cnnOut, CursorTypeEnum.adOpenForwardOnly, LockTypeEnum.adLockOptimistic, (int)CommandTypeEnum.adCmdTable);
 
 
@@ -246,9 +246,9 @@ namespace ElviRio
 		{
 			string sLine = "";
 
-			int prtClr = 0;
+			int nbrDecimal = 0;
 			double prtVal = 0.0;
-			string prtVal2 = "";
+			string dispVal = "";
 
 			// Every CSV line ends with a trailing comma, which adds an extra empty field to every
 			// row the Text Driver reads.
@@ -263,17 +263,17 @@ namespace ElviRio
 					}
 				}
 
-				prtClr = 0;
+				nbrDecimal = 0;
 				prtVal = 0.0;
-				prtVal2 = "";
+				dispVal = "";
 				int colWidth;
 
 				colWidth = 90 / nbrOfCol;
 
 				sLine = "";
 				for (int j = 0; j <= nbrOfCol; j++) {
-					string[] arry = _dataary.colArr [j].Split (new Char[]{ ',' });
-					sLine = sLine + ChrDq + arry [2] + ChrDq + ChrComma;
+					string[] colInfo = _dataary.colArr [j].Split (new Char[]{ ',' });
+					sLine = sLine + ChrDq + colInfo [2] + ChrDq + ChrComma;
 				}
 				_hCSV.WriteLine(sLine);
 
@@ -282,8 +282,8 @@ namespace ElviRio
 						sLine = "";
 						for (int k = 0; k <= nbrOfCol; k++) {
 							if (k > 0) {
-								string[] arry = _dataary.colArr [k].Split (new Char[]{ ',' });
-								sLine = sLine + ChrDq + arry [j] + ChrDq + ChrComma;
+								string[] colInfo = _dataary.colArr [k].Split (new Char[]{ ',' });
+								sLine = sLine + ChrDq + colInfo [j] + ChrDq + ChrComma;
 							}
 						}
 						// The leading comma leaves the time column empty so tag titles line up
@@ -297,22 +297,22 @@ namespace ElviRio
 					sLine = "";
 					sLine = sLine + ChrDq + _dataary.timeArr [j] + ChrDq + ChrComma;
 					for (int k = 1; k <= this.nbrOfCol; k++) {
-						string[] arry = _dataary.colArr [k].Split (new Char[]{ ',' });
+						string[] colInfo = _dataary.colArr [k].Split (new Char[]{ ',' });
 
-						prtClr = 2;
-						if (!int.TryParse(arry[10], out prtClr))
-							prtClr = 2;
+						nbrDecimal = 2;
+						if (!int.TryParse(colInfo[10], out nbrDecimal))
+							nbrDecimal = 2;
 
-						prtVal2 = "";
+						dispVal = "";
 						prtVal = _dataary.valArr [(j - 1) * nbrOfCol + k];
 						if (!double.IsNaN (prtVal)) {
-							prtVal2 = Strings.FormatNumber (prtVal, prtClr);
+							dispVal = Strings.FormatNumber (prtVal, nbrDecimal);
 
 							if (ds != ".") {
-								prtVal2 = prtVal2.Replace (ds, "\n").Replace (gs, ",").Replace ("\n", ".");
+								dispVal = dispVal.Replace (ds, "\n").Replace (gs, ",").Replace ("\n", ".");
 							}
 						}
-						sLine = sLine + ChrDq + prtVal2 + ChrDq + ChrComma;
+						sLine = sLine + ChrDq + dispVal + ChrDq + ChrComma;
 					}
 					_hCSV.WriteLine(sLine);
 				}
