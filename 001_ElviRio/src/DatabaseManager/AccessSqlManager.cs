@@ -45,17 +45,17 @@ namespace DatabaseManager {
     public string GetOdbcDBQ(string dsnName) {
       string regPath = @"SOFTWARE\ODBC\ODBC.INI\" + dsnName;
       string regPath64 = @"SOFTWARE\Wow6432Node\ODBC\ODBC.INI\" + dsnName;
-      RegistryKey SigKey = Registry.LocalMachine.OpenSubKey(regPath);
+      RegistryKey dsnKey = Registry.LocalMachine.OpenSubKey(regPath);
       // If the key is missing from the native registry view, the Wow6432Node view is tried next.
-      if (SigKey == null) {
-        SigKey = Registry.LocalMachine.OpenSubKey(regPath64);
+      if (dsnKey == null) {
+        dsnKey = Registry.LocalMachine.OpenSubKey(regPath64);
       }
-      if (SigKey == null) {
+      if (dsnKey == null) {
         // An empty string tells the caller that no DBQ value was found.
         return "";
       }
-      object dbq = SigKey.GetValue("DBQ");
-      SigKey.Close();
+      object dbq = dsnKey.GetValue("DBQ");
+      dsnKey.Close();
       if (dbq == null) {
         return "";
       }

@@ -49,10 +49,10 @@ namespace ElviRio
     {
       bool find = false;
       Dictionary<string, string> dict;
-      // tk is set to the default value by TryGetValue when the lookup fails, so the find flag is
+      // col is set to the default value by TryGetValue when the lookup fails, so the find flag is
       // needed to fall back to key.
-      string tk = key;
-      if (_pdbTypeDict.TryGetValue(PDbType, out dict) && dict.TryGetValue(key, out tk))
+      string col = key;
+      if (_pdbTypeDict.TryGetValue(PDbType, out dict) && dict.TryGetValue(key, out col))
       {
         find = true;
       }
@@ -60,7 +60,7 @@ namespace ElviRio
       {
         return key;
       }
-      return tk;
+      return col;
     }
 
     public global_val()
