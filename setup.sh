@@ -62,9 +62,9 @@ csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\We
 sed -i "s|/opt/bwhost|$HOST_DIR|" "$HOST_DIR/bwserver.ini"
 cp stubs/bwclient.ini "$HOST_DIR/bwclient.ini"
 mkdir -p "$HOST_DIR/www/broadweb" "$HOST_DIR/WaRptAgent"
-ln -sfn "$(pwd)/004_ExlViewer" "$HOST_DIR/www/broadweb/WaExlViewer"
+ln -sfn "$(pwd)/ExlViewer" "$HOST_DIR/www/broadweb/WaExlViewer"
 for template in Value Alarm; do
-    [ -f "004_ExlViewer/templates/$template.xlsx" ] || cp 004_ExlViewer/templates/blank.xlsx "004_ExlViewer/templates/$template.xlsx"
+    [ -f "ExlViewer/templates/$template.xlsx" ] || cp ExlViewer/templates/blank.xlsx "ExlViewer/templates/$template.xlsx"
 done
 mcs -out:"$HOST_DIR/WaRptAgent/WaRptAgent.exe" stubs/WaRptAgent/WaRptAgent.cs >/dev/null
 # Mail starts it by its bare name in that folder as working directory; Mono's shell execute

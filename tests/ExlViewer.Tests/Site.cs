@@ -22,7 +22,7 @@ namespace ExlViewer.Tests
     {
         public const string Url = "http://127.0.0.1:8041/";
         public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
-        public static readonly string SiteDir = Path.Combine(Root, "004_ExlViewer");
+        public static readonly string SiteDir = Path.Combine(Root, "ExlViewer");
         public readonly string HostDir = Path.Combine(Path.GetTempPath(), "exl-" + Guid.NewGuid().ToString("N"));
         public string MailDir { get { return Path.Combine(HostDir, "mail"); } }
         public string Db { get { return Path.Combine(HostDir, "config", "bwCfg.mdb"); } }
@@ -42,7 +42,7 @@ namespace ExlViewer.Tests
             Directory.CreateDirectory(key);
             File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"svDir\" type=\"string\">" + HostDir + "</value></values>");
             sink = Process.Start(new ProcessStartInfo("python3", "stubs/smtp_sink.py 8046 " + MailDir) { WorkingDirectory = Root, UseShellExecute = false });
-            Run("bash", "run-site.sh 004_ExlViewer 8041", null);
+            Run("bash", "run-site.sh ExlViewer 8041", null);
         }
 
         public string Scalar(string sql)
