@@ -41,7 +41,7 @@ INSERT INTO tAnalog (ProjNodeIdbw, TagName, DeviceIdbw) SELECT 1, TagName, 3 FRO
             var key = Path.Combine(HostDir, "registry", "LocalMachine", "software", "microsoft", "windows", "currentversion", "app paths", "broadwinexe");
             Directory.CreateDirectory(key);
             File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"Path\" type=\"string\">" + HostDir + "</value></values>");
-            Run("bash", "run-site.sh 006_WaCloudWhitelist 8061", null);
+            Run("bash", "run-site.sh WaCloudWhitelist 8061", null);
             // The site's first sign-in is on the pWS* tables (tb=1); the pCloud* tables come after.
             new Browser().SignIn(1);
         }
