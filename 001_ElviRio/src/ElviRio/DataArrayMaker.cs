@@ -1305,10 +1305,10 @@ namespace ElviRio
                             if(s[0] == "23")
                             {
                                 s = opperand.Split(new char[] { '-' });
-                                string[] n = tss[tss.Count - 1][tss[tss.Count - 1].Count - 1].Split(new char[] { '-' });
+                                string[] prevSlot = tss[tss.Count - 1][tss[tss.Count - 1].Count - 1].Split(new char[] { '-' });
                                 // This joins the start of the previous slot to s[0], so it expects
                                 // that slot to already end at "23:59".
-                                tss[tss.Count - 1][tss[tss.Count - 1].Count - 1] = n[0] + "-" + s[0];       // ends at 23:59
+                                tss[tss.Count - 1][tss[tss.Count - 1].Count - 1] = prevSlot[0] + "-" + s[0];       // ends at 23:59
                                 opperand = "00:00-" + s[1];                                                          // start at 00:00
                             }
                             
