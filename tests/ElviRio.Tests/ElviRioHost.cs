@@ -26,7 +26,7 @@ namespace ElviRio.Tests
             Root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(Root, "Enterprise.sln")))
                 Root = Path.GetDirectoryName(Root.TrimEnd('/'));
-            ExeDir = Path.Combine(Root, "001_ElviRio", "bin", "Debug", "net48");
+            ExeDir = Path.Combine(Root, "ElviRio", "bin", "Debug", "net48");
             Dir = Path.Combine(Path.GetTempPath(), "elvirio-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
             Db = Path.Combine(Dir, "bwCfg.mdb");
